@@ -1,0 +1,16 @@
+using AC.Shared.ModelObjects;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using AC.Shared.Graphics3D;
+
+namespace TALLENEX.Applications.StruWalker.Controls
+{
+    /// <summary>
+    /// Display colour and transparency applied to an entity.
+    /// </summary>
+    public struct EntityEffect
+    {
+        public Color Color;
+        public float Transparency;
+    }
+}
