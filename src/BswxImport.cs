@@ -3,9 +3,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Linq;
 
-using TALLENEX.Shared.CollaborationLib;
-using Infragistics.Win.UltraWinGrid;
-using TALLENEX.Shared.StruCad.Documents;
 using TALLENEX.Shared.Graphics3D;
 
 namespace TALLENEX.Applications.StruWalker.Controls

@@ -1,7 +1,5 @@
-using AC.Shared.ModelObjects;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using AC.Shared.Graphics3D;
 
 namespace TALLENEX.Applications.StruWalker.Controls
 {

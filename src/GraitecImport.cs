@@ -5,11 +5,11 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using TALLENEX.Applications.StruWalker.Controls.Importers;
-using AC.Shared.Geometry;
-using AC.Shared.Geometry.SolidModel;
-using AC.Shared.Utility;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.SolidModel;
+using TALLENEX.Shared.Utility;
 using GraitecModelExchange;
-using Mass = AC.Shared.Utility.Mass;
+using Mass = TALLENEX.Shared.Utility.Mass;
 
 namespace TALLENEX.Applications.StruWalker.Controls
 {

@@ -8,10 +8,9 @@ using System.Xml;
 using System.Xml.Linq;
 using StruMIS.BIMReview.Interop.MBS;
 using System.Data;
-using AC.Shared.Geometry;
-using AC.Shared.Utility;
-using AC.Shared.StruCad;
-using AC.Shared.ModelObjects.UserAttributes;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Utility;
+using TALLENEX.Shared.StruCad;
 using TALLENEX.Applications.Cam._3DTools;
 
 
@@ -910,7 +909,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     // their own ray, so the drill runs face to face.
                     Vector3 newPoint = pOne + (drillVector * thickness.Millimeters);
 
-                    AC.Shared.Geometry.SolidModel.Face face;
+                    TALLENEX.Shared.Geometry.SolidModel.Face face;
 
                     double? distance = FindDistanceToNearestPlane(solid, pOne, drillVector, out face);
                     if (distance != null)
@@ -1300,12 +1299,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
                      
 
                         //Then apply a little move to give the face some clearance in z direction to allow surfaces to intersection or work with the ellipse creation
-                        foreach (AC.Shared.Geometry.SolidModel.Vertex vertex in zeroFace.VertexList)
+                        foreach (TALLENEX.Shared.Geometry.SolidModel.Vertex vertex in zeroFace.VertexList)
                         {
                             // The profile is turned 180 degrees about Z before the insertion point
                             // offset is applied, matching the orientation used for unsegmented
                             // profiled plates.
-                            vertex.Position = AC.Shared.Geometry.Matrix4.RotationMatrix(AC.Shared.Geometry.Matrix3.ZRotation(Math.PI)) * vertex.Position;
+                            vertex.Position = TALLENEX.Shared.Geometry.Matrix4.RotationMatrix(TALLENEX.Shared.Geometry.Matrix3.ZRotation(Math.PI)) * vertex.Position;
                             vertex.Position += plateProfile.InsertionPoints[1].AsVector3();
                         }
                         Vector3 VecU = plate.Points[4].AsVector3() - plate.Points[1].AsVector3();
@@ -1469,11 +1468,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 Shared.Geometry.SolidModel.Face zeroFace = new Shared.Geometry.SolidModel.Face(new Shared.Geometry.SolidModel.Plane(-Vector3.ZAxis, 0), new Shared.Geometry.SolidModel.Loop[] { zeroLoop });
 
                 //Then apply a little move to give the face some clearance in z direction to allow surfaces to intersection or work with the ellipse creation
-                foreach (AC.Shared.Geometry.SolidModel.Vertex vertex in zeroFace.VertexList)
+                foreach (TALLENEX.Shared.Geometry.SolidModel.Vertex vertex in zeroFace.VertexList)
                 {
                     // The profile is rotated 180 degrees about Z and then offset by insertion
                     // point 1, which must exist in the profile.
-                    vertex.Position = AC.Shared.Geometry.Matrix4.RotationMatrix(AC.Shared.Geometry.Matrix3.ZRotation(Math.PI)) * vertex.Position;
+                    vertex.Position = TALLENEX.Shared.Geometry.Matrix4.RotationMatrix(TALLENEX.Shared.Geometry.Matrix3.ZRotation(Math.PI)) * vertex.Position;
                     vertex.Position += plateProfile.InsertionPoints[1].AsVector3();
                 }
 
@@ -1554,7 +1553,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             return sweepSolid;
         }
 
-        private Vector3 GetCentrePoint(IEnumerable<AC.Shared.Geometry.SolidModel.Vertex> vertexList)
+        private Vector3 GetCentrePoint(IEnumerable<TALLENEX.Shared.Geometry.SolidModel.Vertex> vertexList)
         {
             double? minX = null;
             double? maxX = null;
@@ -1562,7 +1561,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             double? maxY = null;
             double? minZ = null;
             double? maxZ = null;
-            foreach (AC.Shared.Geometry.SolidModel.Vertex v in vertexList)
+            foreach (TALLENEX.Shared.Geometry.SolidModel.Vertex v in vertexList)
             {
                 if (!minX.HasValue || v.Position.X > minX)
                 {
@@ -1761,14 +1760,14 @@ namespace TALLENEX.Applications.StruWalker.Controls
         /// parameter, along with the face it hits. Non-planar faces are ignored, and null means no
         /// face lies ahead.
         /// </summary>
-        private double? FindDistanceToNearestPlane(AC.Shared.Geometry.SolidModel.BrepSolid solid, Vector3 startPosition, Vector3 direction,out AC.Shared.Geometry.SolidModel.Face returnFace)
+        private double? FindDistanceToNearestPlane(TALLENEX.Shared.Geometry.SolidModel.BrepSolid solid, Vector3 startPosition, Vector3 direction,out TALLENEX.Shared.Geometry.SolidModel.Face returnFace)
         {
             Ray Ray = new Ray(startPosition,direction);
             double t;
             double? result=null;
             returnFace=null;
 
-            foreach(AC.Shared.Geometry.SolidModel.Face face in solid.FaceList)
+            foreach(TALLENEX.Shared.Geometry.SolidModel.Face face in solid.FaceList)
             {
                 if (face.Surface is Shared.Geometry.SolidModel.Plane)
                 {

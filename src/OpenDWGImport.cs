@@ -7,7 +7,7 @@ using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.SolidModel;
 using TALLENEX.Shared.Graphics3D;
 
-using LorviVia.BIMReview.Interop;
+using StruMIS.BIMReview.Interop;
 
 using Teigha.Core;
 using Teigha.TD;

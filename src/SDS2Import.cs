@@ -7,16 +7,12 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using LorviVia.CADTools;
-using TALLENEX.Applications.Cam;
 using TALLENEX.Applications.StruWalker.Controls.Forms;
-using AC.Shared.Geometry;
-using AC.Shared.Graphics3D;
-using AC.Shared.ModelObjects;
-using AC.Shared.Utility;
-using DSTV;
+using TALLENEX.Shared.ModelObjects;
+using TALLENEX.Shared.Utility;
+using TALLENEX.DSTV;
 using Infragistics.Win.UltraWinDataSource;
-using Entity = AC.Shared.ModelObjects.Entity;
+using Entity = TALLENEX.Shared.ModelObjects.Entity;
 
 namespace TALLENEX.Applications.StruWalker.Controls
 {
@@ -378,7 +374,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     sdsTwoFileName = fileNameEle != null ? fileNameEle.Value : sdsTwoFileName;
 
                     //Read IFC file
-                    mBackgroundWorker.ReportProgress(5, AC.Shared.StruCad.StruCadSystemStrings.ExtractingGeometryCaption);
+                    mBackgroundWorker.ReportProgress(5, TALLENEX.Shared.StruCad.StruCadSystemStrings.ExtractingGeometryCaption);
                     var ifcFileNameEle = metaData.Element("IFCFileName");
                     // Without an IFCFileName entry, the IFC path is derived from the XML path. For
                     // example, C:\jobs\A_SDS2DataTransfer.xml becomes C:\jobs\A_SDS2IFC.ifc. The
@@ -397,7 +393,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 CreateAttributeDefinitions(mIfcModel);
 
                 // create map from guid to entities
-                mBackgroundWorker.ReportProgress(45, AC.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
+                mBackgroundWorker.ReportProgress(45, TALLENEX.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
                 // These names exist only because CreateAttributeDefinitions prepended "IFC " to
                 // the IFC attribute names.
                 AttributeDefinition ifcGlobalIdAttributeDefinition = mIfcModel.GetAttributeDefinitionByName("IFC GlobalId");
@@ -445,7 +441,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     }
                 }
 
-                mBackgroundWorker.ReportProgress(50, AC.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
+                mBackgroundWorker.ReportProgress(50, TALLENEX.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
 
                 // let the user choose which user defined properties to import
                 using (var userPropertiesForm = new SDS2UserPropertiesImportForm())
@@ -478,7 +474,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         // Columns are XML element name, attribute name and data type caption. The
                         // attribute name starts out as the element name, and the type starts as
                         // string. The user may edit the last two.
-                        userPropertiesForm.UltraDataSource1.Rows.Add(new object[] { propertyName.ToString(), propertyName.ToString(), AC.Shared.StruCad.StruCadSystemStrings.StringCaption });
+                        userPropertiesForm.UltraDataSource1.Rows.Add(new object[] { propertyName.ToString(), propertyName.ToString(), TALLENEX.Shared.StruCad.StruCadSystemStrings.StringCaption });
                     }
 
                     // With no candidate properties the dialog is not shown. In that case
@@ -532,13 +528,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     AttachDrawings(drawingDirectory, mIfcModel);
                 }
 
-                mBackgroundWorker.ReportProgress(89, AC.Shared.StruCad.StruCadSystemStrings.AttachingDrawingsCaption);
+                mBackgroundWorker.ReportProgress(89, TALLENEX.Shared.StruCad.StruCadSystemStrings.AttachingDrawingsCaption);
                 if (Directory.Exists(cncDirectory))
                 {
                     AttachCamFiles(cncDirectory, mIfcModel);
                 }
 
-                mBackgroundWorker.ReportProgress(98, AC.Shared.StruCad.StruCadSystemStrings.AttachingCamFilesCaption);
+                mBackgroundWorker.ReportProgress(98, TALLENEX.Shared.StruCad.StruCadSystemStrings.AttachingCamFilesCaption);
                 return mIfcModel;
             }
 
@@ -714,8 +710,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
             sdsTwoModel.InsertAttributeDefinition(3, MemberNumberAttributeKey, typeof(string), false);
             // Weight, area and the length keys use the unit types, so values are held in metric
             // units after conversion from the XML's imperial values.
-            sdsTwoModel.InsertAttributeDefinition(3, WeightAttributeKey, typeof(AC.Shared.Utility.Mass), false);
-            sdsTwoModel.InsertAttributeDefinition(3, SurfaceAreaAttributeKey, typeof(AC.Shared.Utility.Area), false);
+            sdsTwoModel.InsertAttributeDefinition(3, WeightAttributeKey, typeof(TALLENEX.Shared.Utility.Mass), false);
+            sdsTwoModel.InsertAttributeDefinition(3, SurfaceAreaAttributeKey, typeof(TALLENEX.Shared.Utility.Area), false);
             sdsTwoModel.InsertAttributeDefinition(3, GripLengthAttributeKey, typeof(Length), false);
             sdsTwoModel.InsertAttributeDefinition(3, DiameterAttributeKey, typeof(Length), false);
             sdsTwoModel.InsertAttributeDefinition(3, SizeAttributeKey, typeof(Length), false);
@@ -1057,7 +1053,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 memberCount++;
 
                 if(memberCount % memberUpdateCount == 0)
-                    mBackgroundWorker.ReportProgress(totalProgress++, AC.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
+                    mBackgroundWorker.ReportProgress(totalProgress++, TALLENEX.Shared.StruCad.StruCadSystemStrings.ProcessingAttributesCaption);
             }
         }
 

@@ -74,7 +74,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             try
             {
                 ParseHeader();
-                while (!mStream.EndOfStream)
+                while (mCurrentLine.Length != 0)
                     ParseStatement();
             }
             catch (VrmlParseException ex)

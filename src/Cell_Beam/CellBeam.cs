@@ -1,12 +1,12 @@
 using TALLENEX.Applications.StruWalker.Controls.Welding;
 using TALLENEX.Applications.StruWalker.Controls;
 using TALLENEX.Applications.StruWalker.Core.LayoutMarking;
-using AC.DSTV;
-using AC.Shared.Geometry;
-using AC.Shared.Geometry.Boolean2D;
-using AC.Shared.ModelObjects;
-using AC.Shared.StruCad;
-using AC.StruCam;
+using TALLENEX.DSTV;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.Boolean2D;
+using TALLENEX.Shared.ModelObjects;
+using TALLENEX.Shared.StruCad;
+using TALLENEX.StruCam;
 
 using System;
 using System.Collections.Generic;

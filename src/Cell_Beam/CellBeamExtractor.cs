@@ -1,10 +1,10 @@
 using TALLENEX.Applications.Cam.Geometry;
 using TALLENEX.Applications.StruWalker.Controls.AWS;
-using AC.DSTV;
-using AC.Shared.Geometry;
-using AC.Shared.Geometry.Boolean2D;
-using AC.Shared.StruCad;
-using AC.StruCam;
+using TALLENEX.DSTV;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.Boolean2D;
+using TALLENEX.Shared.StruCad;
+using TALLENEX.StruCam;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

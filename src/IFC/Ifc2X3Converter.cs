@@ -4,15 +4,15 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using TALLENEX.Applications.StruWalker.Controls.Profiles;
-using AC.Shared.Geometry;
-using AC.Shared.Geometry.SolidModel;
-using AC.Shared.Utility;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.SolidModel;
+using TALLENEX.Shared.Utility;
 using StruMIS.BIMReview.Interop.IFC;
 using StruMIS.BIMReview.Interop.IFC.IFC2X3;
-using Assembly = AC.Shared.ModelObjects.Assembly;
-using CoordinateSystem = AC.Shared.Geometry.CoordinateSystem;
-using Vertex = AC.Shared.Geometry.SolidModel.Vertex;
-using Transform = AC.Shared.Geometry.SolidModel.Transform;
+using Assembly = TALLENEX.Shared.ModelObjects.Assembly;
+using CoordinateSystem = TALLENEX.Shared.Geometry.CoordinateSystem;
+using Vertex = TALLENEX.Shared.Geometry.SolidModel.Vertex;
+using Transform = TALLENEX.Shared.Geometry.SolidModel.Transform;
 
 namespace TALLENEX.Applications.StruWalker.Controls.IFC
 {
@@ -1210,7 +1210,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 OrderLoops(ref loopList);
             }
 
-            AC.Shared.Geometry.SolidModel.Plane surface = null;
+            TALLENEX.Shared.Geometry.SolidModel.Plane surface = null;
             if (loopList.Count > 0)
             {
                 List<Vector3> pts = new List<Vector3>();
@@ -1221,7 +1221,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     pts.Add(ce.StartVertex.Position);
                 }
                 Vector3 surfaceNormal = Functions.CalculateNormal(pts);
-                surface = new AC.Shared.Geometry.SolidModel.Plane(pts[0], surfaceNormal);
+                surface = new TALLENEX.Shared.Geometry.SolidModel.Plane(pts[0], surfaceNormal);
             }
             return new Face(surface, loopList.ToArray());
         }
@@ -1998,11 +1998,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
 
                     // Arbitrary profiles always lie on the XY plane at the origin; placement comes
                     // from the solid that uses them.
-                    face = new Face(new AC.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), loopList.ToArray());
+                    face = new Face(new TALLENEX.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), loopList.ToArray());
                 }
                 else
                 {
-                    face = new Face(new AC.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), new Loop[] { outerLoop });
+                    face = new Face(new TALLENEX.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), new Loop[] { outerLoop });
                 }
             }
             else if (pd is IfcCenterLineProfileDef)
@@ -2016,7 +2016,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     Vector2[] pts = ConvertPolyline(cplp.Curve as IfcPolyline);
                     Loop pFace = null;
                     Construct.MakeThickPolylineLoop(pts, ConvertLengthMeasure(cplp.Thickness.Value), out pFace);
-                    face = new Face(new AC.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), new Loop[] { pFace });
+                    face = new Face(new TALLENEX.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), new Loop[] { pFace });
                 }
                 else
                 {
@@ -2046,7 +2046,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     loopList.AddRange(face2.LoopList);
                 }
 
-                face = new Face( new AC.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), loopList.ToArray());
+                face = new Face( new TALLENEX.Shared.Geometry.SolidModel.Plane(Vector3.Zero, Vector3.ZAxis), loopList.ToArray());
             }
 
             else
@@ -2287,7 +2287,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     Vertex endVertex = new Vertex(ConvertCartesianPoint3(pline.Points[i + 1]));
                     Edge edge = new Edge(startVertex, endVertex);
 
-                    AC.Shared.Geometry.SolidModel.Coedge ce = new AC.Shared.Geometry.SolidModel.Coedge(null, edge, AC.Shared.Geometry.SolidModel.Coedge.Direction.Forward);
+                    TALLENEX.Shared.Geometry.SolidModel.Coedge ce = new TALLENEX.Shared.Geometry.SolidModel.Coedge(null, edge, TALLENEX.Shared.Geometry.SolidModel.Coedge.Direction.Forward);
                     coedgeList.Add(ce);
                 }
             }
