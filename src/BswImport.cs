@@ -1003,7 +1003,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             // Edge references are 1-based and signed. The sign gives the coedge direction, so -3
             // means the third edge used backwards, and 0 ends the loop.
             int edgeIndex = Math.Abs(edgeNumber) - 1;
-            loop.AddCoedge(edges[edgeIndex], edgeNumber > 0 ? Coedge.Direction.Forwards : Coedge.Direction.Backwards);
+            loop.AddCoedge(edges[edgeIndex], edgeNumber > 0 ? Coedge.Direction.Forward : Coedge.Direction.Reversed);
             if (loop.CoedgeList.Count == 1)
             {
               Plane plane = surface as Plane;

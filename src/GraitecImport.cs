@@ -1540,7 +1540,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     i2 = 0;
                 }
                 coedgePaths.Add(new Coedge(null, new Edge(positions[i], positions[i2])));
-                coedgePaths.Add(new Coedge(null, coedgePaths[coedgePaths.Count - 1].Edge, Coedge.Direction.Backward));
+                coedgePaths.Add(new Coedge(null, coedgePaths[coedgePaths.Count - 1].Edge, Coedge.Direction.Reversed));
                 positionVectors.Add(positions[i].Position);
             }
 

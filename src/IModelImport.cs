@@ -634,7 +634,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 				if(holeLoopVerts.Count != 0)
 				{
 					SolidModel.Loop loop;
-					SolidModel.Construct.MakeLineLoop(holeLoopVerts, SolidModel.Coedge.Direction.Backward, out loop);
+					SolidModel.Construct.MakeLineLoop(holeLoopVerts, SolidModel.Coedge.Direction.Reversed, out loop);
 					if(loop != null)
 						loops.Add(loop);
 				}

@@ -1,6 +1,6 @@
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.SolidModel;
-using StruMIS.BIMReview.Interop;
+using MBS = StruMIS.BIMReview.Interop.MBS;
 using System;
 using System.Linq;
 

@@ -1186,7 +1186,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             {
                                 // The loop is still null here because the Loop is built from these
                                 // coedges further down.
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Same);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Forward);
                             }
                             else
                             {
@@ -1196,21 +1196,21 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                                 edgeMap.Remove(edgeString);
                                 edge = new Edge(v1, v2);
                                 edgeMap.Add(edgeString, edge);
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Same);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Forward);
                             }
                         }
                         else
                         {
                             if (edge.ReversedCoedge == null)
                             {
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Opposite);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Reversed);
                             }
                             else
                             {
                                 edgeMap.Remove(edgeString);
                                 edge = new Edge(v1, v2);
                                 edgeMap.Add(edgeString, edge);
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Opposite);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Reversed);
                             }
                         }
 
@@ -1577,7 +1577,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             Vertex v1 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count]));
                             Vertex v2 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count + 1]));
                             Edge e = new Edge(v1, v2);
-                            Coedge c = new Coedge(null, e, Coedge.Direction.Same);
+                            Coedge c = new Coedge(null, e, Coedge.Direction.Forward);
                             coedges.Add(c);
                         }
                     }
@@ -1589,7 +1589,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             Vertex v1 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count - 1]));
                             Vertex v2 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count]));
                             Edge e = new Edge(v1, v2);
-                            Coedge c = new Coedge(null, e, Coedge.Direction.Opposite);
+                            Coedge c = new Coedge(null, e, Coedge.Direction.Reversed);
                             coedges.Add(c);
                         }
                     }
@@ -1597,7 +1597,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 else if (segment.ParentCurve is IfcTrimmedCurve)
                 {
                     Edge e = this.ConvertTrimmedCurve(segment.ParentCurve as IfcTrimmedCurve);
-                    Coedge c = segment.SameSense ? new Coedge(null, e, Coedge.Direction.Same) : new Coedge(null, e, Coedge.Direction.Opposite);
+                    Coedge c = segment.SameSense ? new Coedge(null, e, Coedge.Direction.Forward) : new Coedge(null, e, Coedge.Direction.Reversed);
                     coedges.Add(c);
                 }
                 else
@@ -1621,7 +1621,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         // connect the edges
                         // can connect an edge by changing the edge (which one depending on orientation)
                         // or changing it's ReversedCoedge (which one)
-                        if (cNext.Orientation == Coedge.Direction.Same)
+                        if (cNext.Orientation == Coedge.Direction.Forward)
                             cNext.Edge.StartVertex = cPlus1.EndVertex;
                         else
                             cNext.Edge.EndVertex = cPlus1.EndVertex;
@@ -2066,7 +2066,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             {
                 coedgeList = new List<Coedge>();
                 Edge e = this.ConvertTrimmedCurve(c as IfcTrimmedCurve);
-                coedgeList.Add(new Coedge(null, e, Coedge.Direction.Same));
+                coedgeList.Add(new Coedge(null, e, Coedge.Direction.Forward));
             }
             else if (c is IfcPolyline)
             {
@@ -2079,7 +2079,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     Vertex v1 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count]));
                     Vertex v2 = new Vertex(this.ConvertCartesianPoint3(pl.Points[count + 1]));
                     Edge e = new Edge(v1, v2);
-                    Coedge coedge = new Coedge(null, e, Coedge.Direction.Same);
+                    Coedge coedge = new Coedge(null, e, Coedge.Direction.Forward);
                     coedgeList.Add(coedge);
                 }
             }
@@ -2143,7 +2143,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         if (vLast != null)
                         {
                             Edge e = new Edge(vLast, v1);
-                            pathList.Add(new Coedge(null, e, Coedge.Direction.Same));
+                            pathList.Add(new Coedge(null, e, Coedge.Direction.Forward));
                         }
                         vLast = v1;
                     }
@@ -2153,7 +2153,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 else if (scsas.Directrix is IfcTrimmedCurve)
                 {
                     Edge e = this.ConvertTrimmedCurve(scsas.Directrix as IfcTrimmedCurve);
-                    Coedge c = new Coedge(null, e, Coedge.Direction.Same);
+                    Coedge c = new Coedge(null, e, Coedge.Direction.Forward);
                     pathList = new List<Coedge>();
                     pathList.Add(c);
 

@@ -1184,7 +1184,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         {
                             if (edge.ReversedCoedge == null)
                             {
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Reverse);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Reversed);
                             }
                             else
                             {
@@ -1193,7 +1193,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                                 edge = new Edge(startVertex, endVertex);
                                 edgeMap.Add(edgeID, edge);
 
-                                coedge = new Coedge(loop, edge, Coedge.Direction.Reverse);
+                                coedge = new Coedge(loop, edge, Coedge.Direction.Reversed);
                             }
                         }
                         coedgeList.Add(coedge);
@@ -1633,7 +1633,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
 
                             Edge edge = new Edge(startVertex, endVertex);
 
-                            Coedge coedge = new Coedge(null, edge, Coedge.Direction.Reverse);
+                            Coedge coedge = new Coedge(null, edge, Coedge.Direction.Reversed);
 
                             coedgeList.Add(coedge);
                         }
@@ -1645,7 +1645,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
 
                     Coedge coedge = ccs.SameSense ?
                         new Coedge(null, edge, Coedge.Direction.Forward) :
-                        new Coedge(null, edge, Coedge.Direction.Reverse);
+                        new Coedge(null, edge, Coedge.Direction.Reversed);
 
                     coedgeList.Add(coedge);
                 }
