@@ -1392,7 +1392,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                 // For the 12-vertex circle, every vertex lies at the same distance
                                 // from the centre, so the first vertex gives the radius.
                                 double r = (solid.VertexList.First().Position - vIn).Length();
-                                Hole h = new Hole(Hole.HoleShape.Circular, vIn, p.Normal, r);
+                                Hole h = new Hole(Hole.HoleShape.Round, vIn, p.Normal, r);
                                 drillableEntities.Add(hole, h);
                                 partHoleEntities[hole.ParentEntity].Add(hole);
                                 break;
@@ -1425,7 +1425,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                 }
 
                                 double slot = (len - rMin);
-                                Hole hole1 = new Hole(Hole.HoleShape.Circular, vIn, p.Normal,rMin);
+                                Hole hole1 = new Hole(Hole.HoleShape.Round, vIn, p.Normal,rMin);
                                 
                                 // When the width nearly equals the length, no slot vector is set
                                 // and the hole stays a plain circle.

@@ -1688,7 +1688,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         this.ConvertLengthMeasure(rectH.YDim.Value),
                         this.ConvertLengthMeasure(rectH.WallThickness.Value),
                         innerFilletRadius, outerFilletRadius,
-                        ref profileFace);
+                        out profileFace);
                 }
                 else if (ppd is IfcRectangleProfileDef)
                 {
@@ -1699,7 +1699,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 else if (ppd is IfcCircleHollowProfileDef)
                 {
                     IfcCircleHollowProfileDef cHollow = ppd as IfcCircleHollowProfileDef;
-                    Construct.MakeCircleHollowFace(this.ConvertLengthMeasure(cHollow.Radius.Value), this.ConvertLengthMeasure(cHollow.WallThickness.Value), ref profileFace);
+                    Construct.MakeCircleHollowFace(this.ConvertLengthMeasure(cHollow.Radius.Value), this.ConvertLengthMeasure(cHollow.WallThickness.Value), out profileFace);
                 }
                 else if (ppd is IfcCircleProfileDef)
                 {
@@ -1848,7 +1848,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 {
                     Vector2[] pl = this.ConvertPolyline(clpd.Curve as IfcPolyline);
                     Loop outerCurveLoop = null;
-                    Construct.MakeThickPolylineLoop(pl, this.ConvertLengthMeasure(clpd.Thickness.Value), ref outerCurveLoop);
+                    Construct.MakeThickPolylineLoop(pl, this.ConvertLengthMeasure(clpd.Thickness.Value), out outerCurveLoop);
                     profileFace = new Face(new Plane(Vector3.Zero, Vector3.ZAxis), outerCurveLoop);
                 }
                 else
@@ -2001,7 +2001,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             Vector3 vAxis2 = this.ConvertDirection(ras.Axis.Axis);
             // Angle times mPlaneAngleFactor gives degrees. For example, an angle of pi in radians
             // gives 180.
-            Sweep.RevolveFace(face, vAxis1, vAxis2, this.mPlaneAngleFactor * ras.Angle.Value, ref bs);
+            Sweep.RevolveFace(face, vAxis1, vAxis2, this.mPlaneAngleFactor * ras.Angle.Value, out bs);
 
             // set the coordinate system
             CoordinateSystem cs = ConvertAxis2Placement(ras.Position);

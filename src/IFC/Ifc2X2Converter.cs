@@ -1776,7 +1776,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         ConvertLengthMeasure(iro.WallThickness.Value),
                         innerFilletRadius,
                         outerFilletRadius,
-                        ref f
+                        out f
                         );
                 }
                 else if (ppd is IfcRectangleProfileDef)
@@ -1796,7 +1796,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     Construct.MakeCircleHollowFace(
                         ConvertLengthMeasure(ich.Radius.Value),
                         ConvertLengthMeasure(ich.WallThickness.Value),
-                        ref f);
+                        out f);
                 }
                 else if (ppd is IfcCircleProfileDef)
                 {
@@ -2067,7 +2067,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             Vector3 axisDir = this.ConvertDirection(ras.Axis.Axis);
             // The angle is converted to degrees by the plane angle factor. For example, π/2
             // radians becomes 90.
-            Sweep.RevolveFace(f, axisOrigin, axisDir, this.mPlaneAngleFactor * ras.Angle.Value, ref bs);
+            Sweep.RevolveFace(f, axisOrigin, axisDir, this.mPlaneAngleFactor * ras.Angle.Value, out bs);
 
             CoordinateSystem cs = this.ConvertAxis2Placement(ras.Position);
             bs.TransformLocalToGlobal(cs);

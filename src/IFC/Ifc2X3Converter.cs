@@ -1808,7 +1808,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     double flangeThickness = ConvertLengthMeasure(ips.FlangeThickness.Value);
                     double webThickness = ConvertLengthMeasure(ips.WebThickness.Value);
 
-                    Construct.MakeIShapeFace(depth, width, flangeThickness, webThickness, filletRadius, 0.0, 0.0, out face);
+                    Construct.MakeIShapeFace(depth, width, flangeThickness, webThickness, filletRadius, 0.0, 0.0, ref face);
 
                     if (ips.ProfileName.HasValue)
                     {
@@ -1853,7 +1853,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     if (tString.FlangeSlope.HasValue)
                         flangeSlope = Math.Tan(tString.FlangeSlope.Value.Value * mPlaneAngleFactor * Math.PI / 180.0);
 
-                    Construct.MakeTShapeFace(depth, flangeWidth, webThickness, flangeThickness, filletRadius, flangeEdgeRadius, webEdgeRadius, webSlope, flangeSlope, out face);
+                    Construct.MakeTShapeFace(depth, flangeWidth, webThickness, flangeThickness, filletRadius, flangeEdgeRadius, webEdgeRadius, webSlope, flangeSlope, ref face);
 
                     if (tString.ProfileName.HasValue)
                     {
@@ -1895,7 +1895,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     if (lushape.LegSlope.HasValue)
                         legSlope = Math.Tan((lushape.LegSlope.Value.Value * mPlaneAngleFactor) * Math.PI / 180.0);
 
-                    Construct.MakeLShapeFace(depth, width, thickness, filletRadius, edgeRadius, legSlope, out face);
+                    Construct.MakeLShapeFace(depth, width, thickness, filletRadius, edgeRadius, legSlope, ref face);
 
                     if (lushape.ProfileName.HasValue)
                     {
@@ -1932,7 +1932,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     if (upd.FlangeSlope.HasValue)
                         flangeSlope = Math.Tan((upd.FlangeSlope.Value.Value * mPlaneAngleFactor) * Math.PI / 180.0);
 
-                    Construct.MakeUShapeFace(depth, flangeWidth, webThickness, flangeThickness, filletRadius, edgeRadius, flangeSlope, out face);
+                    Construct.MakeUShapeFace(depth, flangeWidth, webThickness, flangeThickness, filletRadius, edgeRadius, flangeSlope, ref face);
 
                     if (upd.ProfileName.HasValue)
                     {
@@ -2082,7 +2082,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     vertices = vertices.Reverse().ToArray();
                 }
                 
-                Construct.MakePolygonLoop(vertices, out loop);
+                Construct.MakePolygonLoop(vertices, ref loop);
             }
             else if (curve is IfcCompositeCurve)
             {
@@ -2321,7 +2321,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             Face crossSection = null;
             Construct.MakeCircleFace(ConvertLengthMeasure(sds.Radius.Value), out crossSection);
 
-            Sweep.SweepAlongPaths(crossSection, pathList, out brepSolid);
+            Sweep.SweepAlongPaths(crossSection, pathList, ref brepSolid);
 
             // The swept disk carries no matrix because the directrix points are already in local
             // coordinates.
@@ -2364,7 +2364,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         prevVertex = currVertex;
                     }
 
-                    Sweep.SweepAlongPaths(sectionFace, path, out brepSolid);
+                    Sweep.SweepAlongPaths(sectionFace, path, ref brepSolid);
                 }
                 else if (scsas.Directrix is IfcTrimmedCurve)
                 {
@@ -2375,7 +2375,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     path = new List<Coedge>();
                     path.Add(ce);
 
-                    Sweep.SweepAlongPaths(sectionFace, path, out brepSolid);
+                    Sweep.SweepAlongPaths(sectionFace, path, ref brepSolid);
                 }
                 else
                     string.Format("Not yet implemented {0} in ConvertSurfaceCurveSweptAreaSolid", scsas.Directrix.GetType().Name);
