@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
+using TALLENEX.Applications.Cam._3DTools;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.Boolean2D;
 using TALLENEX.Shared.Geometry.SolidModel;
@@ -85,7 +87,7 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void RevolveFace_ClosesAFullTurn_AndKeepsAxisPointsSingle()
+        public void RevolveFace_ClosesAFullTurn_AndRevolvesEachSideOfACrossedAxis()
         {
             Construct.MakeRectangleFace(new Vector3(1.5, 0.5, 0), 1, 1, out Face ring);
             Sweep.RevolveFace(ring, Vector3.Zero, Vector3.YAxis, 360, out BrepSolid solid);
@@ -93,10 +95,11 @@ namespace StruWalker.Tests
             Assert.Equal(32 * 4, solid.FaceList.Count());
             Assert.Equal(1.5 * 32 * Math.Sin(Math.PI / 16), Volume(solid), 9);
 
-            Construct.MakeRectangleFace(new Vector3(0.5, 0.5, 0), 1, 1, out Face touching);
-            Sweep.RevolveFace(touching, Vector3.Zero, Vector3.YAxis, 90, out solid);
+            // An annulus turned half round a diameter crosses the axis: a sphere shell.
+            Construct.MakeCircleHollowFace(1, 0.1, out Face annulus);
+            Sweep.RevolveFace(annulus, Vector3.Zero, Vector3.YAxis, 180, out solid);
             Assert.True(solid.IsClosed);
-            Assert.Equal(0.5 * 8 * Math.Sin(Math.PI / 16), Volume(solid), 9);
+            Assert.Equal(4 * Math.PI / 3 * (1 - 0.729), Volume(solid), 1);
         }
 
         [Fact]
@@ -122,6 +125,22 @@ namespace StruWalker.Tests
 
             Assert.False(Drill.DrillHole(plate, new Drill.Hole(Drill.Hole.HoleShape.Round, new Vector3(20, 5, 0), Vector3.ZAxis, 1),
                 new Drill.Hole(Drill.Hole.HoleShape.Round, new Vector3(20, 5, 1), Vector3.ZAxis, 1), false));
+        }
+
+        [Fact]
+        public void PerformBREPSubtraction_CutsThroughPrismsOutOfThePlate()
+        {
+            var cuts = new List<BrepSolid>();
+            foreach (Vector3 centre in new[] { new Vector3(5, 5, -5), new Vector3(0, 0, -5) })
+            {
+                Construct.MakeRectangleFace(centre, 2, 2, out Face face);
+                Sweep.SweepFace(face, new Vector3(0, 0, 10), out BrepSolid cut);
+                cuts.Add(cut);
+            }
+            BrepSolid plate = BREP_Boolean_Subtract.PerformBREPSubtraction(Plate(), cuts);
+            Assert.True(plate.IsClosed);
+            Assert.Equal(100 - 4 - 1, Volume(plate), 6);
+            Assert.Equal(2, plate.FaceList.Count(f => f.LoopList.Count == 2));
         }
     }
 }

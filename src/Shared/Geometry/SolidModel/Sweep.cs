@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Clipper2Lib;
+using TALLENEX.Shared.Geometry.Boolean2D;
 
 namespace TALLENEX.Shared.Geometry.SolidModel
 {
@@ -35,11 +37,35 @@ namespace TALLENEX.Shared.Geometry.SolidModel
 
         /// <summary>
         /// Revolves the face about the axis by the angle in degrees; 360 closes the solid.
-        /// Points on the axis stay single vertices.
+        /// Points on the axis stay single vertices. A face that crosses the axis is cut there
+        /// and each side revolved on its own, so that both sides' faces look outward.
         /// </summary>
         public static void RevolveFace(Face face, Vector3 axisPoint, Vector3 axisDirection, double degrees, out BrepSolid solid)
         {
             Vector3 axis = axisDirection.GetNormalizedCopy();
+            Vector3 across;
+            List<Vector3>[] profile = Section(face, Vector3.Zero, out across);
+            across = axis * across;
+            double[] offsets = profile.SelectMany(l => l).Select(p => (p - axisPoint) % across).ToArray();
+            double reach = offsets.Max(Math.Abs) + 1;
+            if (offsets.Min() < -Vector3.EqualityTolerance && offsets.Max() > Vector3.EqualityTolerance)
+            {
+                solid = new BrepSolid();
+                foreach (double side in new[] { -reach, reach })
+                {
+                    List<Vector3> half = new List<Vector3> { axisPoint + axis * -reach, axisPoint + axis * -reach + across * side,
+                        axisPoint + axis * reach + across * side, axisPoint + axis * reach };
+                    if (side < 0)
+                        half.Reverse();
+                    foreach (Face part in Clip(ClipType.Intersection, axisPoint, across, axis, profile, new[] { half }))
+                    {
+                        BrepSolid piece;
+                        RevolveFace(part, axisPoint, axis, degrees, out piece);
+                        solid.MoveLumps(piece);
+                    }
+                }
+                return;
+            }
             List<Vector3> outer = face.LoopList[0].Sample();
             Vector3 centre = outer.Aggregate(Vector3.Zero, (s, p) => s + p) / outer.Count;
             Vector3 normal;
@@ -89,7 +115,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
         /// The face's sampled loops, turned so that the outer loop runs counter-clockwise and
         /// the holes clockwise about the returned normal, which points to the side of direction.
         /// </summary>
-        private static List<Vector3>[] Section(Face face, Vector3 direction, out Vector3 normal)
+        internal static List<Vector3>[] Section(Face face, Vector3 direction, out Vector3 normal)
         {
             List<Vector3>[] loops = face.LoopList.Select(l => l.Sample()).ToArray();
             normal = Functions.CalculateNormal(loops[0]);
@@ -99,6 +125,18 @@ namespace TALLENEX.Shared.Geometry.SolidModel
                 if (Functions.CalculateNormal(loops[i]) % normal > 0 != (i == 0))
                     loops[i].Reverse();
             return loops;
+        }
+
+        /// <summary>
+        /// A boolean of loops in the plane through the origin spanned by the unit vectors x and y,
+        /// counter-clockwise loops about x * y counting positive; the regions come back as faces
+        /// with that normal.
+        /// </summary>
+        internal static List<Face> Clip(ClipType operation, Vector3 origin, Vector3 x, Vector3 y, IEnumerable<List<Vector3>> a, IEnumerable<List<Vector3>> b)
+        {
+            Func<List<Vector3>, Vector2[]> flat = l => l.Select(p => new Vector2((p - origin) % x, (p - origin) % y)).ToArray();
+            return Boolean2.Regions(operation, a.Select(flat), b.Select(flat)).Select(r => new FaceMaker().AddFace(x * y,
+                r.Select(l => FaceMaker.Vertices(l.Select(p => origin + x * p.X + y * p.Y))).ToArray())).ToList();
         }
 
         private static List<Vector3>[] Positions(Vertex[][] ring) => ring.Select(l => l.Select(v => v.Position).ToList()).ToArray();
