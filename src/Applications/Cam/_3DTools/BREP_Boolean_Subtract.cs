@@ -20,7 +20,7 @@ namespace TALLENEX.Applications.Cam._3DTools
         {
             Face start = solid.FaceList.First();
             List<Vector3> end = solid.FaceList.ElementAt(1).LoopList[0].Sample(), first = start.LoopList[0].Sample();
-            Vector3 path = (end.Aggregate(Vector3.Zero, (s, p) => s + p) / end.Count) - (first.Aggregate(Vector3.Zero, (s, p) => s + p) / first.Count);
+            Vector3 path = Sweep.Centre(end) - Sweep.Centre(first);
             Vector3 normal;
             List<Vector3>[] section = Sweep.Section(start, path, out normal);
             Plane plane = new Plane(first[0], normal);

@@ -18,10 +18,10 @@ namespace TALLENEX.Shared.Geometry.SolidModel
         {
             public enum HoleShape { Round, Slotted }
 
-            public HoleShape Shape { get; }
+            internal HoleShape Shape { get; }
             public Vector3 Centre { get; }
             public Vector3 Normal { get; }
-            public double Radius { get; }
+            internal double Radius { get; }
             public Vector3 SlotVector { get; set; }
 
             public Hole(HoleShape shape, Vector3 centre, Vector3 normal, double radius)

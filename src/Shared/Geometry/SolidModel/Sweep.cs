@@ -29,7 +29,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             // The caps face exactly along the path when it is square to the face.
             if (normal == direction)
                 normal = direction;
-            Vector3 centre = loops[0].Aggregate(Vector3.Zero, (s, p) => s + p) / loops[0].Count;
+            Vector3 centre = Centre(loops[0]);
             Vertex[][] start = Ring(loops, p => p, null);
             Vertex[][] end = Ring(loops, p => centre + (p - centre) * endScale + path, null);
             solid = new BrepSolid(Loft(new List<Vertex[][]> { start, end }, -normal, normal, false));
@@ -66,8 +66,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
                 }
                 return;
             }
-            List<Vector3> outer = face.LoopList[0].Sample();
-            Vector3 centre = outer.Aggregate(Vector3.Zero, (s, p) => s + p) / outer.Count;
+            Vector3 centre = Centre(profile[0]);
             Vector3 normal;
             List<Vector3>[] loops = Section(face, Math.Sign(degrees) * (axis * (centre - axisPoint)), out normal);
             int steps = Math.Max(1, (int)Math.Ceiling(Math.Abs(degrees) / 360 * FaceMaker.CircleSegments));
@@ -138,6 +137,8 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             return Boolean2.Regions(operation, a.Select(flat), b.Select(flat)).Select(r => new FaceMaker().AddFace(x * y,
                 r.Select(l => FaceMaker.Vertices(l.Select(p => origin + x * p.X + y * p.Y))).ToArray())).ToList();
         }
+
+        internal static Vector3 Centre(List<Vector3> points) => points.Aggregate(Vector3.Zero, (s, p) => s + p) / points.Count;
 
         private static List<Vector3>[] Positions(Vertex[][] ring) => ring.Select(l => l.Select(v => v.Position).ToList()).ToArray();
 
