@@ -47,7 +47,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             List<Vector3>[] profile = Section(face, Vector3.Zero, out across);
             across = axis * across;
             double[] offsets = profile.SelectMany(l => l).Select(p => (p - axisPoint) % across).ToArray();
-            double reach = offsets.Max(Math.Abs) + 1;
+            double reach = profile.SelectMany(l => l).Max(p => (p - axisPoint).Length()) + 1;
             if (offsets.Min() < -Vector3.EqualityTolerance && offsets.Max() > Vector3.EqualityTolerance)
             {
                 solid = new BrepSolid();
