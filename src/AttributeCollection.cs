@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+
+namespace TALLENEX.Applications.StruWalker.Controls
+{
+    /// <summary>
+    /// Attribute values by definition.
+    /// </summary>
+    [Serializable]
+    public class AttributeCollection : Dictionary<AttributeDefinition, object>
+    {
+        public AttributeCollection() { }
+
+        protected AttributeCollection(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context) { }
+
+        /// <summary>
+        /// The value, or defaultValue when it is missing or not a T.
+        /// </summary>
+        public T TryGetValue<T>(AttributeDefinition key, T defaultValue)
+        {
+            T value;
+            return TryGetValue(key, out value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// True and the value when it is there and a T; otherwise false and default(T).
+        /// </summary>
+        public bool TryGetValue<T>(AttributeDefinition key, out T value)
+        {
+            value = default(T);
+            object found;
+            if (key == null || !base.TryGetValue(key, out found) || !(found is T))
+            {
+                return false;
+            }
+            value = (T)found;
+            return true;
+        }
+
+        public void Add(KeyValuePair<AttributeDefinition, object> item)
+        {
+            Add(item.Key, item.Value);
+        }
+
+        /// <summary>
+        /// Sets the value under the definition that has the key; the model must hold that definition.
+        /// </summary>
+        internal void Set<T>(StruWalkerModel model, string key, T value)
+        {
+            AttributeDefinition definition = model.GetAttributeDefinition(key);
+            if (definition == null)
+            {
+                throw new KeyNotFoundException("No attribute definition '" + key + "'");
+            }
+            this[definition] = value;
+        }
+
+        internal bool Get<T>(StruWalkerModel model, string key, out T value)
+        {
+            return TryGetValue(model.GetAttributeDefinition(key), out value);
+        }
+    }
+
+    /// <summary>
+    /// The ref form of TryGetValue: the value is left as it was when missing.
+    /// </summary>
+    public static class AttributeCollectionRefExt
+    {
+        public static bool TryGetValue<T>(this AttributeCollection collection, AttributeDefinition key, ref T value)
+        {
+            T found;
+            if (!collection.TryGetValue(key, out found))
+            {
+                return false;
+            }
+            value = found;
+            return true;
+        }
+    }
+}
