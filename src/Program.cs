@@ -52,9 +52,14 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     Console.Error.WriteLine(Usage);
                     return 2;
             }
-            if (optionsFile != null)
+            try
             {
-                importer.SelectionResult = ReadOptions(optionsFile);
+                importer.SelectionResult = optionsFile == null ? (ImportSelectionResult?)null : ReadOptions(optionsFile);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("error in " + optionsFile + ": " + ex.Message);
+                return 2;
             }
 
             ImportResult result = Run(importer, start);
@@ -126,7 +131,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     foreach (Entity entity in model.Entities)
                     {
-                        Console.WriteLine("  {0}: {1}", entity.Body.Type, string.Join(", ", entity.Body.Attributes.Concat(entity.Attributes)
+                        Console.WriteLine("  {0} {1}: {2}", entity.Body.Type, ColorTranslator.ToHtml(entity.DisplayColor), string.Join(", ", entity.Body.Attributes.Concat(entity.Attributes)
                             .Select(x => x.Key.Name + "=" + x.Value)));
                     }
                 }
