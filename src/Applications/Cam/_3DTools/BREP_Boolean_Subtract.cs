@@ -25,7 +25,7 @@ namespace TALLENEX.Applications.Cam._3DTools
             List<Vector3>[] section = Sweep.Section(start, path, out normal);
             Plane plane = new Plane(first[0], normal);
             List<List<Vector3>> outlines = cuts.Select(c => c.FaceList.First().LoopList[0].Sample()
-                .Select(p => p - path * ((normal % p + plane.Distance) / (normal % path))).ToList()).ToList();
+                .Select(p => plane.ProjectAlong(p, path)).ToList()).ToList();
             foreach (List<Vector3> outline in outlines.Where(o => Functions.CalculateNormal(o) % normal < 0))
                 outline.Reverse();
             Vector3 x = Arc.Perpendicular(normal);

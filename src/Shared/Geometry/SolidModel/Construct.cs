@@ -21,7 +21,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
 
         /// <summary>
         /// The coedges of a closed loop through the vertices, skipping repeats; null when fewer
-        /// than three corners are left.
+        /// than three corners are left. A third use of an edge gets an edge of its own.
         /// </summary>
         public Coedge[] Coedges(IList<Vertex> vertices)
         {
@@ -33,7 +33,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             {
                 Vertex a = vs[i], b = vs[(i + 1) % vs.Count];
                 Edge edge;
-                if (mEdges.TryGetValue(Tuple.Create(b, a), out edge))
+                if (mEdges.TryGetValue(Tuple.Create(b, a), out edge) && edge.ReversedCoedge == null)
                     coedges[i] = new Coedge(null, edge, Coedge.Direction.Reversed);
                 else
                 {

@@ -97,8 +97,8 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             Plane plane = face.Surface as Plane;
             if (plane == null || Math.Abs(plane.Normal % direction) < 1e-9)
                 return double.NaN;
-            double t = -(plane.Normal % point + plane.Distance) / (plane.Normal % direction);
-            Vector3 hit = point + direction * t, u = Arc.Perpendicular(plane.Normal), v = plane.Normal * u;
+            plane.GetIntersection(new Ray(point, direction), out Vector3 hit, out double t);
+            Vector3 u = Arc.Perpendicular(plane.Normal), v = plane.Normal * u;
             List<Vector3> loop = face.LoopList[0].Sample();
             bool inside = false;
             for (int i = 0, j = loop.Count - 1; i < loop.Count; j = i++)
@@ -117,7 +117,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
         private static Vertex[] Cut(FaceMaker maker, Face face, List<Vector3> outline, Vector3 axis)
         {
             Plane plane = (Plane)face.Surface;
-            Vertex[] vertices = FaceMaker.Vertices(outline.Select(p => p - axis * ((plane.Normal % p + plane.Distance) / (plane.Normal % axis))));
+            Vertex[] vertices = FaceMaker.Vertices(outline.Select(p => plane.ProjectAlong(p, axis)));
             face.LoopList.Add(new Loop(maker.Coedges(plane.Normal % axis < 0 ? vertices : vertices.Reverse().ToArray())));
             return vertices;
         }

@@ -77,36 +77,13 @@ namespace TALLENEX.Shared.Geometry.SolidModel
                 vertices.Add(v);
             }
 
-            Dictionary<Tuple<Vertex, Vertex>, Edge> edges = new Dictionary<Tuple<Vertex, Vertex>, Edge>();
-            Shell shell = new Shell();
+            FaceMaker maker = new FaceMaker();
             foreach (List<int> polygon in Faces)
             {
-                List<Vertex> corners = new List<Vertex>();
-                foreach (Vertex v in polygon.Select(i => vertices[i]))
-                    if (corners.Count == 0 || corners.Last() != v)
-                        corners.Add(v);
-                if (corners.Count > 1 && corners[0] == corners.Last())
-                    corners.RemoveAt(corners.Count - 1);
-                if (corners.Count < 3)
-                    continue;
-
-                Loop loop = new Loop();
-                for (int i = 0; i < corners.Count; i++)
-                {
-                    Vertex a = corners[i], b = corners[(i + 1) % corners.Count];
-                    Tuple<Vertex, Vertex> key = Tuple.Create(a, b), back = Tuple.Create(b, a);
-                    if (edges.TryGetValue(back, out Edge edge) && edge.ReversedCoedge == null)
-                        loop.AddCoedge(edge, Coedge.Direction.Reversed);
-                    else
-                    {
-                        edges[key] = edge = new Edge(a, b);
-                        loop.AddCoedge(edge, Coedge.Direction.Forward);
-                    }
-                }
-                List<Vector3> points = corners.Select(v => v.Position).ToList();
-                shell.FaceList.Add(new Face(new Plane(points[0], Functions.CalculateNormal(points)), loop));
+                List<Vertex> corners = polygon.Select(i => vertices[i]).ToList();
+                maker.AddFace(Functions.CalculateNormal(corners.Select(v => v.Position).ToList()), corners);
             }
-            return new BrepSolid(new Lump(shell));
+            return new BrepSolid(new Lump(new Shell(maker.Faces.ToArray())));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             Plane plane = (Plane)target;
             Vector3 normal = ((Plane)face.Surface).Normal;
             foreach (Vertex v in face.VertexList)
-                v.Position -= normal * ((plane.Normal % v.Position + plane.Distance) / (plane.Normal % normal));
+                v.Position = plane.ProjectAlong(v.Position, normal);
             if (plane.Normal % normal < 0)
                 plane.Reverse();
             face.Surface = plane;

@@ -49,5 +49,10 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             point = ray.Origin + ray.Direction * t;
             return true;
         }
+
+        /// <summary>
+        /// The point where the line through p along direction meets the plane.
+        /// </summary>
+        internal Vector3 ProjectAlong(Vector3 p, Vector3 direction) => p - direction * ((Normal % p + Distance) / (Normal % direction));
     }
 }
