@@ -61,11 +61,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     BrepSolid brep = entity.Body.SourceSolid as BrepSolid;
                     FacetedSolid faceted = entity.Body.SourceSolid as FacetedSolid;
-                    IEnumerable<Box> boxes = brep != null ? brep.VertexList.Select(x => entity.EntityTransform * x.Position).Select(x => new Box(x, x))
-                        : faceted != null ? new[] { faceted.GetBoundingBox(entity.EntityTransform) } : new Box[0];
-                    foreach (Box box in boxes)
+                    if (brep != null)
                     {
-                        bounds.Expand(box);
+                        bounds.Expand(brep.GetBoundingBox(entity.EntityTransform));
+                    }
+                    else if (faceted != null)
+                    {
+                        bounds.Expand(faceted.GetBoundingBox(entity.EntityTransform));
                     }
                 }
                 return bounds;

@@ -63,10 +63,10 @@ namespace StruWalker.Tests
             BrepSolid copy = cube.Clone();
             cube.Transform(Matrix4.TranslationMatrix(new Vector3(10, 0, 0)) * Matrix4.RotationMatrix(Matrix3.ZRotation(Math.PI / 2)) * Matrix4.ScaleMatrix(new Vector3(1, 2, 3)));
 
-            Box box = cube.GetBoundingBox();
+            Box box = cube.GetBoundingBox(Matrix4.Identity);
             Assert.True(new Vector3(6, 0, 0) == box.MinPoint);
             Assert.True(new Vector3(4, 2, 6) == box.Size);
-            Assert.True(new Vector3(2, 2, 2) == copy.GetBoundingBox().MaxPoint);
+            Assert.True(new Vector3(2, 2, 2) == copy.GetBoundingBox(Matrix4.Identity).MaxPoint);
             foreach (Face face in cube.FaceList)
             {
                 Plane plane = (Plane)face.Surface;

@@ -88,11 +88,14 @@ namespace TALLENEX.Shared.Geometry.SolidModel
                 f.LoopList.TrimExcess();
         }
 
-        public Box GetBoundingBox()
+        /// <summary>
+        /// The box round the vertices placed by m.
+        /// </summary>
+        public Box GetBoundingBox(Matrix4 m)
         {
             Box box = new Box();
             foreach (Vertex v in VertexList)
-                box.Expand(v.Position);
+                box.Expand(m * v.Position);
             return box;
         }
 
