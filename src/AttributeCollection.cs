@@ -19,16 +19,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
         /// </summary>
         public T TryGetValue<T>(AttributeDefinition key, T defaultValue)
         {
-            T value;
-            return TryGetValue(key, out value) ? value : defaultValue;
+            T value = defaultValue;
+            TryGetValue(key, ref value);
+            return value;
         }
 
         /// <summary>
-        /// True and the value when it is there and a T; otherwise false and default(T).
+        /// True and the value when it is there and a T; otherwise false, and the value is left as it was.
         /// </summary>
-        public bool TryGetValue<T>(AttributeDefinition key, out T value)
+        public bool TryGetValue<T>(AttributeDefinition key, ref T value)
         {
-            value = default(T);
             object found;
             if (key == null || !base.TryGetValue(key, out found) || !(found is T))
             {
@@ -58,24 +58,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         internal bool Get<T>(StruWalkerModel model, string key, out T value)
         {
-            return TryGetValue(model.GetAttributeDefinition(key), out value);
-        }
-    }
-
-    /// <summary>
-    /// The ref form of TryGetValue: the value is left as it was when missing.
-    /// </summary>
-    public static class AttributeCollectionRefExt
-    {
-        public static bool TryGetValue<T>(this AttributeCollection collection, AttributeDefinition key, ref T value)
-        {
-            T found;
-            if (!collection.TryGetValue(key, out found))
-            {
-                return false;
-            }
-            value = found;
-            return true;
+            value = default(T);
+            return TryGetValue(model.GetAttributeDefinition(key), ref value);
         }
     }
 }

@@ -220,13 +220,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 foreach (var instance in mIfcModel.Entities)
                 {
                     string guid = null;
-                    if (instance.Attributes.TryGetValue(attributeDefinition, out guid))
+                    if (instance.Attributes.TryGetValue(attributeDefinition, ref guid))
                         mGuidEntityMap[guid] = instance;
                 }
                 foreach (var instance in mIfcModel.Assemblies)
                 {
                     string guid = null;
-                    if (instance.Attributes.TryGetValue(attributeDefinition, out guid))
+                    if (instance.Attributes.TryGetValue(attributeDefinition, ref guid))
                         mGuidAssemblyMap[guid] = instance;
                 }
 
