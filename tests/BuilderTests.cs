@@ -19,14 +19,7 @@ namespace StruWalker.Tests
         // Signed area summed over the loops: holes wind the other way and count negative.
         private static double Area(Loop2[] loops)
         {
-            double area = 0;
-            foreach (Loop2 loop in loops)
-            {
-                Vector2[] p = loop.Vertices.Select(v => v.Position).ToArray();
-                for (int i = 0; i < p.Length; ++i)
-                    area += 0.5 * (p[i].X * p[(i + 1) % p.Length].Y - p[(i + 1) % p.Length].X * p[i].Y);
-            }
-            return area;
+            return loops.Sum(loop => Functions.SignedArea(loop.Vertices.Select(v => v.Position).ToList()));
         }
 
         [Fact]

@@ -155,7 +155,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
 
         public static void MakePolygonLoop(Vector2[] points, ref Loop loop)
         {
-            loop = new Loop(new FaceMaker().Coedges(FaceMaker.Vertices(points.Select(p => new Vector3(p, 0)))));
+            loop = FlatLoop(points);
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
                 right.Add(points[i] - offset);
                 left.Insert(0, points[i] + offset);
             }
-            loop = new Loop(new FaceMaker().Coedges(FaceMaker.Vertices(right.Concat(left).Select(p => new Vector3(p, 0)))));
+            loop = FlatLoop(right.Concat(left));
         }
 
         /// <summary>
@@ -188,6 +188,14 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             if (direction == Coedge.Direction.Reversed)
                 coedges.Reverse();
             loop = new Loop(coedges.ToArray());
+        }
+
+        /// <summary>
+        /// A closed loop at z = 0 through the points in order.
+        /// </summary>
+        private static Loop FlatLoop(IEnumerable<Vector2> points)
+        {
+            return new Loop(new FaceMaker().Coedges(FaceMaker.Vertices(points.Select(p => new Vector3(p, 0)))));
         }
 
         private static Vector2 LeftNormal(Vector2 a, Vector2 b)
