@@ -47,6 +47,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bsw;
                     start = () => bsw.AsynchronousReadBswFile(inputs[0]);
                     break;
+                case "mbs":
+                    MbsXmlImport mbs = new MbsXmlImport(false);
+                    importer = mbs;
+                    start = () => mbs.AsynchronousReadMbsXmlFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
@@ -66,6 +71,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
             if (!string.IsNullOrEmpty(result.ErrorMessage))
             {
                 Console.Error.WriteLine("error: " + result.ErrorMessage);
+                return 1;
+            }
+            if (result.Document == null)
+            {
+                // The importer has reported why on the error console.
                 return 1;
             }
             Print(result.Document, list);
