@@ -936,12 +936,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     {
 
                         // The slot runs from point 2 toward point 1. Its length is the distance
-                        // between them, so points 10 units apart give a slot vector of length 10.
+                        // between them, so points 10 units apart give a slot vector of length 10,
+                        // and the slot is centred half way between them.
                         Vector3 slotVector = (pOne - pTwo).GetNormalizedCopy();
                         double slotDist = (pTwo - pOne).Length();
-                        Shared.Geometry.SolidModel.Drill.Hole drillHoles = new Shared.Geometry.SolidModel.Drill.Hole(Shared.Geometry.SolidModel.Drill.Hole.HoleShape.Round, pOne, drillVector, diameter);
+                        Shared.Geometry.SolidModel.Drill.Hole drillHoles = new Shared.Geometry.SolidModel.Drill.Hole(Shared.Geometry.SolidModel.Drill.Hole.HoleShape.Round, pOne - slotVector * (slotDist / 2), drillVector, diameter);
                         drillHoles.SlotVector = slotVector * slotDist;
-                        Shared.Geometry.SolidModel.Drill.Hole drillHole = new Shared.Geometry.SolidModel.Drill.Hole(Shared.Geometry.SolidModel.Drill.Hole.HoleShape.Round, newPoint, -drillVector, diameter);
+                        Shared.Geometry.SolidModel.Drill.Hole drillHole = new Shared.Geometry.SolidModel.Drill.Hole(Shared.Geometry.SolidModel.Drill.Hole.HoleShape.Round, newPoint - slotVector * (slotDist / 2), -drillVector, diameter);
                         drillHole.SlotVector = slotVector * slotDist;
                         Shared.Geometry.SolidModel.Drill.DrillHole(solid, drillHoles, drillHole, false);
                     }
