@@ -47,6 +47,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bsw;
                     start = () => bsw.AsynchronousReadBswFile(inputs[0]);
                     break;
+                case "ifc":
+                    IfcImport ifc = new IfcImport(inputs[0], false);
+                    importer = ifc;
+                    start = ifc.AsynchronousRead;
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);

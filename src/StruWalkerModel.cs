@@ -146,5 +146,26 @@ namespace TALLENEX.Applications.StruWalker.Controls
         public void EndModelUpdate()
         {
         }
+
+        /// <summary>
+        /// The named sections the model's parts are made from, one per name.
+        /// </summary>
+        public List<TALLENEX.Applications.StruWalker.Controls.Profiles.Profile> Profiles
+        {
+            get { return mProfiles ?? (mProfiles = new List<TALLENEX.Applications.StruWalker.Controls.Profiles.Profile>()); }
+        }
+
+        private List<TALLENEX.Applications.StruWalker.Controls.Profiles.Profile> mProfiles;
+
+        /// <summary>
+        /// Adds a section unless one of its name is there already.
+        /// </summary>
+        public void AddProfile(TALLENEX.Applications.StruWalker.Controls.Profiles.Profile profile)
+        {
+            if (!Profiles.Any(x => x.Name == profile.Name))
+            {
+                Profiles.Add(profile);
+            }
+        }
     }
 }
