@@ -128,7 +128,17 @@ namespace StruMIS.BIMReview.Interop.IFC
                 if (Peek() == '(')
                 {
                     // A complex instance (A(...)B(...)) is skipped.
-                    Parameters();
+                    for (int depth = 0; mPos < mText.Length && (depth > 0 || Peek() == '('); )
+                    {
+                        char c = Peek();
+                        if (c == '\'')
+                        {
+                            Text();
+                            continue;
+                        }
+                        depth += c == '(' ? 1 : c == ')' ? -1 : 0;
+                        ++mPos;
+                    }
                 }
                 else
                 {
