@@ -100,7 +100,7 @@ namespace StruMIS.BIMReview.Interop.IFC
                 throw new NotSupportedException("unknown schema " + Schema);
             }
             mTypes = typeof(StepEntity).Assembly.GetTypes()
-                .Where(x => x.Namespace == ns)
+                .Where(x => x.Namespace == ns && !x.IsNested)
                 .ToDictionary(x => x.Name.ToUpperInvariant());
 
             int data = FindKeyword("DATA", 0);
