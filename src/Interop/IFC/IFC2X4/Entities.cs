@@ -1,3 +1,4 @@
+using System.Linq;
 using StruMIS.BIMReview.Interop.IFC;
 
 namespace StruMIS.BIMReview.Interop.IFC.IFC2X4
@@ -521,11 +522,28 @@ namespace StruMIS.BIMReview.Interop.IFC.IFC2X4
     /// </summary>
     public class IfcStyledItem : IfcRepresentationItem
     {
+        IfcStyleAssignmentSelect[] mStyles;
+
         [StepAttribute(0)]
         public IfcRepresentationItem Item { get; set; }
 
+        /// <summary>
+        /// The styles as IFC2x3 gave them: a style that IFC4 names straight (not through an
+        /// IfcPresentationStyleAssignment) comes wrapped in an assignment of its own.
+        /// </summary>
         [StepAttribute(1)]
-        public IfcStyleAssignmentSelect[] Styles { get; set; }
+        public IfcStyleAssignmentSelect[] Styles
+        {
+            get
+            {
+                return mStyles?.Select(x => x is IfcPresentationStyleSelect
+                    ? new IfcPresentationStyleAssignment { Styles = new[] { (IfcPresentationStyleSelect)x } } : x).ToArray();
+            }
+            set
+            {
+                mStyles = value;
+            }
+        }
     }
 
     /// <summary>
