@@ -20,7 +20,7 @@ namespace StruWalker.Tests
     {
         static string Data(string name)
         {
-            return Path.Combine(Path.GetDirectoryName(typeof(IfcSchemaTests).Assembly.Location), "data", name);
+            return Path.Combine("data", name);
         }
 
         static ImportResult Import(string name)
