@@ -36,8 +36,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
             IfcConverter converter;
             switch ((file.Schema ?? string.Empty).ToUpperInvariant())
             {
+                case "IFC2X2_FINAL":
+                case "IFC2X2":
+                    converter = new Ifc2X2Converter(model, mExcludeBolts, mExcludeWelds);
+                    break;
                 case "IFC2X3":
                     converter = new Ifc2X3Converter(model, mExcludeBolts, mExcludeWelds);
+                    break;
+                case "IFC2X4":
+                case "IFC4":
+                    converter = new Ifc2X4Converter(model, mExcludeBolts, mExcludeWelds);
                     break;
                 default:
                     throw new NotSupportedException(string.Format("The IFC schema '{0}' of {1} is not supported", file.Schema, Path.GetFileName(mIfcFilePath)));
