@@ -77,13 +77,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
         protected BaseImport(bool importToExistingDocument, bool useAlternateImportHandling)
         {
             mImportToExistingDocument = importToExistingDocument;
-            mBackgroundWorker = new BackgroundWorker { WorkerReportsProgress = true };
+            mBackgroundWorker = new ImportWorker { WorkerReportsProgress = true };
             mBackgroundWorker.DoWork += DoWork;
         }
 
-        public BackgroundWorker BackgroundWorker
+        public ImportWorker BackgroundWorker
         {
-            get { return mBackgroundWorker; }
+            get { return (ImportWorker)mBackgroundWorker; }
         }
 
         /// <summary>
@@ -172,6 +172,38 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 mWorkerThread = null;
             }
             e.Result = result;
+        }
+    }
+
+    /// <summary>
+    /// The worker of an import. It stays busy until its RunWorkerCompleted handlers have run, so a caller that polls
+    /// IsBusy sees what they set.
+    /// </summary>
+    public class ImportWorker : BackgroundWorker
+    {
+        private volatile bool mCompleting;
+
+        public new bool IsBusy
+        {
+            get { return mCompleting || base.IsBusy; }
+        }
+
+        protected override void OnDoWork(DoWorkEventArgs e)
+        {
+            mCompleting = true;
+            base.OnDoWork(e);
+        }
+
+        protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
+        {
+            try
+            {
+                base.OnRunWorkerCompleted(e);
+            }
+            finally
+            {
+                mCompleting = false;
+            }
         }
     }
 

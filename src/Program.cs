@@ -47,6 +47,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bsw;
                     start = () => bsw.AsynchronousReadBswFile(inputs[0]);
                     break;
+                case "bocad":
+                    BocadImport bocad = new BocadImport(false);
+                    importer = bocad;
+                    start = () => bocad.AsynchronousReadFiles(inputs[0]);
+                    break;
+                case "sds2":
+                    SDS2Import sds2 = new SDS2Import(false);
+                    importer = sds2;
+                    start = () => sds2.AsynchronousReadFiles(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);

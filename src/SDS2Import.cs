@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using TALLENEX.Applications.StruWalker.Controls.Forms;
 using TALLENEX.Shared.ModelObjects;
 using TALLENEX.Shared.Utility;
-using TALLENEX.DSTV;
 using Infragistics.Win.UltraWinDataSource;
 using Entity = TALLENEX.Shared.ModelObjects.Entity;
 
