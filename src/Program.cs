@@ -57,6 +57,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = sds2;
                     start = () => sds2.AsynchronousReadFiles(inputs[0]);
                     break;
+                case "mbs":
+                    MbsXmlImport mbs = new MbsXmlImport(false);
+                    importer = mbs;
+                    start = () => mbs.AsynchronousReadMbsXmlFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
@@ -76,6 +81,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
             if (!string.IsNullOrEmpty(result.ErrorMessage))
             {
                 Console.Error.WriteLine("error: " + result.ErrorMessage);
+                return 1;
+            }
+            if (result.Document == null)
+            {
+                // The importer has reported why on the error console.
                 return 1;
             }
             Print(result.Document, list);
