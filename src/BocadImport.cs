@@ -595,7 +595,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                             // circleFace is passed by ref and reused for every axis. Each call
                             // rebuilds it at the current axis start before it is swept.
-                            Construct.MakeCircleFace(boltDiameter, boltLine, boltDirection, out circleFace);
+                            Construct.MakeCircleFace(boltDiameter / 2, boltLine, boltDirection, out circleFace);
 
                             BrepSolid cylinder;
                             Sweep.SweepFace(circleFace, boltDirectionVector - boltLine, out cylinder);

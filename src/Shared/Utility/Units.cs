@@ -161,6 +161,10 @@ namespace TALLENEX.Shared.Utility
         {
             return new Area(d, UnitSystem.Metric);
         }
+        public override string ToString()
+        {
+            return MillimetersSquared.ToString("0.##", CultureInfo.InvariantCulture) + " mm²";
+        }
     }
 
     /// <summary>
@@ -179,6 +183,10 @@ namespace TALLENEX.Shared.Utility
         public static explicit operator Volume(double d)
         {
             return new Volume(d, UnitSystem.Metric);
+        }
+        public override string ToString()
+        {
+            return MillimetersCubed.ToString("0.##", CultureInfo.InvariantCulture) + " mm³";
         }
     }
 
@@ -214,6 +222,11 @@ namespace TALLENEX.Shared.Utility
         public static explicit operator Mass(double d)
         {
             return new Mass(d, UnitSystem.Metric);
+        }
+
+        public override string ToString()
+        {
+            return Kilograms.ToString("0.##", CultureInfo.InvariantCulture) + " kg";
         }
 
         public static bool operator ==(Mass a, Mass b)

@@ -1,0 +1,130 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using TALLENEX.Applications.StruWalker.Controls;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.SolidModel;
+using TALLENEX.Shared.Utility;
+using Xunit;
+
+namespace StruWalker.Tests
+{
+    public class BocadSds2ImportTests
+    {
+        static string Data(string path)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", path);
+        }
+
+        static T Get<T>(Entity entity, string key)
+        {
+            T value;
+            Assert.True(entity.GetAttribute(key, out value), key);
+            return value;
+        }
+
+        static T Get<T>(Assembly assembly, string key)
+        {
+            T value;
+            Assert.True(assembly.GetAttribute(key, out value), key);
+            return value;
+        }
+
+        /// <summary>
+        /// The XML's part instance joins the IFC beam by GUID, its inch lengths become millimetres, the assembly that
+        /// is not in the IFC is built from its items, the bolt that is not in the IFC is built from its two axes,
+        /// and the part instance whose IfcGUID is not in the IFC adds nothing.
+        /// </summary>
+        [Fact]
+        public void BocadSetAddsItsPartsAssembliesBoltsDrawingsAndCamFilesToTheIfcModel()
+        {
+            BocadImport import = new BocadImport(false);
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadFiles(Data("bocad/job.xml")));
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = result.Document.Models.Single();
+            Assert.Equal(3, model.Entities.Count);
+            Entity beam = model.Entities.Single(x => x.GetAttribute("ElementType", out string type) && type == "IfcBeam");
+            Assert.Equal("b1", Get<string>(beam, "Mark"));
+            Assert.Equal("S355", Get<string>(beam, "Grade"));
+            Assert.Contains(beam.Attributes, x => x.Key.Name == "Zone" && "Z1".Equals(x.Value));
+            Assert.Equal(254.0, Get<Length>(beam, "Length").Millimeters, 6);
+
+            string drawing = null, camFile = null;
+            beam.Body.GetAttribute("Drawing", ref drawing);
+            beam.Body.GetAttribute("CamFile", ref camFile);
+            Assert.Equal("b1.pdf", drawing);
+            Assert.Equal("b1.nc1", camFile);
+            Assert.Equal(Data("bocad/CNC"), model.CamFileContainer.GetFolder("b1.nc1"));
+            Assert.Equal(DrawingFile.DrawingType.PhysicalModelDrawing,
+                model.DrawingsContainer.GetOrAddDrawingFile(Data("bocad/Drawings/as1.pdf").ToLower(), DrawingFile.DrawingType.DetailFile).Type);
+
+            Assembly assembly = model.Assemblies.Single();
+            Assert.Equal("AS1", Get<string>(assembly, "Mark"));
+            Assert.Contains(beam, assembly.Entities);
+
+            Entity bolt = model.Entities.Single(x => x.GetAttribute("GUID", out string guid) && guid == "b-1");
+            Assert.Equal(2, Get<int>(bolt, "Quantity"));
+            Assert.True(Get<bool>(bolt, "Field"));
+            Box bounds = ((BrepSolid)bolt.Body.SourceSolid).GetBoundingBox(Matrix4.Identity);
+            Assert.Equal(new Vector3(-10, -10, 0), bounds.MinPoint);
+            Assert.Equal(new Vector3(110, 10, 50), bounds.MaxPoint);
+            Assert.Same(assembly, bolt.ParentAssembly);
+        }
+
+        /// <summary>
+        /// The member and its part join the IFC assembly and part by GUID; the bill of material overrides the part's
+        /// length; drawings and CAM files are attached by piecemark; the group member becomes the parent assembly.
+        /// </summary>
+        [Fact]
+        public void Sds2SetAddsMembersPartsDrawingsAndCamFilesToTheIfcModel()
+        {
+            SDS2Import import = new SDS2Import(false);
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadFiles(Data("sds2/Job_SDS2DataTransfer.xml")));
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = result.Document.Models.Single();
+            Assert.Equal("T1", model.Name);
+            Assert.Equal(StruWalkerModel.ModelSource.SDSTwo, model.Source);
+            Entity part = model.Entities.Single();
+            Assert.Equal("p1", Get<string>(part, "Piecemark"));
+            Assert.Equal(3048.0, Get<Length>(part, "Length").Millimeters, 6);
+            Assert.Equal(2, Get<int>(part, "Quantity"));
+            string drawing = null, camFile = null;
+            part.Body.GetAttribute("Drawing", ref drawing);
+            part.Body.GetAttribute("CamFile", ref camFile);
+            Assert.Equal("p1.dxf", drawing);
+            Assert.Equal("p1.nc1", camFile);
+            Assert.Equal(Data("sds2/CNC"), model.CamFileContainer.GetFolder("p1.nc1"));
+
+            Assembly member = model.Assemblies.Single(x => x.Entities.Contains(part));
+            Assert.Equal("B1", Get<string>(member, "Piecemark"));
+            Assert.Equal(6096.0, Get<Length>(member, "Length").Millimeters, 6);
+            Assert.Equal("B1.pdf", Get<string>(member, "Drawing"));
+            Assert.Equal("G1", Get<string>(member.ParentAssembly, "Piecemark"));
+        }
+
+        /// <summary>
+        /// Bocad and SDS2 poll the nested IFC read's IsBusy and then use what its completion handler set.
+        /// </summary>
+        [Fact]
+        public void ImportStaysBusyUntilItsCompletionHandlersRan()
+        {
+            IfcImport import = new IfcImport(Data("sds2/m.ifc"), false);
+            StruWalkerDocument document = null;
+            import.BackgroundWorker.RunWorkerCompleted += (sender, e) =>
+            {
+                Thread.Sleep(200);
+                document = ((ImportResult)e.Result).Document;
+            };
+            import.AsynchronousRead();
+            while (import.BackgroundWorker.IsBusy)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.NotNull(document);
+        }
+    }
+}
