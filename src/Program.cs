@@ -47,6 +47,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bsw;
                     start = () => bsw.AsynchronousReadBswFile(inputs[0]);
                     break;
+                case "vrml":
+                    VrmlImport vrml = new VrmlImport(false);
+                    importer = vrml;
+                    start = () => vrml.AsynchronousReadVrmlFile(inputs[0], inputs[1], double.Parse(inputs[2], System.Globalization.CultureInfo.InvariantCulture));
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);

@@ -133,9 +133,18 @@ namespace TALLENEX.Applications.StruWalker.Controls
             return AttributeDefinitions.FirstOrDefault(x => x.Name == name);
         }
 
+        /// <summary>
+        /// Removes the definition and the values under it from the model's entities, bodies and assemblies.
+        /// </summary>
         public void DeleteAttributeDefinition(AttributeDefinition definition)
         {
             AttributeDefinitions.Remove(definition);
+            foreach (Entity entity in Entities)
+            {
+                entity.Attributes.Remove(definition);
+                entity.Body.Attributes.Remove(definition);
+            }
+            Assemblies.ForEach(x => x.Attributes.Remove(definition));
         }
 
         // The model raises no change notifications, so a batch of edits needs no work at its start or end.

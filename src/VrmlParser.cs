@@ -122,6 +122,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 // stays empty, so later indexing of [0] throws.
                 if (mCurrentLine.Length != 0 && mCurrentLine[0] != '#')
                     break;
+                mCurrentLine = String.Empty;
             }
         }
 
