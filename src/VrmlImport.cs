@@ -1366,9 +1366,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
             Dictionary<Entity, Hole> drillableEntities = new Dictionary<Entity, Hole>();
             foreach (Entity hole in holeEntities)
             {
-                if (hole.Body.SourceSolid is CompressedBrepSolid)
+                if (hole.Body.SourceSolid is CompressedBrepSolid || hole.Body.SourceSolid is BrepSolid)
                 {
-                    BrepSolid solid = (hole.Body.SourceSolid as CompressedBrepSolid).ExtractBrepSolid(3);
+                    BrepSolid solid = hole.Body.SourceSolid is BrepSolid ? (hole.Body.SourceSolid as BrepSolid).Clone() : (hole.Body.SourceSolid as CompressedBrepSolid).ExtractBrepSolid(3);
                     // Only a single planar face whose ParentEntity is a drillable part in this
                     // assembly is turned into a hole. Any other shape is ignored and its entity is
                     // left untouched.
