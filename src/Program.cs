@@ -67,6 +67,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = ifc;
                     start = ifc.AsynchronousRead;
                     break;
+                case "vrml":
+                    VrmlImport vrml = new VrmlImport(false);
+                    importer = vrml;
+                    start = () => vrml.AsynchronousReadVrmlFile(inputs[0], inputs[1], double.Parse(inputs[2], System.Globalization.CultureInfo.InvariantCulture));
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
