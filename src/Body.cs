@@ -1,4 +1,8 @@
 using System;
+using System.Linq;
+using StrumxDocument.Interfaces;
+using TALLENEX.Shared.Geometry.SolidModel;
+using TALLENEX.Shared.Graphics3D;
 
 namespace TALLENEX.Applications.StruWalker.Controls
 {
@@ -6,7 +10,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// Geometry that entities share, with its attributes (mark, size, grade ...).
     /// </summary>
     [Serializable]
-    public class Body
+    public class Body : IBody
     {
         public enum BodyType { UnkownBody, Invalid, NotSpecified, Member, Plate, Cleat, Bolt, Weld, Curve, Adviewo, Assembly, Fitting, Geometry, Other }
 
@@ -60,6 +64,49 @@ namespace TALLENEX.Applications.StruWalker.Controls
         public void SetAttribute<T>(string key, T value)
         {
             Attributes.Set(mModel, key, value);
+        }
+
+        /// <summary>
+        /// True for a compressed solid, whose coarser level (3) the export prefers to its finest (16).
+        /// </summary>
+        public bool HasMediumDetailSolid
+        {
+            get { return SourceSolid is CompressedBrepSolid; }
+        }
+
+        /// <summary>
+        /// The triangles of the solid at the coarser level; other solids than compressed ones have one level only.
+        /// </summary>
+        public RenderableSolid GetMediumDetailSolid()
+        {
+            return GetRenderableSolid(3);
+        }
+
+        /// <summary>
+        /// The triangles of the solid at the finest level; none when the body has no solid.
+        /// </summary>
+        public RenderableSolid GetHighDetailSolid()
+        {
+            return GetRenderableSolid(16);
+        }
+
+        private RenderableSolid GetRenderableSolid(int level)
+        {
+            return new RenderableSolid(SourceSolid as BrepSolid ?? (SourceSolid as CompressedBrepSolid)?.ExtractBrepSolid(level)
+                ?? (SourceSolid as FacetedSolid)?.ConvertToBrepSolid(FacetedSolid.StitchAction.Merge));
+        }
+
+        string IBody.Type
+        {
+            get { return Type.ToString(); }
+        }
+
+        void IBody.GetTriangles(out double[] positions, out double[] normals, out uint[] indices)
+        {
+            RenderableSolid solid = GetHighDetailSolid();
+            positions = solid.GetSafeVerticesList().SelectMany(x => new[] { x.X, x.Y, x.Z }).ToArray();
+            normals = solid.GetSafeNormalsList().SelectMany(x => new[] { x.X, x.Y, x.Z }).ToArray();
+            indices = solid.GetSafeIndicesList().ToArray();
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using StrumxDocument.Interfaces;
 using TALLENEX.Shared.Geometry;
 
 namespace TALLENEX.Applications.StruWalker.Controls
@@ -11,7 +13,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// One placed object of a model: a body at a transform, with its own attributes and display state.
     /// </summary>
     [Serializable]
-    public class Entity
+    public class Entity : IEntity
     {
         private Color mInitialColor;
         private string mInstanceID;
@@ -121,6 +123,26 @@ namespace TALLENEX.Applications.StruWalker.Controls
         {
             List<Entity> children = ParentModel.Entities.Where(x => x.ParentEntity == this).ToList();
             return recursive ? children.Concat(children.SelectMany(x => x.GetChildEntities(true))).ToList() : children;
+        }
+
+        IBody IEntity.Body
+        {
+            get { return Body; }
+        }
+
+        int IEntity.Colour
+        {
+            get { return DisplayColor.ToArgb(); }
+        }
+
+        double[] IEntity.Transform
+        {
+            get { return EntityTransform.ToArray(); }
+        }
+
+        IEnumerable<KeyValuePair<string, string>> IEntity.Attributes
+        {
+            get { return Body.Attributes.Concat(Attributes).Select(x => new KeyValuePair<string, string>(x.Key.Name, Convert.ToString(x.Value, CultureInfo.InvariantCulture))); }
         }
     }
 }

@@ -12,9 +12,6 @@ using TALLENEX.Applications.StruWalker.Controls.Forms;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Graphics3D;
 using TALLENEX.Shared.Utility;
-using StruMIS.BIMReview.Interop.Collada.Collection;
-using StruMIS.BIMReview.Interop.Collada.Composite;
-using StruMIS.BIMReview.Interop.Collada.Core.Asset;
 using StruMIS.BIMReview.Interop.Collada.Core.DataFlow;
 using StruMIS.BIMReview.Interop.Collada.Core.Geometry;
 using StruMIS.BIMReview.Interop.Collada.Core.Lighting;
@@ -27,7 +24,6 @@ using StruMIS.BIMReview.Interop.Collada.FX.Materials;
 using StruMIS.BIMReview.Interop.Collada.FX.Profiles.COMMON;
 using StruMIS.BIMReview.Interop.Collada.FX.Rendering;
 using StruMIS.BIMReview.Interop.Collada.FX.TechniqueCommon;
-using StruMIS.BIMReview.Interop.Collada.Helpers;
 using StruMIS.BIMReview.Interop.Collada.Types;
 using TALLENEX.Shared.StruCad;
 using TALLENEX.Shared.Utility;
@@ -111,6 +107,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             StruWalkerDocument document = arguments[1] as StruWalkerDocument;
             
             string kmzTempOutputFolder = Path.Combine(Path.GetDirectoryName(kmzFileName), Path.GetFileNameWithoutExtension(kmzFileName));
+            Directory.CreateDirectory(kmzTempOutputFolder);
 
             // The DAE file lives inside a folder named after the chosen KMZ (same directory, no
             // extension), and spaces in its name become underscores. For "C:\out\My Job.kmz" the

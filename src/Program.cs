@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Graphics3D;
 
@@ -15,7 +16,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// </summary>
     static class Program
     {
-        const string Usage = "usage: StruWalker.exe FORMAT INPUT... [--options FILE] [--list]";
+        const string Usage = "usage: StruWalker.exe FORMAT INPUT... [--options FILE] [--list] [--export-kmz] [--export-strumx [OUT]]";
 
         [STAThread]
         static int Main(string[] args)
@@ -23,12 +24,21 @@ namespace TALLENEX.Applications.StruWalker.Controls
             List<string> inputs = new List<string>();
             string optionsFile = null;
             bool list = false;
+            bool exportKmz = false, exportStrumx = false;
+            string strumxFile = null;
             for (int i = 1; i < args.Length; ++i)
             {
                 if (args[i] == "--list")
                     list = true;
                 else if (args[i] == "--options" && i + 1 < args.Length)
                     optionsFile = args[++i];
+                else if (args[i] == "--export-kmz")
+                    exportKmz = true;
+                else if (args[i] == "--export-strumx")
+                {
+                    exportStrumx = true;
+                    strumxFile = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : null;
+                }
                 else
                     inputs.Add(args[i]);
             }
@@ -69,6 +79,24 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 return 1;
             }
             Print(result.Document, list);
+            if (exportKmz)
+            {
+                // The export's own dialog asks for the KMZ path, owned by a hidden host form.
+                using (Form host = new Form())
+                {
+                    ContainerControl control = new ContainerControl { Parent = host };
+                    Console.WriteLine(new GoogleEarthExport(control, result.Document).ExportDocument() ? "kmz export done" : "kmz export cancelled");
+                }
+            }
+            if (exportStrumx)
+            {
+                StrumxExporter exporter = new StrumxExporter(result.Document);
+                if (strumxFile == null)
+                    exporter.ExportDocument();
+                else
+                    exporter.ExportDocument(strumxFile);
+                Console.WriteLine("strumx export done");
+            }
             return 0;
         }
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using StrumxDocument.Interfaces;
 using TALLENEX.Shared.Graphics3D;
 using TALLENEX.Shared.Utility;
 
@@ -13,7 +14,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// What the viewer shows: models, view settings and lights. Saved as .bswx with BinaryFormatter.
     /// </summary>
     [Serializable]
-    public class StruWalkerDocument
+    public class StruWalkerDocument : IDocument
     {
         public StruWalkerDocument()
         {
@@ -66,6 +67,19 @@ namespace TALLENEX.Applications.StruWalker.Controls
         public void AddModel(StruWalkerModel model)
         {
             Models.Add(model);
+        }
+
+        /// <summary>
+        /// The file name of the document's path, without extension.
+        /// </summary>
+        string IDocument.Name
+        {
+            get { return Path.GetFileNameWithoutExtension(DocumentPath); }
+        }
+
+        IEnumerable<IModel> IDocument.Models
+        {
+            get { return Models; }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using StrumxDocument.Interfaces;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.SolidModel;
 using TALLENEX.Shared.Utility;
@@ -11,7 +12,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// One imported model: its entities, assemblies, attribute definitions, grid and clashes.
     /// </summary>
     [Serializable]
-    public class StruWalkerModel
+    public class StruWalkerModel : IModel
     {
         public enum ModelSource { BSW, DWG, Graitec, IModel, MBS, Physical, SDSTwo, Walk }
 
@@ -145,6 +146,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         public void EndModelUpdate()
         {
+        }
+
+        double[] IModel.Transform
+        {
+            get { return ModelTransform.ToArray(); }
+        }
+
+        IEnumerable<IEntity> IModel.Entities
+        {
+            get { return Entities; }
         }
     }
 }
