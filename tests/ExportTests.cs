@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using TALLENEX.Applications.StruWalker.Controls;
+using TALLENEX.Applications.StruWalker.Controls.Forms;
+using Xunit;
+
+namespace StruWalker.Tests
+{
+    public class ExportTests
+    {
+        static readonly XNamespace Dae = "http://www.collada.org/2005/11/COLLADASchema";
+
+        /// <summary>
+        /// data/frame.bsw read as the start reads it: member M1 (red, turned a quarter round z and moved 100 along x)
+        /// and plate P1 (white), each a unit cube.
+        /// </summary>
+        static StruWalkerDocument Import()
+        {
+            BswImport import = new BswImport(false);
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadBswFile(Path.Combine("data", "frame.bsw")));
+            Assert.Null(result.ErrorMessage);
+            return result.Document;
+        }
+
+        static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Exports as the start does, over a hidden host form, accepting the dialog's suggested path (the document's
+        /// path with .kmz) as soon as it shows; gives the .dae read from the package.
+        /// </summary>
+        static XDocument ExportKmz(StruWalkerDocument document, string kmzPath)
+        {
+            EventHandler accept = (sender, e) =>
+            {
+                foreach (GoogleEarthExportForm form in Application.OpenForms.OfType<GoogleEarthExportForm>().Where(x => x.Visible).ToList())
+                    ((Button)form.AcceptButton).PerformClick();
+            };
+            Application.Idle += accept;
+            try
+            {
+                using (Form host = new Form())
+                {
+                    Assert.True(new GoogleEarthExport(new ContainerControl { Parent = host }, document).ExportDocument());
+                }
+            }
+            finally
+            {
+                Application.Idle -= accept;
+            }
+            using (ZipArchive zip = new ZipArchive(File.OpenRead(kmzPath)))
+            {
+                string daeName = Path.GetFileNameWithoutExtension(kmzPath).Replace(' ', '_') + ".dae";
+                Assert.Equal(new[] { "[Content_Types].xml", daeName }, zip.Entries.Select(x => x.FullName).OrderBy(x => x, StringComparer.Ordinal));
+                using (Stream dae = zip.GetEntry(daeName).Open())
+                    return XDocument.Load(dae);
+            }
+        }
+
+        [Fact]
+        public void StrumxExport_WritesModelsEntitiesAndTriangles()
+        {
+            StruWalkerDocument document = Import();
+            string path = Path.Combine(NewFolder(), "frame.strumx");
+
+            new StrumxExporter(document).ExportDocument(path);
+
+            XElement root = XDocument.Load(path).Root;
+            Assert.Equal("frame", root.Attribute("name").Value);
+            XElement model = Assert.Single(root.Elements("model"));
+            Assert.Equal(new[] { "12", "12" }, model.Elements("body").Select(x => x.Element("triangles").Attribute("count").Value));
+            Assert.Equal(24 * 3, model.Element("body").Element("positions").Value.Split(' ').Length);
+            XElement[] entities = model.Elements("entity").ToArray();
+            Assert.Equal(new[] { "Member", "Plate" }, entities.Select(x => x.Attribute("type").Value));
+            Assert.Equal(new[] { "0", "1" }, entities.Select(x => x.Attribute("body").Value));
+            Assert.Equal("#FFFF0000", entities[0].Attribute("colour").Value);
+            Assert.Equal("0 1 0 0 -1 0 0 0 0 0 1 0 100 0 0 1", entities[0].Attribute("transform").Value);
+            Assert.Equal("M1", entities[0].Elements("attribute").Single(x => x.Attribute("name").Value == "Mark").Attribute("value").Value);
+        }
+
+        [Fact]
+        public void StrumxExport_KeepsAnExistingFileUnlessOverriding()
+        {
+            StruWalkerDocument document = Import();
+            string path = Path.Combine(NewFolder(), "frame.strumx");
+            File.WriteAllText(path, "old");
+
+            new StrumxExporter(document).ExportDocument(path, false);
+            Assert.Equal("old", File.ReadAllText(path));
+
+            new StrumxExporter(document).ExportDocument(path, true);
+            Assert.Equal("strumx", XDocument.Load(path).Root.Name);
+        }
+
+        [Fact]
+        public void GoogleEarthExport_WritesAPackageWithTheColladaScene()
+        {
+            StruWalkerDocument document = Import();
+            string folder = NewFolder();
+            document.DocumentPath = Path.Combine(folder, "my frame.bsw");
+
+            XDocument dae = ExportKmz(document, Path.Combine(folder, "my frame.kmz"));
+
+            Assert.Equal(new[] { "my frame.kmz" }, Directory.GetFileSystemEntries(folder).Select(Path.GetFileName));
+            XElement[] geometries = dae.Descendants(Dae + "geometry").ToArray();
+            Assert.Equal(new[] { "Geometry-0", "Geometry-1" }, geometries.Select(x => x.Attribute("id").Value));
+            Assert.All(geometries, x => Assert.Equal("12", x.Descendants(Dae + "triangles").Single().Attribute("count").Value));
+            Assert.Equal("72", geometries[0].Descendants(Dae + "float_array").First().Attribute("count").Value);
+            Assert.Equal(new[] { "1 0 0 1", "1 1 1 1" }, dae.Descendants(Dae + "diffuse").Select(x => x.Element(Dae + "color").Value));
+            Assert.Equal(new[] { "#Effect-0", "#Effect-1" }, dae.Descendants(Dae + "instance_effect").Select(x => x.Attribute("url").Value));
+
+            XElement modelNode = dae.Descendants(Dae + "visual_scene").Single().Element(Dae + "node");
+            Assert.Equal("frame-Model", modelNode.Attribute("id").Value);
+            Assert.Equal("1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1", modelNode.Element(Dae + "matrix").Value);
+            XElement member = modelNode.Elements(Dae + "node").First();
+            Assert.Equal("0 -1 0 100 1 0 0 0 0 0 1 0 0 0 0 1", member.Element(Dae + "matrix").Value);
+            XElement instance = member.Element(Dae + "instance_geometry");
+            Assert.Equal("#Geometry-0", instance.Attribute("url").Value);
+            Assert.Equal("#Material-0", instance.Descendants(Dae + "instance_material").Single().Attribute("target").Value);
+        }
+
+        [Fact]
+        public void GoogleEarthExport_LeavesHiddenEntitiesOut()
+        {
+            StruWalkerDocument document = Import();
+            string folder = NewFolder();
+            document.DocumentPath = Path.Combine(folder, "frame.bsw");
+            document.Models[0].Entities[0].Hidden = true;
+
+            XDocument dae = ExportKmz(document, Path.Combine(folder, "frame.kmz"));
+
+            Assert.Single(dae.Descendants(Dae + "geometry"));
+            Assert.Equal(new[] { "1 1 1 1" }, dae.Descendants(Dae + "diffuse").Select(x => x.Element(Dae + "color").Value));
+            Assert.Single(dae.Descendants(Dae + "visual_scene").Single().Element(Dae + "node").Elements(Dae + "node"));
+        }
+    }
+}
