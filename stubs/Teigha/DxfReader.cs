@@ -24,14 +24,14 @@ namespace Teigha.TD
         {
             DxfReader reader = new DxfReader();
             string[] lines = File.ReadAllLines(fileName);
-            for (int i = 0; i + 1 < lines.Length; i += 2)
+            for (int i = 0; i < lines.Length; i += 2)
             {
                 int code;
                 if (!int.TryParse(lines[i].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out code))
                 {
                     throw new InvalidDataException(string.Format("{0} is not an ASCII DXF file (line {1}); a DWG file needs the real drawing library", fileName, i + 1));
                 }
-                reader.mPairs.Add(new KeyValuePair<int, string>(code, lines[i + 1]));
+                reader.mPairs.Add(new KeyValuePair<int, string>(code, i + 1 < lines.Length ? lines[i + 1] : ""));
             }
             reader.ReadSections();
             return reader.mDatabase;
