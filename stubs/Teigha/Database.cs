@@ -526,11 +526,11 @@ namespace Teigha.TD
     /// </summary>
     public class OdDbRasterImage : OdDbImage
     {
-        internal readonly List<OdGePoint3d> mCorners = new List<OdGePoint3d>();
-
+        /// <summary>
+        /// The image's corners; as the reader makes no images, there are none to give.
+        /// </summary>
         public void getVertices(OdGePoint3dArray corners)
         {
-            corners.AddRange(mCorners);
         }
     }
 
