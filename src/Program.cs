@@ -82,6 +82,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = vrml;
                     start = () => vrml.AsynchronousReadVrmlFile(inputs[0], inputs[1], double.Parse(inputs[2], System.Globalization.CultureInfo.InvariantCulture));
                     break;
+                case "dwg":
+                    OpenDWGImport dwg = new OpenDWGImport(false);
+                    importer = dwg;
+                    start = () => dwg.AsynchronousReadRealDWGFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
