@@ -56,8 +56,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
             // records from an earlier file.
             validmodel = false;
             brepmodel = null;
-            // surfaces is not rebuilt here, so plane surfaces from a previous load stay in that
-            // dictionary.
+            surfaces = new Dictionary<string, Importers.ACIS.ACISSurface>();
             bodies = new Dictionary<string, Importers.ACIS.ACISBody>();
             lumps = new Dictionary<string, Importers.ACIS.ACISLump>();
             shells = new Dictionary<string, Importers.ACIS.ACISShell>();
@@ -514,8 +513,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
                     TALLENEX.Shared.Geometry.SolidModel.Cone cone = new Cone(
                         coneSurface.Center,
                         coneSurface.Axis,
-                        coneSurface.RadiusRatio,
-                        coneSurface.SINAngle);
+                        coneSurface.MajorAxis.Length(),
+                        Math.Asin(coneSurface.SINAngle) * 180 / Math.PI);
                     t_faces.Add(new Face(cone, CreateLoops(currentface, ref tedges)));
                 }
                 else

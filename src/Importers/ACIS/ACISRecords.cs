@@ -211,10 +211,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers.ACIS
     }
 
     /// <summary>
-    /// A cone-surface record: the centre and axis (normal) of its base ellipse, the ratio of the
-    /// ellipse's minor to major axis and the sine of the cone's half angle (0 for a cylinder).
-    /// Version 7.0 writes an unbounded parameter range "I I" after the ratio, older versions do
-    /// not, which moves the sine from token 13 to 15.
+    /// A cone-surface record: the centre, axis (normal) and major axis of its base ellipse (the
+    /// major axis is as long as the radius) and the sine of the cone's half angle (0 for a
+    /// cylinder). The ratio of the ellipse's axes, token 12, is not kept. Version 7.0 writes an
+    /// unbounded parameter range "I I" after the ratio, older versions do not, which moves the
+    /// sine from token 13 to 15.
     /// </summary>
     public class ACISConeSurface
     {
@@ -222,13 +223,13 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers.ACIS
         {
             Center = ACISTokens.Vector(strs, 3);
             Axis = ACISTokens.Vector(strs, 6);
-            RadiusRatio = ACISTokens.Number(strs[12]);
+            MajorAxis = ACISTokens.Vector(strs, 9);
             SINAngle = ACISTokens.Number(strs[strs[13] == "I" ? 15 : 13]);
         }
 
         public Vector3 Center { get; }
         public Vector3 Axis { get; }
-        public double RadiusRatio { get; }
+        public Vector3 MajorAxis { get; }
         public double SINAngle { get; }
     }
 
