@@ -99,8 +99,14 @@ namespace GraitecModelExchange
         object Objects { get; }
     }
 
+    /// <summary>
+    /// An object of the model, known by its ID.
+    /// </summary>
     public interface IGREXObject { int ID { get; } }
 
+    /// <summary>
+    /// A part: its number, names, material and phase.
+    /// </summary>
     public interface IGREXElement : IGREXObject
     {
         int Number { get; }
@@ -110,10 +116,19 @@ namespace GraitecModelExchange
         object Phase { get; }
     }
 
+    /// <summary>
+    /// Gives the package folders (GUIDs) that hold the SAT geometry of an object.
+    /// </summary>
     public interface IGREXExternalReferenceLink { void GetLinkedExternalReferences(ref string[] refs); }
 
+    /// <summary>
+    /// Places the SAT geometry of a part.
+    /// </summary>
     public interface IGREXAcisInfo { GREXCoordinateSystem AmbassadorToCurrent { get; } }
 
+    /// <summary>
+    /// A part's measures (metres, square and cubic metres, kilograms) and centre of gravity.
+    /// </summary>
     public interface IGREXGeometryInfo
     {
         double Length { get; }
@@ -125,6 +140,9 @@ namespace GraitecModelExchange
         GREXGeometryPoint GravityCenter { get; }
     }
 
+    /// <summary>
+    /// Whether a part is its assembly's main part (positive), its coating and weight.
+    /// </summary>
     public interface IGREXMember2
     {
         int IsMainPart { get; }
@@ -132,6 +150,9 @@ namespace GraitecModelExchange
         double Weight { get; }
     }
 
+    /// <summary>
+    /// A part's workflow values and the main part of its assembly.
+    /// </summary>
     public interface IGREXMember5
     {
         string FabricationStation { get; }
@@ -141,6 +162,9 @@ namespace GraitecModelExchange
         GREXMainPart MainPartEx { get; }
     }
 
+    /// <summary>
+    /// A linear part: its system line, the section's offsets (z, y) at each end and the section.
+    /// </summary>
     public interface IGREXLine : IGREXElement
     {
         GREXGeometryPoint CADStart { get; }
@@ -150,26 +174,59 @@ namespace GraitecModelExchange
         GREXSection SectionStart { get; }
     }
 
+    /// <summary>
+    /// A column.
+    /// </summary>
     public interface IGREXColumn : IGREXLine { string Mark { get; } string SinglePartMark { get; } }
 
+    /// <summary>
+    /// A beam.
+    /// </summary>
     public interface IGREXBeam : IGREXLine { string Mark { get; } string SinglePartMark { get; } }
 
+    /// <summary>
+    /// A poly beam.
+    /// </summary>
     public interface IGREXPolyBeam : IGREXLine { string Mark { get; } string SinglePartMark { get; } }
 
+    /// <summary>
+    /// A footing.
+    /// </summary>
     public interface IGREXFootingC : IGREXLine { string Mark { get; } }
 
+    /// <summary>
+    /// A planar part.
+    /// </summary>
     public interface IGREXSurface : IGREXElement { string Mark { get; } }
 
+    /// <summary>
+    /// A plate.
+    /// </summary>
     public interface IGREXPlate : IGREXSurface { string SinglePartMark { get; } }
 
+    /// <summary>
+    /// A folded plate.
+    /// </summary>
     public interface IGREXFoldedPlate : IGREXSurface { string SinglePartMark { get; } }
 
+    /// <summary>
+    /// A slab.
+    /// </summary>
     public interface IGREXSlab : IGREXSurface { }
 
+    /// <summary>
+    /// A wall.
+    /// </summary>
     public interface IGREXWall : IGREXSurface { }
 
+    /// <summary>
+    /// A special part.
+    /// </summary>
     public interface IGREXSpecialPart : IGREXElement { }
 
+    /// <summary>
+    /// A reinforcing bar along its definition points.
+    /// </summary>
     public interface IGREXRebar : IGREXObject
     {
         string Diameter { get; }
@@ -187,18 +244,27 @@ namespace GraitecModelExchange
         double HookAngle2 { get; }
     }
 
+    /// <summary>
+    /// A grid: its lines along X.
+    /// </summary>
     public interface IGREXGrid : IGREXObject
     {
         int NbOfXGridLines { get; }
         IList<GREXGridLine> GridLineX { get; }
     }
 
+    /// <summary>
+    /// One bolt of a bolt set, placed by its coordinate system.
+    /// </summary>
     public interface IGREXBolt : IGREXObject
     {
         string BoltSet { get; }
         GREXCoordinateSystem CoordinateSystem { get; }
     }
 
+    /// <summary>
+    /// NumberOnX by NumberOnY bolts of a bolt set at the distances (metres), and the objects they connect.
+    /// </summary>
     public interface IGREXBoltPattern : IGREXObject
     {
         GREXCoordinateSystem CoordinateSystem { get; }
@@ -216,6 +282,9 @@ namespace GraitecModelExchange
         IGREXObject get_ConnectedObject(int i);
     }
 
+    /// <summary>
+    /// A weld: its point, contour and the objects it connects.
+    /// </summary>
     public interface IGREXWeld : IGREXObject
     {
         GREXGeometryPoint Point { get; }
@@ -229,6 +298,9 @@ namespace GraitecModelExchange
         IGREXObject get_ConnectedObject(int i);
     }
 
+    /// <summary>
+    /// A weld preparation.
+    /// </summary>
     public interface IGREXWeldPreparation : IGREXObject
     {
         double Width { get; }
