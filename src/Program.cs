@@ -87,6 +87,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = dwg;
                     start = () => dwg.AsynchronousReadRealDWGFile(inputs[0]);
                     break;
+                case "gtc":
+                    GraitecImport gtc = new GraitecImport(false);
+                    importer = gtc;
+                    start = () => gtc.AsynchronousReadGtcFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
