@@ -47,6 +47,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bsw;
                     start = () => bsw.AsynchronousReadBswFile(inputs[0]);
                     break;
+                case "bswx":
+                    BswxImport bswx = new BswxImport(false);
+                    importer = bswx;
+                    start = () => bswx.AsynchronousReadBswxFile(inputs[0]);
+                    break;
+                case "bimshare":
+                    BIMSharedImport bimshare = new BIMSharedImport(false);
+                    importer = bimshare;
+                    start = () => bimshare.AsynchronousReadBswxFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);

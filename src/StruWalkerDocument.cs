@@ -67,5 +67,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
         {
             Models.Add(model);
         }
+
+        /// <summary>
+        /// The shared BIM project the document was read from; null for a document read from a file.
+        /// </summary>
+        public BIMShare.BIMShareProject BIMShareProject { get; set; }
     }
 }
