@@ -92,6 +92,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = gtc;
                     start = () => gtc.AsynchronousReadGtcFile(inputs[0]);
                     break;
+                case "bswx":
+                    BswxImport bswx = new BswxImport(false);
+                    importer = bswx;
+                    start = () => bswx.AsynchronousReadBswxFile(inputs[0]);
+                    break;
+                case "bimshare":
+                    BIMSharedImport bimshare = new BIMSharedImport(false);
+                    importer = bimshare;
+                    start = () => bimshare.AsynchronousReadBswxFile(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);

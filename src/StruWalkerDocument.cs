@@ -81,5 +81,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
         {
             get { return Models; }
         }
+
+        /// <summary>
+        /// The shared BIM project the document was read from; null for a document read from a file.
+        /// </summary>
+        public BIMShare.BIMShareProject BIMShareProject { get; set; }
     }
 }
