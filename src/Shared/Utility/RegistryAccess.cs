@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using TALLENEX.Shared.StruCad;
 
 namespace TALLENEX.Shared.Utility
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace TALLENEX.Shared.Utility
+namespace TALLENEX.Shared.StruCad
 {
     /// <summary>
     /// Folders the application keeps its files in, under the user's application data.
