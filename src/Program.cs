@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using TALLENEX.Applications.StruWalker.Controls.Cell_Beam;
+using TALLENEX.Applications.StruWalker.Controls.Welding;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Graphics3D;
 
@@ -15,7 +17,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
     /// </summary>
     static class Program
     {
-        const string Usage = "usage: StruWalker.exe FORMAT INPUT... [--options FILE] [--list]";
+        const string Usage = "usage: StruWalker.exe FORMAT INPUT... [--options FILE] [--list] [--cell-beams]";
 
         [STAThread]
         static int Main(string[] args)
@@ -23,10 +25,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
             List<string> inputs = new List<string>();
             string optionsFile = null;
             bool list = false;
+            bool cellBeams = false;
             for (int i = 1; i < args.Length; ++i)
             {
                 if (args[i] == "--list")
                     list = true;
+                else if (args[i] == "--cell-beams")
+                    cellBeams = true;
                 else if (args[i] == "--options" && i + 1 < args.Length)
                     optionsFile = args[++i];
                 else
@@ -79,6 +84,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 return 1;
             }
             Print(result.Document, list);
+            if (cellBeams)
+            {
+                RunCellBeams(result.Document);
+            }
             return 0;
         }
 
@@ -151,6 +160,59 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 Camera camera = document.AdditionalSerialisedData.Camera;
                 Console.WriteLine("view: eye {0}, looking at {1}, up {2}, field {3} x {4}", camera.Eye, camera.LookAt, camera.Up, camera.HorizontalAngle, camera.VerticalAngle);
             }
+        }
+
+        /// <summary>
+        /// Runs CellBeam on each part with a DSTV (NC1) CAM file, through its assembly when it is the assembly's main
+        /// part, and prints the "Dalrezo" attributes it set. A part that is not a cellular beam is reported and passed.
+        /// </summary>
+        internal static void RunCellBeams(StruWalkerDocument document)
+        {
+            foreach (StruWalkerModel model in document.Models)
+            {
+                // CellBeam defines the attributes it adds besides these; these the host defines.
+                foreach (string key in new[] { "Dalrezo Height", "Dalrezo Cell Diameter", "Dalrezo Cell Pitch", "Dalrezo Cell Offset", "Dalrezo Distance to First Cell" })
+                {
+                    if (model.GetAttributeDefinition(key) == null)
+                    {
+                        model.AddAttributeDefinition(key, typeof(float));
+                    }
+                }
+                foreach (Entity part in model.Entities.Where(x => x.GetCamFileName() != null && Path.GetExtension(x.GetCamFileName()).StartsWith(".nc", StringComparison.OrdinalIgnoreCase)).ToList())
+                {
+                    string name = Path.GetFileName(part.GetCamFileName());
+                    Assembly assembly = part.ParentAssembly;
+                    try
+                    {
+                        CellBeam cellBeam = assembly != null && new AssemblyWelding(assembly).GetMainPart(assembly) == part ? new CellBeam(assembly) : new CellBeam(part);
+                        cellBeam.SetBimReviewAttributes();
+                        CellBeamExtractor.CellProperties cellProperties;
+                        CellBeamExtractor.BeamProperties beamProperties;
+                        if (cellBeam.Extractor(out cellProperties, out beamProperties))
+                        {
+                            cellBeam.TidyUpMainDstvFile(cellProperties, beamProperties);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("cell beam {0}: not a cellular beam: {1}", name, ex.Message);
+                        continue;
+                    }
+                    Console.WriteLine("cell beam {0}: {1}", name, string.Join(", ", part.Attributes.Where(x => x.Key.Key != null && x.Key.Key.StartsWith("Dalrezo"))
+                        .Select(x => x.Key.Name + "=" + Format(x.Value))));
+                }
+            }
+        }
+
+        static string Format(object value)
+        {
+            IEnumerable<int> indexes = value as IEnumerable<int>;
+            System.Collections.IDictionary map = value as System.Collections.IDictionary;
+            if (indexes != null)
+                return "[" + string.Join(" ", indexes) + "]";
+            if (map != null)
+                return "{" + string.Join(" ", map.Keys.Cast<object>().Select(x => x + ":" + map[x])) + "}";
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         static string Counts<T>(IEnumerable<T> kinds)

@@ -135,6 +135,12 @@ namespace TALLENEX.DSTV
             foreach (string raw in File.ReadAllLines(path))
             {
                 string line = raw.TrimEnd();
+                if (line.Length == 0 && block is DstvHeader)
+                {
+                    // An empty header line is an empty value.
+                    block.Lines.Add(line);
+                    continue;
+                }
                 if (line.Length == 0 || line.StartsWith("**"))
                 {
                     continue;

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TALLENEX.Applications.Cam.Geometry;
 using TALLENEX.Applications.StruWalker.Controls;
 using TALLENEX.DSTV;
 using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.Geometry.Boolean2D;
 using TALLENEX.StruCam;
 
 namespace TALLENEX.Applications.StruWalker.Core.LayoutMarking
@@ -80,7 +82,7 @@ namespace TALLENEX.Applications.StruWalker.Core.LayoutMarking
         {
             foreach (LayoutMarking.SeconardaryPartTransformations transformation in transformations.Values)
             {
-                List<Vector2> outline = transformation.Dstv.ExternalContours.First().ContourPoints.Select(p => transformation.ToMainDstv(p.X, p.Y)).ToList();
+                List<Vector2> outline = Outline(transformation.Dstv.ExternalContours.First()).Select(p => transformation.ToMainDstv(p.X, p.Y)).ToList();
                 double height = outline.Max(p => p.Y) - outline.Min(p => p.Y);
                 yield return new KeyValuePair<double, InfillType>((outline.Min(p => p.X) + outline.Max(p => p.X)) / 2,
                     height >= 2 * radius - Tolerance ? InfillType.Full : InfillType.Partial);
@@ -125,6 +127,30 @@ namespace TALLENEX.Applications.StruWalker.Core.LayoutMarking
         public static bool IsAnInfill(Entity part)
         {
             return part.Body.Type == Body.BodyType.Plate;
+        }
+
+        /// <summary>
+        /// The contour's points, with its arcs sampled about every degree.
+        /// </summary>
+        private static IEnumerable<Vector2> Outline(DstvContour contour)
+        {
+            foreach (Edge2D edge in ContourConvertor.CreateDstvLoop(contour).Edges)
+            {
+                yield return edge.Start;
+                ArcEdge2D arc = edge as ArcEdge2D;
+                if (arc != null)
+                {
+                    double start = Math.Atan2(arc.Start.Y - arc.Centre.Y, arc.Start.X - arc.Centre.X);
+                    double sweep = Math.Atan2(arc.End.Y - arc.Centre.Y, arc.End.X - arc.Centre.X) - start;
+                    sweep = arc.Clockwise ? -((-sweep + 4 * Math.PI) % (2 * Math.PI)) : (sweep + 4 * Math.PI) % (2 * Math.PI);
+                    int steps = (int)Math.Ceiling(Math.Abs(sweep) * 180 / Math.PI);
+                    for (int i = 1; i < steps; ++i)
+                    {
+                        double angle = start + sweep * i / steps;
+                        yield return arc.Centre + new Vector2(Math.Cos(angle), Math.Sin(angle)) * arc.Radius;
+                    }
+                }
+            }
         }
 
         private static Vector2 ToDstv(Vector3 mainLocal, Vector2 adjustment)
