@@ -198,8 +198,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         Console.WriteLine("cell beam {0}: not a cellular beam: {1}", name, ex.Message);
                         continue;
                     }
-                    Console.WriteLine("cell beam {0}: {1}", name, string.Join(", ", part.Attributes.Where(x => x.Key.Key != null && x.Key.Key.StartsWith("Dalrezo"))
-                        .Select(x => x.Key.Name + "=" + Format(x.Value))));
+                    // CellBeam sets nothing on a part without an int "ID" attribute.
+                    string set = string.Join(", ", part.Attributes.Where(x => x.Key.Key != null && x.Key.Key.StartsWith("Dalrezo")).Select(x => x.Key.Name + "=" + Format(x.Value)));
+                    Console.WriteLine("cell beam {0}: {1}", name, set.Length > 0 ? set : "no cell attributes set");
                 }
             }
         }
