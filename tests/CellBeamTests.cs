@@ -47,8 +47,47 @@ namespace StruWalker.Tests
             return value;
         }
 
+        /// <summary>
+        /// The SDS2 set of the import tests with the cellular beam's NC1 as its part's CAM file, read as the start reads
+        /// it, then run through CellBeam as --cell-beams runs it.
+        /// </summary>
         [Fact]
-        public void CellBeamWithAnInfillThroughTheStart()
+        public void Sds2SetWithACellularBeamThroughTheStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "StruWalkerCellBeamSet");
+            Directory.CreateDirectory(Path.Combine(folder, "CNC"));
+            foreach (string file in new[] { "Job_SDS2DataTransfer.xml", "m.ifc" })
+            {
+                File.Copy(Path.Combine("data", "sds2", file), Path.Combine(folder, file), true);
+            }
+            File.Copy(Path.Combine("data", "cellbeam.nc1"), Path.Combine(folder, "CNC", "p1.nc1"), true);
+            SDS2Import import = new SDS2Import(false);
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadFiles(Path.Combine(folder, "Job_SDS2DataTransfer.xml")));
+            StruWalkerModel model = result.Document.Models.Single();
+            Entity beam = model.Entities.Single();
+            // SDS2 gives its parts no int "ID" (Graitec does); without one CellBeam sets nothing.
+            model.AddAttributeDefinition("ID", typeof(int));
+            beam.SetAttribute("ID", 1);
+
+            Program.RunCellBeams(result.Document);
+
+            Assert.Equal(300, Value(beam, "Dalrezo Cell Diameter"));
+            Assert.Equal(600, Value(beam, "Dalrezo Cell Pitch"));
+            Assert.Equal(600, Value(beam, "Dalrezo Distance to First Cell"));
+            Assert.Equal(0, Value(beam, "Dalrezo Cell Offset"));
+            Assert.Equal(600, Value(beam, "Dalrezo Height"));
+            Assert.Equal(300, Value(beam, "Dalrezo Top Tee Height"));
+            Assert.Equal(300, Value(beam, "Dalrezo Bottom Tee Height"));
+            Dictionary<int, InfillType> infills;
+            Assert.True(beam.GetAttribute("Dalrezo Infills", out infills));
+            Assert.Empty(infills);
+            bool valid;
+            Assert.True(beam.GetAttribute("Dalrezo Beam Valid", out valid) && valid);
+            Assert.NotEqual(Path.Combine(folder, "CNC"), Path.GetDirectoryName(beam.GetCamFileName()));
+        }
+
+        [Fact]
+        public void CellBeamWithAnInfill()
         {
             StruWalkerDocument document = new StruWalkerDocument();
             StruWalkerModel model = NewModel(document);
@@ -65,13 +104,6 @@ namespace StruWalker.Tests
 
             Program.RunCellBeams(document);
 
-            Assert.Equal(300, Value(beam, "Dalrezo Cell Diameter"));
-            Assert.Equal(600, Value(beam, "Dalrezo Cell Pitch"));
-            Assert.Equal(600, Value(beam, "Dalrezo Distance to First Cell"));
-            Assert.Equal(0, Value(beam, "Dalrezo Cell Offset"));
-            Assert.Equal(600, Value(beam, "Dalrezo Height"));
-            Assert.Equal(300, Value(beam, "Dalrezo Top Tee Height"));
-            Assert.Equal(300, Value(beam, "Dalrezo Bottom Tee Height"));
             Dictionary<int, InfillType> infills;
             Assert.True(beam.GetAttribute("Dalrezo Infills", out infills));
             Assert.Equal(new[] { new KeyValuePair<int, InfillType>(2, InfillType.Full) }, infills);
