@@ -23,6 +23,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
         [STAThread]
         static int Main(string[] args)
         {
+            // Forms made here install no synchronisation context: Mono's posts to the thread that first pumped
+            // messages, which for Bocad and SDS2 is their import's worker, and the exports' workers would never end.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             List<string> inputs = new List<string>();
             string optionsFile = null;
             bool list = false;

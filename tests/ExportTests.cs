@@ -44,6 +44,9 @@ namespace StruWalker.Tests
                 foreach (GoogleEarthExportForm form in Application.OpenForms.OfType<GoogleEarthExportForm>().Where(x => x.Visible).ToList())
                     ((Button)form.AcceptButton).PerformClick();
             };
+            // As at the start: forms install no synchronisation context, so the export worker's completion does not
+            // wait for a thread that an earlier import's wait first pumped messages on.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.Idle += accept;
             try
             {
