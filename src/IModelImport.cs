@@ -18,10 +18,8 @@ using TALLENEX.Shared.Geometry.SolidModel;
 using SolidModel = TALLENEX.Shared.Geometry.SolidModel;
 using System.Drawing;
 using TALLENEX.Shared.Utility;
-using TALLENEX.Shared.ModelObjects.StruWalker;
 
 using TALLENEX.Applications.StruWalker.DataModel;
-using Announcements = TALLENEX.Shared.StruCad.Announcements;
 using Comm = TALLENEX.Shared.StruCad.StruCadSystemStrings;
 
 namespace TALLENEX.Applications.StruWalker.Controls

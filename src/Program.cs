@@ -92,6 +92,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = gtc;
                     start = () => gtc.AsynchronousReadGtcFile(inputs[0]);
                     break;
+                case "imodel":
+                    IModelImport imodel = new IModelImport(false);
+                    importer = imodel;
+                    start = () => imodel.AsynchronousReadIModel(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
