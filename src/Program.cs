@@ -110,6 +110,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     importer = bimshare;
                     start = () => bimshare.AsynchronousReadBswxFile(inputs[0]);
                     break;
+                case "imodel":
+                    IModelImport imodel = new IModelImport(false);
+                    importer = imodel;
+                    start = () => imodel.AsynchronousReadIModel(inputs[0]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown format: " + args[0]);
                     Console.Error.WriteLine(Usage);
