@@ -254,9 +254,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         model.AddAttributeDefinition(key, typeof(float));
                     }
                 }
-                foreach (Entity part in model.Entities.Where(x => x.GetCamFileName() != null && Path.GetExtension(x.GetCamFileName()).StartsWith(".nc", StringComparison.OrdinalIgnoreCase)).ToList())
+                foreach (Entity part in model.Entities.ToList())
                 {
                     string name = Path.GetFileName(part.GetCamFileName());
+                    if (name == null || !Path.GetExtension(name).StartsWith(".nc", StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
                     Assembly assembly = part.ParentAssembly;
                     try
                     {
