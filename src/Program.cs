@@ -254,6 +254,17 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         model.AddAttributeDefinition(key, typeof(float));
                     }
                 }
+                // The start stands for the viewer, which numbers its parts: CellBeam acts only on a part with an int "ID".
+                if (model.GetAttributeDefinition("ID") == null)
+                {
+                    model.AddAttributeDefinition("ID", typeof(int));
+                }
+                int id;
+                int nextId = model.Entities.Select(x => x.GetAttribute("ID", out id) ? id : 0).DefaultIfEmpty().Max();
+                foreach (Entity part in model.Entities.Where(x => !x.GetAttribute("ID", out id)))
+                {
+                    part.SetAttribute("ID", ++nextId);
+                }
                 foreach (Entity part in model.Entities.ToList())
                 {
                     string name = Path.GetFileName(part.GetCamFileName());
@@ -262,10 +273,20 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         continue;
                     }
                     Assembly assembly = part.ParentAssembly;
+                    CellBeam cellBeam;
                     try
                     {
-                        CellBeam cellBeam = assembly != null && new AssemblyWelding(assembly).GetMainPart(assembly) == part ? new CellBeam(assembly) : new CellBeam(part);
+                        cellBeam = assembly != null && new AssemblyWelding(assembly).GetMainPart(assembly) == part ? new CellBeam(assembly) : new CellBeam(part);
                         cellBeam.SetBimReviewAttributes();
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("cell beam {0}: not a cellular beam: {1}", name, ex.Message);
+                        continue;
+                    }
+                    string tidyUpError = null;
+                    try
+                    {
                         CellBeamExtractor.CellProperties cellProperties;
                         CellBeamExtractor.BeamProperties beamProperties;
                         if (cellBeam.Extractor(out cellProperties, out beamProperties))
@@ -275,12 +296,14 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     }
                     catch (Exception ex)
                     {
-                        Console.WriteLine("cell beam {0}: not a cellular beam: {1}", name, ex.Message);
-                        continue;
+                        tidyUpError = ex.Message;
                     }
-                    // CellBeam sets nothing on a part without an int "ID" attribute.
                     string set = string.Join(", ", part.Attributes.Where(x => x.Key.Key != null && x.Key.Key.StartsWith("Dalrezo")).Select(x => x.Key.Name + "=" + Format(x.Value)));
                     Console.WriteLine("cell beam {0}: {1}", name, set.Length > 0 ? set : "no cell attributes set");
+                    if (tidyUpError != null)
+                    {
+                        Console.WriteLine("cell beam {0}: the tidy-up of the NC1 failed: {1}", name, tidyUpError);
+                    }
                 }
             }
         }

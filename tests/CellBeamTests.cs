@@ -65,9 +65,6 @@ namespace StruWalker.Tests
             ImportResult result = Program.Run(import, () => import.AsynchronousReadFiles(Path.Combine(folder, "Job_SDS2DataTransfer.xml")));
             StruWalkerModel model = result.Document.Models.Single();
             Entity beam = model.Entities.Single();
-            // SDS2 gives its parts no int "ID" (Graitec does); without one CellBeam sets nothing.
-            model.AddAttributeDefinition("ID", typeof(int));
-            beam.SetAttribute("ID", 1);
 
             Program.RunCellBeams(result.Document);
 
@@ -113,14 +110,14 @@ namespace StruWalker.Tests
             bool valid;
             Assert.True(beam.GetAttribute("Dalrezo Beam Valid", out valid) && valid);
 
-            // The NC1 written back replaces the beam's CAM file: the half cell cut by the start is closed straight, the
+            // The NC1 written back replaces the beam's CAM file: the half cells cut by both ends are closed straight, the
             // infill's hole is drilled through the web, the rest is kept.
             string written = beam.GetCamFileName();
             Assert.NotEqual(Path.GetFullPath("data"), Path.GetDirectoryName(written));
             DstvData data = written.GetDstvData();
             Assert.Equal("DALREZO600-0-0-0-300-0-0-0", data.Header.ProfileName);
             Assert.Equal(24, data.Header.Lines.Count);
-            Assert.All(data.ExternalContours.Single().ContourPoints.Where(p => p.X == 0), p => Assert.Equal(0, p.Radius));
+            Assert.All(data.ExternalContours.Single().ContourPoints.Where(p => p.X == 0 || p.X == 3000), p => Assert.Equal(0, p.Radius));
             Assert.Equal(9, data.ExternalContours.Single().ContourPoints.Count);
             Assert.Equal(new[] { 600.0, 1800, 2400 }, data.InternalContours.Select(c => c.ContourPoints[0].X + 150));
             Assert.Equal("  v    100.00u   500.00   0.00  10r B1", data.Blocks.Single(b => b.Name == "SI").Lines.Single());
@@ -128,15 +125,31 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void LongCellProfileNotNumericAndUnreadableFile()
+        public void LongCellProfileNotNumericUnreadableFileAndFailedTidyUp()
         {
             StruWalkerDocument document = new StruWalkerDocument();
             StruWalkerModel model = NewModel(document);
             Entity longCell = AddPart(model, "cellbeam_long.nc1", Body.BodyType.Member, 1, Matrix4.Identity);
             Entity universalBeam = AddPart(model, "ub_beam.nc1", Body.BodyType.Member, 2, Matrix4.Identity);
             Entity missing = AddPart(model, "missing.nc1", Body.BodyType.Member, 3, Matrix4.Identity);
+            AddPart(model, "cellbeam_open_end.nc1", Body.BodyType.Member, 4, Matrix4.Identity);
 
-            Program.RunCellBeams(document);
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Program.RunCellBeams(document);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            // The far end's half cell crosses an outline without a notch: the tidy-up throws, and the start still
+            // prints what CellBeam set.
+            Assert.Contains("cell beam cellbeam_open_end.nc1: Dalrezo Height=600, ", output.ToString());
+            Assert.Contains("cell beam cellbeam_open_end.nc1: the tidy-up of the NC1 failed: ", output.ToString());
 
             // The long cell from 1500 to 2100 counts as two cells; it starts two pitches after the first cell.
             Assert.Equal(600, Value(longCell, "Dalrezo Cell Pitch"));

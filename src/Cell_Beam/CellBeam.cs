@@ -426,7 +426,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
 
         /// <summary>
         /// Only acts when the circle crosses the end line at two points. Each crossing is matched
-        /// to the last contour point within 0.25 in Y; only Y is compared.
+        /// to the last contour point within 0.25 of it in X and Y.
         /// </summary>
         private static void RemoveEndCut(Circle2 circ2, Line2 line2, DstvContour webContour)
         {
@@ -440,7 +440,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
                     var indexAtLocation = -1;
                     for (int j = 0; j < webContour.ContourPoints.Count; j++)
                     {
-                        if (Math.Abs(webContour.ContourPoints[j].Y - possibleStartEndLocations[i].Y) < 0.25)
+                        if (Math.Abs(webContour.ContourPoints[j].X - possibleStartEndLocations[i].X) < 0.25 && Math.Abs(webContour.ContourPoints[j].Y - possibleStartEndLocations[i].Y) < 0.25)
                         {
                             indexAtLocation = j;
 
