@@ -229,6 +229,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         Console.WriteLine("  {0} {1}: {2}", entity.Body.Type, ColorTranslator.ToHtml(entity.DisplayColor), string.Join(", ", entity.Body.Attributes.Concat(entity.Attributes)
                             .Select(x => x.Key.Name + "=" + x.Value)));
                     }
+                    foreach (Assembly assembly in model.Assemblies)
+                    {
+                        Console.WriteLine("  assembly of {0}: {1}", assembly.Entities.Count, string.Join(", ", assembly.Attributes.Select(x => x.Key.Name + "=" + x.Value)));
+                    }
                 }
             }
             if (document.AdditionalSerialisedData != null)

@@ -3,7 +3,9 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using TALLENEX.Applications.StruWalker.Controls;
+using TALLENEX.Applications.StruWalker.Controls.Forms;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.SolidModel;
 using TALLENEX.Shared.Utility;
@@ -104,6 +106,58 @@ namespace StruWalker.Tests
             Assert.Equal(6096.0, Get<Length>(member, "Length").Millimeters, 6);
             Assert.Equal("B1.pdf", Get<string>(member, "Drawing"));
             Assert.Equal("G1", Get<string>(member.ParentAssembly, "Piecemark"));
+        }
+
+        /// <summary>
+        /// The SDS2 set with a user property group, read as the start reads it; while its dialog shows, a user clicks the
+        /// Data type cell of the first property and picks a caption from the drop-down (none for Cancel), then OK.
+        /// </summary>
+        static Assembly ImportWithUserProperties(string caption)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "StruWalkerUserPropertiesSet");
+            Directory.CreateDirectory(folder);
+            File.Copy(Data("sds2/m.ifc"), Path.Combine(folder, "m.ifc"), true);
+            File.WriteAllText(Path.Combine(folder, "job.xml"), File.ReadAllText(Data("sds2/Job_SDS2DataTransfer.xml"))
+                .Replace("</Engineer>", "</Engineer><Custom><Priority>007</Priority><Crew>007</Crew></Custom>"));
+            EventHandler answer = (sender, e) =>
+            {
+                foreach (SDS2UserPropertiesImportForm form in Application.OpenForms.OfType<SDS2UserPropertiesImportForm>().Where(x => x.Visible).ToList())
+                {
+                    if (caption == null)
+                    {
+                        ((Button)form.CancelButton).PerformClick();
+                        continue;
+                    }
+                    DataGridView grid = form.Controls.OfType<DataGridView>().Single();
+                    typeof(DataGridView).GetMethod("OnCellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(2, 0) });
+                    form.mTypeMenu.Items.Cast<ToolStripItem>().Single(x => x.Text == caption).PerformClick();
+                    ((Button)form.AcceptButton).PerformClick();
+                }
+            };
+            Application.Idle += answer;
+            try
+            {
+                SDS2Import import = new SDS2Import(false);
+                ImportResult result = Program.Run(import, () => import.AsynchronousReadFiles(Path.Combine(folder, "job.xml")));
+                Assert.Null(result.ErrorMessage);
+                return result.Document.Models.Single().Assemblies.Single(x => x.Entities.Count > 0);
+            }
+            finally
+            {
+                Application.Idle -= answer;
+            }
+        }
+
+        [Fact]
+        public void Sds2UserPropertyTypesPickedInTheDialog_OrTheGroupSkippedOnCancel()
+        {
+            Assembly member = ImportWithUserProperties("Integer");
+            Assert.Equal(7, Get<int>(member, "Priority"));
+            Assert.Equal("007", Get<string>(member, "Crew"));
+
+            member = ImportWithUserProperties(null);
+            Assert.Null(member.Attributes.Keys.FirstOrDefault(x => x.Name == "Priority"));
+            Assert.Equal("B1", Get<string>(member, "Piecemark"));
         }
 
         /// <summary>

@@ -34,6 +34,12 @@ namespace TALLENEX.Applications.StruWalker.Controls.Forms
 
         DataGridView mGrid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false };
 
+        /// <summary>
+        /// The captions dropped down under a clicked Data type cell: Mono's DataGridView does not drop down a combo box
+        /// cell and blanks it.
+        /// </summary>
+        internal ContextMenuStrip mTypeMenu = new ContextMenuStrip();
+
         public SDS2UserPropertiesImportForm()
         {
             Text = "User properties";
@@ -42,9 +48,22 @@ namespace TALLENEX.Applications.StruWalker.Controls.Forms
             StartPosition = FormStartPosition.CenterScreen;
             mGrid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Property", ReadOnly = true });
             mGrid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Attribute name" });
-            DataGridViewComboBoxColumn typeColumn = new DataGridViewComboBoxColumn { HeaderText = "Data type" };
+            DataGridViewComboBoxColumn typeColumn = new DataGridViewComboBoxColumn { HeaderText = "Data type", ReadOnly = true };
             typeColumn.Items.AddRange(mDataTypes.Keys.ToArray());
             mGrid.Columns.Add(typeColumn);
+            foreach (string caption in mDataTypes.Keys)
+            {
+                mTypeMenu.Items.Add(caption, null, (sender, e) => mGrid.Rows[(int)mTypeMenu.Tag].Cells[2].Value = caption);
+            }
+            mGrid.CellClick += (sender, e) =>
+            {
+                if (e.ColumnIndex == 2 && e.RowIndex >= 0)
+                {
+                    System.Drawing.Rectangle cell = mGrid.GetCellDisplayRectangle(2, e.RowIndex, false);
+                    mTypeMenu.Tag = e.RowIndex;
+                    mTypeMenu.Show(mGrid, cell.Left, cell.Bottom);
+                }
+            };
 
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
             Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
