@@ -76,7 +76,7 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void PlanarFaceWithAHole_TessellatesToTheAreaBetween_FacingTheNormal()
+        public void PlanarFaceWithAHole_TessellatesToTheAreaBetween_FacingTheNormal_AndRepeatedCornersAreDropped()
         {
             Loop outer = PolygonLoop(new Vector3(0, 0, 5), new Vector3(10, 0, 5), new Vector3(10, 10, 5), new Vector3(0, 10, 5));
             Loop hole = PolygonLoop(new Vector3(2, 2, 5), new Vector3(6, 2, 5), new Vector3(6, 6, 5), new Vector3(2, 6, 5));
@@ -86,6 +86,12 @@ namespace StruWalker.Tests
             Assert.Equal(84, Area(corners), 9);
             for (int i = 0; i < corners.Count; i += 3)
                 Assert.True(((corners[i + 1] - corners[i]) * (corners[i + 2] - corners[i])) % normals[i] > 0);
+
+            // A triangle whose corners repeat, as a Graitec weld face has them.
+            corners.Clear();
+            Loop triangle = PolygonLoop(new Vector3(1, 0, 0), new Vector3(-1, 1, 0), new Vector3(-1, 1, 0), new Vector3(-1, -1, 0), new Vector3(-1, -1, 0));
+            new Face(new Plane(Vector3.ZAxis, 0), triangle).Tessellate(corners, normals);
+            Assert.Equal(2, Area(corners), 9);
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace TALLENEX.Shared.Geometry.SolidModel
             while (polygon.Count >= 3)
             {
                 int n = polygon.Count, ear = -1;
-                for (int k = 0; k < n && ear < 0; k++)
+                for (int k = 0; k < n && ear == -1; k++)
                 {
                     int a = polygon[(k + n - 1) % n], b = polygon[k], c = polygon[(k + 1) % n];
                     double cross = Cross(flat[a], flat[b], flat[c]);
