@@ -98,7 +98,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 						{
 							AttributeDefinition attrDef = entity.Attributes.Keys.ElementAt(i);
 							string attributeTypePrefix = string.Empty;
-							if (!string.IsNullOrEmpty(attrDef.Key))
+							if (!string.IsNullOrEmpty(attrDef.Key) && attrDef.Key.Length >= 3)
 							{
 								attributeTypePrefix = attrDef.Key.Substring(0, 3);
 							}
@@ -140,7 +140,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 					{
 						AttributeDefinition attrDef = swModel.AttributeDefinitions.ElementAt(i);
 						string attributeTypePrefix = string.Empty;
-						if (!string.IsNullOrEmpty(attrDef.Key))
+						if (!string.IsNullOrEmpty(attrDef.Key) && attrDef.Key.Length >= 3)
 						{
 							attributeTypePrefix = attrDef.Key.Substring(0, 3);
 						}

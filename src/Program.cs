@@ -86,9 +86,20 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     start = ifc.AsynchronousRead;
                     break;
                 case "vrml":
+                    double scale;
+                    if (inputs.Count < 3)
+                    {
+                        Console.Error.WriteLine(Usage);
+                        return 2;
+                    }
+                    if (!double.TryParse(inputs[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale))
+                    {
+                        Console.Error.WriteLine("error: SCALE is not a number: " + inputs[2]);
+                        return 2;
+                    }
                     VrmlImport vrml = new VrmlImport(false);
                     importer = vrml;
-                    start = () => vrml.AsynchronousReadVrmlFile(inputs[0], inputs[1], double.Parse(inputs[2], System.Globalization.CultureInfo.InvariantCulture));
+                    start = () => vrml.AsynchronousReadVrmlFile(inputs[0], inputs[1], scale);
                     break;
                 case "dwg":
                     OpenDWGImport dwg = new OpenDWGImport(false);
@@ -158,10 +169,18 @@ namespace TALLENEX.Applications.StruWalker.Controls
             if (exportStrumx)
             {
                 StrumxExporter exporter = new StrumxExporter(result.Document);
-                if (strumxFile == null)
-                    exporter.ExportDocument();
-                else
-                    exporter.ExportDocument(strumxFile);
+                try
+                {
+                    if (strumxFile == null)
+                        exporter.ExportDocument();
+                    else
+                        exporter.ExportDocument(strumxFile);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("error: " + ex.Message);
+                    return 1;
+                }
                 Console.WriteLine("strumx export done");
             }
             return 0;
@@ -217,7 +236,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             {
                 Box bounds = model.BoundingBox;
                 Console.WriteLine("model {0} ({1})", model.Name, model.Source);
-                Console.WriteLine("  entities: {0}{1}", model.Entities.Count, Counts(model.Entities.Select(x => x.Body.Type)));
+                Console.WriteLine("  entities: {0}{1}", model.Entities.Count, Counts(model.Entities.Select(BodyTypeOf)));
                 Console.WriteLine("  assemblies: {0}", model.Assemblies.Count);
                 Console.WriteLine("  grid lines: {0}", model.Grid.Lines.Count);
                 Console.WriteLine("  clashes: {0}{1}", model.Clashes.Count, Counts(model.Clashes.Select(x => x.Type)));
@@ -226,7 +245,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     foreach (Entity entity in model.Entities)
                     {
-                        Console.WriteLine("  {0} {1}: {2}", entity.Body.Type, ColorTranslator.ToHtml(entity.DisplayColor), string.Join(", ", entity.Body.Attributes.Concat(entity.Attributes)
+                        Console.WriteLine("  {0} {1}: {2}", BodyTypeOf(entity), ColorTranslator.ToHtml(entity.DisplayColor), string.Join(", ", entity.Body.Attributes.Concat(entity.Attributes)
                             .Select(x => x.Key.Name + "=" + x.Value)));
                     }
                     foreach (Assembly assembly in model.Assemblies)
@@ -240,6 +259,15 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 Camera camera = document.AdditionalSerialisedData.Camera;
                 Console.WriteLine("view: eye {0}, looking at {1}, up {2}, field {3} x {4}", camera.Eye, camera.LookAt, camera.Up, camera.HorizontalAngle, camera.VerticalAngle);
             }
+        }
+
+        /// <summary>
+        /// The entity's "BodyType" where it has one (VRML and MBS set it there), else its body's.
+        /// </summary>
+        static Body.BodyType BodyTypeOf(Entity entity)
+        {
+            Body.BodyType type;
+            return entity.GetAttribute("BodyType", out type) ? type : entity.Body.Type;
         }
 
         /// <summary>

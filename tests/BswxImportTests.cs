@@ -18,8 +18,8 @@ namespace StruWalker.Tests
         static readonly Body.BodyType[] PartTypes = { Body.BodyType.Bolt, Body.BodyType.Cleat, Body.BodyType.Member, Body.BodyType.Plate, Body.BodyType.Weld };
 
         /// <summary>
-        /// One model "Frame": a red unit cube per part type, 2 apart along x, with a mark, an end-user attribute and a
-        /// file attachment; a grid line and level, a clash and an annotation; axes shown in green; the sun with lens
+        /// One model "Frame": a red unit cube per part type, 2 apart along x, with a mark, an ID, an end-user attribute
+        /// and a file attachment; a grid line and level, a clash and an annotation; axes shown in green; the sun with lens
         /// flare and a second light without.
         /// </summary>
         static StruWalkerDocument Document()
@@ -28,6 +28,7 @@ namespace StruWalker.Tests
             model.AddAttributeDefinition("BodyType", typeof(Body.BodyType));
             model.AddAttributeDefinition("Mark", typeof(string));
             model.AddAttributeDefinition("EUAFinish", typeof(string));
+            model.AddAttributeDefinition("ID", typeof(int));
             List<Vector3> corners = new[] { 0, 1, 2, 3, 4, 5, 6, 7 }.Select(i => new Vector3(i & 1, (i >> 1) & 1, i >> 2)).ToList();
             List<List<int>> faces = new[] { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 1, 3, 7, 5 }, new[] { 3, 2, 6, 7 }, new[] { 2, 0, 4, 6 } }
                 .Select(x => x.ToList()).ToList();
@@ -37,6 +38,7 @@ namespace StruWalker.Tests
                 body.SetAttribute("BodyType", PartTypes[i]);
                 body.SetAttribute("Mark", "M" + i);
                 Entity entity = new Entity(model, body, Matrix4.TranslationMatrix(new Vector3(2 * i, 0, 0)), Color.Red);
+                entity.SetAttribute("ID", i);
                 entity.SetAttribute("EUAFinish", "Galvanised");
                 entity.SetAttribute("FileAttachments", new FileListAttribute());
                 model.AddEntity(entity);
@@ -146,7 +148,7 @@ namespace StruWalker.Tests
 
             StruWalkerModel withoutEuas = Import(format, folder, "ImportEUAs=false").Models[0];
             Assert.Null(withoutEuas.GetAttributeDefinition("EUAFinish"));
-            Assert.Equal(new[] { "FileAttachments" }, withoutEuas.Entities[0].Attributes.Keys.Select(x => x.Key));
+            Assert.Equal(new[] { "ID", "FileAttachments" }, withoutEuas.Entities[0].Attributes.Keys.Select(x => x.Key));
 
             StruWalkerDocument display = Import(format, folder, "UseOptions=false", "DisplayAxes=false", "AxesColor=Blue");
             Assert.False(display.DisplayAxes);

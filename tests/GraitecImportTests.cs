@@ -16,9 +16,9 @@ namespace StruWalker.Tests
     {
         /// <summary>
         /// Packs data/graitec (the model description and the parts' SAT folders), with the model
-        /// edited first when asked, as frame.gtcx and reads it as the start does.
+        /// and the files edited first when asked, as frame.gtcx and reads it as the start does.
         /// </summary>
-        static ImportResult Import(Action<XElement> edit = null)
+        static ImportResult Import(Action<XElement> edit = null, Action<string> editFiles = null)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string content = Path.Combine(folder, "content");
@@ -31,6 +31,7 @@ namespace StruWalker.Tests
             XDocument model = XDocument.Load(Path.Combine(content, "model.xml"));
             edit?.Invoke(model.Root);
             model.Save(Path.Combine(content, "model.xml"));
+            editFiles?.Invoke(content);
             string package = Path.Combine(folder, "frame.gtcx");
             ZipFile.CreateFromDirectory(content, package);
 
@@ -91,6 +92,16 @@ namespace StruWalker.Tests
 
             Assert.Equal(new[] { 0.0, 1000.0 }, model.Grid.Lines.Select(x => x.Start.X).ToArray());
             Assert.True(model.Grid.GridLevels.ContainsKey("Graitec Grid"));
+        }
+
+        [Fact]
+        public void PartFolder_HoldsOnlyTheSatFilesOfTheLastPackage()
+        {
+            Import();
+            string beamFolder = "3f2a6c10-0001-4c1e-9a10-00000000b010";
+            ImportResult renamed = Import(editFiles: content => File.Move(Path.Combine(content, beamFolder, "b010.sat"), Path.Combine(content, beamFolder, "beam.sat")));
+
+            Assert.Equal(6, ((BrepSolid)renamed.Document.Models[0].Entities[0].Body.SourceSolid).FaceList.Count());
         }
 
         [Fact]

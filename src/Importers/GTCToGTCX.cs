@@ -28,13 +28,21 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
         }
 
         /// <summary>
-        /// Extracts every part folder into the folder, replacing files of the same name.
+        /// Extracts every part folder into the folder, each cleared first of what an earlier package left in it.
         /// </summary>
         public void ExtractWholePackage(string package, string folder)
         {
             using (ZipArchive archive = ZipFile.OpenRead(package))
             {
-                foreach (ZipArchiveEntry entry in archive.Entries.Where(x => x.Name.Length > 0 && x.FullName != x.Name))
+                ZipArchiveEntry[] entries = archive.Entries.Where(x => x.Name.Length > 0 && x.FullName != x.Name).ToArray();
+                foreach (string partFolder in entries.Select(x => Path.Combine(folder, x.FullName.Substring(0, x.FullName.IndexOf('/')))).Distinct())
+                {
+                    if (Directory.Exists(partFolder))
+                    {
+                        Directory.Delete(partFolder, true);
+                    }
+                }
+                foreach (ZipArchiveEntry entry in entries)
                 {
                     Extract(entry, Path.Combine(folder, entry.FullName));
                 }
