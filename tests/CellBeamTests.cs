@@ -134,22 +134,12 @@ namespace StruWalker.Tests
             Entity missing = AddPart(model, "missing.nc1", Body.BodyType.Member, 3, Matrix4.Identity);
             AddPart(model, "cellbeam_open_end.nc1", Body.BodyType.Member, 4, Matrix4.Identity);
 
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                Program.RunCellBeams(document);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string output = StartTests.Printed(() => Program.RunCellBeams(document));
 
             // The far end's half cell crosses an outline without a notch: the tidy-up throws, and the start still
             // prints what CellBeam set.
-            Assert.Contains("cell beam cellbeam_open_end.nc1: Dalrezo Height=600, ", output.ToString());
-            Assert.Contains("cell beam cellbeam_open_end.nc1: the tidy-up of the NC1 failed: ", output.ToString());
+            Assert.Contains("cell beam cellbeam_open_end.nc1: Dalrezo Height=600, ", output);
+            Assert.Contains("cell beam cellbeam_open_end.nc1: the tidy-up of the NC1 failed: ", output);
 
             // The long cell from 1500 to 2100 counts as two cells; it starts two pitches after the first cell.
             Assert.Equal(600, Value(longCell, "Dalrezo Cell Pitch"));

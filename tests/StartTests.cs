@@ -9,9 +9,9 @@ namespace StruWalker.Tests
     public class StartTests
     {
         /// <summary>
-        /// Runs the start with the arguments; gives its exit code and what it printed on both consoles.
+        /// What the action printed on both consoles.
         /// </summary>
-        static int Start(out string output, params string[] args)
+        internal static string Printed(Action action)
         {
             TextWriter console = Console.Out, errors = Console.Error;
             StringWriter writer = new StringWriter();
@@ -19,14 +19,24 @@ namespace StruWalker.Tests
             Console.SetError(writer);
             try
             {
-                return (int)typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+                action();
             }
             finally
             {
                 Console.SetOut(console);
                 Console.SetError(errors);
-                output = writer.ToString();
             }
+            return writer.ToString();
+        }
+
+        /// <summary>
+        /// Runs the start with the arguments; gives its exit code and what it printed on both consoles.
+        /// </summary>
+        static int Start(out string output, params string[] args)
+        {
+            int exitCode = 0;
+            output = Printed(() => exitCode = (int)typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args }));
+            return exitCode;
         }
 
         [Fact]
