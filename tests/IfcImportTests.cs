@@ -24,14 +24,14 @@ namespace StruWalker.Tests
 
         /// <summary>
         /// A file of the schema with a column 4 x 2 x 10 in the unit #11 the given lines define, its property Camber = 2
-        /// from a relation that also names the missing #999, and the other lines.
+        /// from a relation that also names the missing #999, and the other lines; the project's units are the given list.
         /// </summary>
-        static ImportResult ImportColumn(string schema, string unitLines, string otherLines = "")
+        static ImportResult ImportColumn(string schema, string unitLines, string otherLines = "", string units = "#11")
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "ISO-10303-21;\nHEADER;\nFILE_DESCRIPTION((''),'2;1');\nFILE_NAME('','',(''),(''),'','','');\n" +
                 "FILE_SCHEMA(('" + schema + "'));\nENDSEC;\nDATA;\n" +
-                "#1=IFCPROJECT('2Jo69Ck7R4Btr8UBs7FS7o',#999,$,$,$,$,$,$,#10);\n#10=IFCUNITASSIGNMENT((#11));\n" + unitLines + "\n" +
+                "#1=IFCPROJECT('2Jo69Ck7R4Btr8UBs7FS7o',#999,$,$,$,$,$,$,#10);\n#10=IFCUNITASSIGNMENT((" + units + "));\n" + unitLines + "\n" +
                 "#30=IFCCOLUMN('0S5HbrIFdNDOlC87Q$sexw',#999,'C1',$,$,#31,#33,$);\n#31=IFCLOCALPLACEMENT($,#32);\n" +
                 "#32=IFCAXIS2PLACEMENT3D(#22,$,$);\n#22=IFCCARTESIANPOINT((0.,0.,0.));\n#33=IFCPRODUCTDEFINITIONSHAPE($,$,(#34));\n" +
                 "#34=IFCSHAPEREPRESENTATION($,'Body','SweptSolid',(#35));\n#35=IFCEXTRUDEDAREASOLID(#36,#32,#23,10.);\n" +
@@ -121,6 +121,63 @@ namespace StruWalker.Tests
             Assert.Equal(10 * millimetres, model.BoundingBox.MaxPoint.Z, 6);
             Assert.Equal(2 * millimetres, model.BoundingBox.MaxPoint.X, 6);
             Assert.Equal(2 * millimetres, ((Length)Attribute(model, column, "Camber")).Millimeters, 6);
+        }
+
+        [Theory]
+        [InlineData("IFC4", "#15=IFCSIUNIT(*,.ENERGYUNIT.,$,.JOULE.);")]
+        [InlineData("IFC2X2_FINAL", "#15=IFCSIUNIT(*,.ENERGYUNIT.,$,.JOULE.);")]
+        [InlineData("IFC2X2_FINAL", "#15=IFCSIUNIT(*,.LUMINOUSINTENSITYUNIT.,$,.CANDELA.);")]
+        [InlineData("IFC2X2_FINAL", "#15=IFCMONETARYUNIT(.EUR.);")]
+        public void AsynchronousRead_PassesOverProjectUnitsThatScaleNothing(string schema, string unitLine)
+        {
+            ImportResult result = ImportColumn(schema, MillimetreUnit + unitLine, "", "#11,#15");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Single(model.Entities);
+            Assert.Equal(10.0, model.BoundingBox.MaxPoint.Z, 6);
+        }
+
+        [Fact]
+        public void AsynchronousRead_Ifc2x2FillsOfAnOpeningWithoutEntityLeaveTheOthers()
+        {
+            ImportResult result = ImportColumn("IFC2X2_FINAL", MillimetreUnit,
+                "#60=IFCOPENINGELEMENT('3Wq6Ry8bX9Ih$2WzvK4y_0',#999,$,$,$,#31,$,$);\n" +
+                "#61=IFCRELFILLSELEMENT('0xS9mNw4D0EfUk1c3Q5t8p',#999,$,$,#60,#30);");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Equal("C1", Attribute(model, Assert.Single(model.Entities), "Name"));
+        }
+
+        [Fact]
+        public void AsynchronousRead_Ifc4StyledItemKeepsItsSurfaceColourPastOtherStyles()
+        {
+            ImportResult result = ImportColumn("IFC4", MillimetreUnit,
+                "#60=IFCCURVESTYLE('axis',$,$,$,$);\n#61=IFCCOLOURRGB($,1.,0.,0.);\n#62=IFCSURFACESTYLESHADING(#61,0.);\n" +
+                "#63=IFCSURFACESTYLE('red',.BOTH.,(#62));\n#64=IFCSTYLEDITEM(#35,(#60,#63),$);");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Equal(Color.Red.ToArgb(), Assert.Single(model.Entities).DisplayColor.ToArgb());
+        }
+
+        [Theory]
+        [InlineData("IFC4")]
+        [InlineData("IFC2X3")]
+        public void AsynchronousRead_PlacesAProfileCircleAtItsPosition(string schema)
+        {
+            ImportResult result = ImportColumn(schema, MillimetreUnit,
+                "#70=IFCMEMBER('1bD3fH5jK7lM9nP0qR2sT4',#999,'M1',$,$,#31,#71,$);\n#71=IFCPRODUCTDEFINITIONSHAPE($,$,(#72));\n" +
+                "#72=IFCSHAPEREPRESENTATION($,'Body','SweptSolid',(#73));\n#73=IFCEXTRUDEDAREASOLID(#74,#32,#23,10.);\n" +
+                "#74=IFCARBITRARYCLOSEDPROFILEDEF(.AREA.,$,#75);\n#75=IFCCIRCLE(#76,5.);\n#76=IFCAXIS2PLACEMENT2D(#77,$);\n" +
+                "#77=IFCCARTESIANPOINT((100.,50.));");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Equal(2, model.Entities.Count);
+            Assert.Equal(105.0, model.BoundingBox.MaxPoint.X, 6);
+            Assert.Equal(55.0, model.BoundingBox.MaxPoint.Y, 6);
         }
     }
 }

@@ -98,9 +98,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 {
                     foreach (IfcStyleAssignmentSelect assignmentSelect in styleItem.Styles)
                     {
-                        // Every style assignment is cast directly, so a select of another kind
-                        // throws here.
-                        IfcPresentationStyleAssignment assignmentStyle = (IfcPresentationStyleAssignment)assignmentSelect;
+                        // A style that is no assignment (nor a surface style, which comes
+                        // wrapped in one) gives no colour and is passed over.
+                        IfcPresentationStyleAssignment assignmentStyle = assignmentSelect as IfcPresentationStyleAssignment;
+                        if (assignmentStyle == null)
+                            continue;
                         foreach (IfcPresentationStyleSelect presentationStyleSelect in assignmentStyle.Styles)
                         {
                             if (presentationStyleSelect is IfcSurfaceStyle)
@@ -446,9 +448,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             this.mMassFactor = factor;
                             break;
                         default:
-                            // Any unit type not listed, such as USERDEFINED, throws. This aborts
-                            // ConvertIfcList, because the call is not caught.
-                            throw new NotImplementedException();
+                            // Any other unit type, such as ENERGYUNIT, scales nothing here.
+                            break;
                     }
                 }
                 else if (unit is IfcDerivedUnit)
@@ -623,7 +624,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     }
                 }
                 else
-                    throw new NotImplementedException();
+                    factor = 1.0;   // an SI unit not listed, such as the joule, scales nothing
             }
             else if (unit is IfcConversionBasedUnit)
             {
@@ -841,7 +842,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     {
                         object obj = ConvertPhysicalQuantity(has);
                         if (obj != null)
-                            AddAttributeToCollection(physQuantity.Name.Value, obj, atts);
+                            AddAttributeToCollection(has.Name.Value, obj, atts);
                     }
                 }
             }
@@ -1913,6 +1914,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
 
                 Face face = null;
                 Construct.MakeCircleFace(this.ConvertLengthMeasure(c.Radius.Value), out face);
+                Transform.LocalToGlobal(face, cs);
                 loop = face.LoopList.First();
             }
             else

@@ -330,9 +330,10 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
 
                 foreach (IfcOpeningElement elem in fillElementsDict.Keys)
                 {
-                    // Unlike the voids case, this indexer throws when the opening produced no
-                    // entity.
-                    this.mElementMap[elem].Attributes.Add(fillElementsAttDef, fillElementsDict[elem]);
+                    Entity ent = null;
+                    // As with voids, openings that produced no entity are skipped.
+                    if (this.mElementMap.TryGetValue(elem, out ent))
+                        ent.Attributes.Add(fillElementsAttDef, fillElementsDict[elem]);
                 }
             }
 
@@ -430,8 +431,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
         }
 
         /// <summary>
-        /// A unit of an unknown kind throws. The whole import then fails, because this call is
-        /// outside any catch.
+        /// A unit that scales nothing here (such as an energy or a monetary unit) is passed
+        /// over; this call is outside any catch.
         /// </summary>
         private void SetProjectProperties(IfcProject project)
         {
@@ -439,7 +440,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             {
                 IfcUnitEnum unitEnum = IfcUnitEnum.USERDEFINED;
                 double factor = 1.0;
-                // Derived units are accepted and ignored.
+                // Derived, monetary and other units are accepted and ignored.
                 if (unit is IfcSIUnit || unit is IfcConversionBasedUnit)
                 {
                     GetUnitConversion(unit, ref unitEnum, ref factor);
@@ -477,11 +478,9 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             mMassFactor = factor;
                             break;
                         default:
-                            throw new System.NotImplementedException();
+                            break;
                     }
                 }
-                else if (!(unit is IfcDerivedUnit))
-                    throw new System.NotImplementedException();
             }
         }
 
@@ -663,7 +662,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                             throw new System.NotImplementedException();
                         }
                     }
-                    else if(siu.UnitType == IfcUnitEnum.LUMINOUSINTENSITYUNIT && siu.Name == IfcSIUnitName.LUMEN)
+                    else if(siu.UnitType == IfcUnitEnum.LUMINOUSINTENSITYUNIT && siu.Name == IfcSIUnitName.CANDELA)
                     {
                         factor = 1;
                         if (siu.Prefix != null)
@@ -680,7 +679,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         }
                     }
                     else
-                        throw new System.NotImplementedException();
+                        factor = 1; // an SI unit not listed, such as the joule, scales nothing
                 }
                 else if(unit is IfcConversionBasedUnit)
                 {
@@ -899,10 +898,9 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         object value = this.ConvertPhysicalQuantity(sub);
                         if(value != null)
                         {
-                            // Sub-quantities are stored under the parent's name. Because existing
-                            // keys are kept, only the first sub-quantity of each value type
-                            // survives.
-                            AddAttributeToCollection(aQuantity.Name.Value, value, atts);
+                            // Sub-quantities are stored under their own names, as the
+                            // sub-properties of a complex property are.
+                            AddAttributeToCollection(sub.Name.Value, value, atts);
                         }
                     }
                 }

@@ -151,7 +151,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             }
 
             prevPercentage = 0;
-            float progressPerElement = 100.0f / elementList.Count;
+            float progressPerElement = 100.0f / (spatialStructureElement.Count + elementList.Count);
             float progressPercent = 0.0f;
             
             foreach (IfcSpatialStructureElement element in spatialStructureElement)
@@ -811,7 +811,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     {
                         object value = ConvertPhysicalQuantity(pq2);
                         if (value != null)
-                            AddAttributeToCollection(pq.Name.Value, value, atts);
+                            AddAttributeToCollection(pq2.Name.Value, value, atts);
                     }
                 }
             }
@@ -2094,11 +2094,10 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
             else if (curve is IfcCircle)
             {
                 IfcCircle ifcCircle = (IfcCircle)curve;
-#pragma warning disable 0219
                 CoordinateSystem cs = ConvertAxis2Placement(ifcCircle.Position);
-#pragma warning restore 0219
                 Face face;
                 Construct.MakeCircleFace(ConvertLengthMeasure(ifcCircle.Radius.Value), out face);
+                Transform.LocalToGlobal(face, cs);
                 loop = face.LoopList.First();
             }
             return loop;
