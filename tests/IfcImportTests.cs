@@ -109,6 +109,14 @@ namespace StruWalker.Tests
             Assert.Equal(2.0, ((Length)Attribute(model, column, "Camber")).Millimeters);
         }
 
+        [Fact]
+        public void AsynchronousRead_DecodesTheProjectGlobalIdIntoTheModelIdentifier()
+        {
+            ImportResult result = ImportColumn("IFC2X3", MillimetreUnit);
+
+            Assert.Equal("93c8624c-b876-c42f-7d48-78bd873dc1f2", Assert.Single(result.Document.Models).Identifier);
+        }
+
         [Theory]
         [InlineData(MillimetreUnit, 1.0)]
         [InlineData(InchUnit, 25.4)]

@@ -55,7 +55,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
         protected Guid ToGuid(string ifcGlobalId)
         {
             byte[] bytes = new byte[16];
-            int bitCount = -2;
+            int bitCount = -4;
             ulong bits = 0;
             int index = 0;
             foreach (char c in ifcGlobalId)
