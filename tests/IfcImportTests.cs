@@ -146,6 +146,24 @@ namespace StruWalker.Tests
             Assert.Equal(10.0, model.BoundingBox.MaxPoint.Z, 6);
         }
 
+        [Theory]
+        [InlineData("IFC2X2_FINAL")]
+        [InlineData("IFC2X3")]
+        [InlineData("IFC4")]
+        public void AsynchronousRead_ScalesMassesInPoundsToKilograms(string schema)
+        {
+            ImportResult result = ImportColumn(schema, MillimetreUnit +
+                "#15=IFCCONVERSIONBASEDUNIT(#16,.MASSUNIT.,'pound',#17);#16=IFCDIMENSIONALEXPONENTS(0,1,0,0,0,0,0);" +
+                "#17=IFCMEASUREWITHUNIT(IFCMASSMEASURE(0.45359237),#18);#18=IFCSIUNIT(*,.MASSUNIT.,.KILO.,.GRAM.);",
+                "#60=IFCELEMENTQUANTITY('0XkLjSgSOUpTP$j33ZyXOi',#999,'BaseQuantities',$,$,(#61));\n" +
+                "#61=IFCQUANTITYWEIGHT('NetWeight',$,$,100.);\n#62=IFCRELDEFINESBYPROPERTIES('3ikASDTyPhQz0ziAFnPzMt',#999,$,$,(#30),#60);",
+                "#11,#15");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Equal(45.359237, ((Mass)Attribute(model, Assert.Single(model.Entities), "NetWeight")).Kilograms, 6);
+        }
+
         [Fact]
         public void AsynchronousRead_Ifc2x2FillsOfAnOpeningWithoutEntityLeaveTheOthers()
         {

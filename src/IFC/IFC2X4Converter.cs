@@ -658,6 +658,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     IfcLengthMeasure lm = (IfcLengthMeasure)cbu.ConversionFactor.ValueComponent;
                     factor = incref * lm.Value;
                 }
+                else if (cbu.ConversionFactor.ValueComponent is IfcMassMeasure)
+                {
+                    IfcMassMeasure mm = (IfcMassMeasure)cbu.ConversionFactor.ValueComponent;
+                    factor = incref * mm.Value;
+                }
                 else if (cbu.ConversionFactor.ValueComponent is IfcForceMeasure)
                 {
                     IfcForceMeasure fm = (IfcForceMeasure)cbu.ConversionFactor.ValueComponent;

@@ -713,6 +713,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                         IfcLengthMeasure lm = (IfcLengthMeasure)cbu.ConversionFactor.ValueComponent;
                         factor = cf2 * lm.Value;
                     }
+                    else if (cbu.ConversionFactor.ValueComponent is IfcMassMeasure)
+                    {
+                        IfcMassMeasure mm = (IfcMassMeasure)cbu.ConversionFactor.ValueComponent;
+                        factor = cf2 * mm.Value;
+                    }
                     else if (cbu.ConversionFactor.ValueComponent is IfcForceMeasure)
                     {
                         IfcForceMeasure fm = (IfcForceMeasure)cbu.ConversionFactor.ValueComponent;

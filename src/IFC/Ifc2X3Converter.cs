@@ -617,6 +617,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                     IfcLengthMeasure rm = (IfcLengthMeasure)(cbu.ConversionFactor.ValueComponent);
                     factor = unitComponentFactor * rm.Value;
                 }
+                else if (cbu.ConversionFactor.ValueComponent is IfcMassMeasure)
+                {
+                    IfcMassMeasure rm = (IfcMassMeasure)(cbu.ConversionFactor.ValueComponent);
+                    factor = unitComponentFactor * rm.Value;
+                }
                 else if (cbu.ConversionFactor.ValueComponent is IfcForceMeasure)
                 {
                     IfcForceMeasure rm = (IfcForceMeasure)(cbu.ConversionFactor.ValueComponent);
