@@ -189,6 +189,20 @@ namespace StruWalker.Tests
         }
 
         [Theory]
+        [InlineData("IFC2X2_FINAL")]
+        [InlineData("IFC2X3")]
+        public void AsynchronousRead_PassesOverASurfaceStyleGivenWithoutAssignment(string schema)
+        {
+            ImportResult result = ImportColumn(schema, MillimetreUnit,
+                "#61=IFCCOLOURRGB($,1.,0.,0.);\n#62=IFCSURFACESTYLESHADING(#61);\n#63=IFCSURFACESTYLE('red',.BOTH.,(#62));\n" +
+                "#64=IFCSTYLEDITEM(#35,(#63),$);");
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = Assert.Single(result.Document.Models);
+            Assert.Equal("C1", Attribute(model, Assert.Single(model.Entities), "Name"));
+        }
+
+        [Theory]
         [InlineData("IFC4")]
         [InlineData("IFC2X3")]
         public void AsynchronousRead_PlacesAProfileCircleAtItsPosition(string schema)

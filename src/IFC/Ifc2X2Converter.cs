@@ -135,6 +135,9 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 {
                     foreach (IfcPresentationStyleAssignment ipsa in receipt.Styles)
                     {
+                        // A style given without an assignment reads as null and is passed over.
+                        if (ipsa == null)
+                            continue;
                         foreach (IfcPresentationStyleSelect ipss in ipsa.Styles)
                         {
                             if (ipss is IfcSurfaceStyle)

@@ -114,6 +114,9 @@ namespace TALLENEX.Applications.StruWalker.Controls.IFC
                 {
                     foreach (IfcPresentationStyleAssignment presentationStyleAssignment in styleItem.Styles)
                     {
+                        // A style given without an assignment reads as null and is passed over.
+                        if (presentationStyleAssignment == null)
+                            continue;
                         foreach (IfcPresentationStyleSelect presentationStyleSelect in
                                  presentationStyleAssignment.Styles)
                         {
