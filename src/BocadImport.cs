@@ -29,6 +29,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
         Dictionary<string, XElement> mIdAssemblyElementMap = new Dictionary<string, XElement>();
 
         StruWalkerModel mIfcModel = null;
+        string mIfcErrorMessage = null;
         double mLengthScaleFactor = 1.0;
         double mAreaScaleFactor = 1.0;
         double mVolumeScaleFactor = 1.0;
@@ -144,9 +145,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     System.Windows.Forms.Application.DoEvents();
                 }
             }
-            catch (Win32Exception)
+            catch (Win32Exception ex)
             {
+                mIfcErrorMessage = ex.Message;
             }
+            // The XML is joined to the IFC model, so without one the import ends with the IFC read's error.
+            if (mIfcModel == null)
+                throw new InvalidDataException(mIfcErrorMessage ?? "No model read from " + ifcFilePath);
         }
 
         private void IFCBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -154,9 +159,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
             var result = e.Result as ImportResult;
             if (result != null)
             {
-                // On an error message or a missing document, mIfcModel is left unchanged.
+                // On an error message or a missing document, mIfcModel is left unchanged and the
+                // error is kept for ReadIFCFile.
                 if (!string.IsNullOrEmpty(result.ErrorMessage) || result.Document == null)
+                {
+                    mIfcErrorMessage = result.ErrorMessage;
                     return;
+                }
 
                 var document = result.Document;
                 if (document.Models.Count > 0)
@@ -182,7 +191,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                 var configElement = rootElement.Descendants("Config").FirstOrDefault();
                 // Units, folder names and the IFC file are read only from Config. Without Config
-                // the default Drawings and CNC folder names apply and no IFC is read here.
+                // the default units, Drawings and CNC folder names and IFC file apply.
                 if (configElement != null)
                 {
                     ProcessUnit(configElement.Element("Units"));
@@ -203,6 +212,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     ReadIFCFile(ifcFilePath);
                 }
+                else
+                    ReadIFCFile(Path.ChangeExtension(mXMLFilePath, ".ifc"));
 
                 mIfcModel.Source = StruWalkerModel.ModelSource.Physical;
                 mIfcModel.Name = modelName;
@@ -280,9 +291,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         private void ProcessUnit(XElement unitsElement)
         {
-            // Any value other than exactly "Inches", including a missing Length element, leaves
-            // lengths unscaled as millimetres. Area and volume factors are not changed here.
-            var lengthElement = unitsElement.Element(LengthAttributeKey);
+            // Any value other than exactly "Inches", including a missing Units or Length element,
+            // leaves lengths unscaled as millimetres. Area and volume factors are not changed here.
+            var lengthElement = unitsElement != null ? unitsElement.Element(LengthAttributeKey) : null;
             string lengthUnits = lengthElement != null ? lengthElement.Value : string.Empty;
 
             // Convert inches to millimeters (metric)
@@ -389,8 +400,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     entity.SetAttribute(GUIDAttributeKey, GUID);
 
                     // Assemblies and bolts look up parts by this instance GUID, not by the IFC
-                    // GUID. Part instances must therefore be processed before both.
-                    mIdEntityMap.Add(GUID, entity);
+                    // GUID. Part instances must therefore be processed before both. On a shared or
+                    // missing GUID, the last one seen wins.
+                    mIdEntityMap[GUID] = entity;
 
                     GUIDElement = partinstance.Element("Phase");
                     string phase = GUIDElement != null ? GUIDElement.Value : string.Empty;
@@ -558,9 +570,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     // The IFC does not contain any actual bolts, need to create the bolt geometry manually
                     var boltDiameterElement = bolt.Element("BoltDiameter");
-                    // The diameter is used as given, without mLengthScaleFactor. Bolt geometry and
-                    // the Diameter attribute therefore stay in the export's own units even for
-                    // inch files.
+                    // The diameter is used as given, without mLengthScaleFactor, as are the axis
+                    // points. Bolt geometry therefore stays in the export's own units even for inch
+                    // files; the Diameter attribute below is scaled like the other lengths.
                     var boltDiameter = boltDiameterElement != null ? double.Parse(boltDiameterElement.Value, CultureInfo.InvariantCulture) : 0.0;
 
                     var locationsElement = bolt.Element("Locations");
@@ -645,9 +657,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     var guid = guidElement != null ? guidElement.Value : string.Empty;
                     boltEntity.SetAttribute(GUIDAttributeKey, guid);
 
-                    // Add throws on a duplicate key, so every bolt and part instance GUID must be
-                    // unique across the whole export. An empty GUID may occur only once.
-                    mIdEntityMap.Add(guid, boltEntity);
+                    // On a GUID shared with a part instance or another bolt, including an empty
+                    // one, the last one seen wins.
+                    mIdEntityMap[guid] = boltEntity;
 
                     var nameElement = bolt.Element("Name");
                     var name = nameElement != null ? nameElement.Value : string.Empty;
@@ -655,7 +667,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     var boltDiameterElement = bolt.Element("BoltDiameter");
                     var boltDiameter = boltDiameterElement != null ? double.Parse(boltDiameterElement.Value, CultureInfo.InvariantCulture) : 0.0;
-                    boltEntity.SetAttribute(DiameterAttributeKey, (Length)(boltDiameter));
+                    boltEntity.SetAttribute(DiameterAttributeKey, (Length)(boltDiameter * mLengthScaleFactor));
 
                     var boltCountElement = bolt.Element("BoltCount");
                     var boltCount = boltCountElement != null ? int.Parse(boltCountElement.Value, CultureInfo.InvariantCulture) : 0;

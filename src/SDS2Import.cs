@@ -30,6 +30,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
         private string mXMLFilePath;
 
         private StruWalkerModel mIfcModel;
+        private string mIfcErrorMessage;
         // SDS2 stuff
         private Dictionary<string, Entity> mGuidEntityMap = new Dictionary<string, Entity>();
         /// <summary>
@@ -292,8 +293,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         /// <summary>
         /// Blocks until the IFC import has finished, because ReadXMLFile uses mIfcModel straight
-        /// after this returns. A Win32Exception from the IFC reader is swallowed, so mIfcModel
-        /// keeps whatever value it had before.
+        /// after this returns. Without a model, from a failed read or a Win32Exception from the IFC
+        /// reader, it throws with that error.
         /// </summary>
         private void ReadIFCFile(string ifcFilePath)
         {
@@ -312,13 +313,17 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     Application.DoEvents();
                 }
             }
-            catch (Win32Exception) { }
+            catch (Win32Exception ex) { mIfcErrorMessage = ex.Message; }
+            if (mIfcModel == null)
+            {
+                throw new InvalidDataException(mIfcErrorMessage ?? "No model read from " + ifcFilePath);
+            }
         }
 
         /// <summary>
-        /// Runs when the IFC worker completes. A failed or empty import only returns early and does
-        /// not report anything, so mIfcModel is left unchanged. Only the first model of the IFC
-        /// document is used.
+        /// Runs when the IFC worker completes. A failed or empty import only keeps its error for
+        /// ReadIFCFile and returns early, so mIfcModel is left unchanged. Only the first model of
+        /// the IFC document is used.
         /// </summary>
         private void IFCBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -329,6 +334,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 // Either an error text or a missing document counts as a failed read.
                 if (!String.IsNullOrEmpty(result.ErrorMessage) || result.Document == null)
                 {
+                    mIfcErrorMessage = result.ErrorMessage;
                     return;
                 }
 
@@ -382,9 +388,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     string ifcFilePath = ifcFileNameEle != null ? Path.Combine(Path.GetDirectoryName(mXMLFilePath), ifcFileNameEle.Value) : Path.ChangeExtension(mXMLFilePath, ".ifc").Replace("SDS2DataTransfer", "SDS2IFC");
                     ReadIFCFile(ifcFilePath);
                 }
+                else
+                {
+                    ReadIFCFile(Path.ChangeExtension(mXMLFilePath, ".ifc").Replace("SDS2DataTransfer", "SDS2IFC"));
+                }
 
-                // Only mIfcModel is used from here on. The IFC file is read only inside the
-                // MetaData branch above.
+                // Only mIfcModel is used from here on. Without MetaData the IFC file is the one
+                // derived from the XML path, as without an IFCFileName entry.
                 mIfcModel.Source = StruWalkerModel.ModelSource.SDSTwo;
                 mIfcModel.Name = sdsTwoFileName;
 
@@ -917,7 +927,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                         // BOM length is in inches. For example, 120 becomes 3048
                                         // mm. A missing length gives 0, which is treated as "no
                                         // value" and keeps the old length.
-                                        Length newLength = new Length(String.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length)  * 25.4, UnitSystem.Metric);
+                                        Length newLength = new Length(String.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length, CultureInfo.InvariantCulture)  * 25.4, UnitSystem.Metric);
                                         if (entity.GetAttribute(LengthAttributeKey, out oldLength) && oldLength != newLength)
                                         {
                                             entity.SetAttribute(LengthAttributeKey, newLength == new Length() ? oldLength : newLength);
@@ -1004,12 +1014,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 string length = lengthEle != null ? lengthEle.Value : string.Empty;
                 // ActualLength is in inches and is stored as metric. For example, 240 becomes 6096
                 // mm. A missing or empty value gives 0 mm.
-                Length lengthVal = new Length(string.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length) * 25.4, UnitSystem.Metric);
+                Length lengthVal = new Length(string.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                 assembly.SetAttribute(LengthAttributeKey, lengthVal);
 
                 XElement detailLengthEle = member.Element("DetailLength");
                 string detailLength = detailLengthEle != null ? detailLengthEle.Value : string.Empty;
-                Length detailLengthVal = new Length(string.IsNullOrEmpty(detailLength) ? 0 : Convert.ToDouble(detailLength) * 25.4, UnitSystem.Metric);
+                Length detailLengthVal = new Length(string.IsNullOrEmpty(detailLength) ? 0 : Convert.ToDouble(detailLength, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                 assembly.SetAttribute(DetailLengthAttributeKey, detailLengthVal);
 
                 XElement memberNumberEle = member.Element("MemberNumber");
@@ -1397,7 +1407,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         /// <summary>
         /// Same rules as the other groups, except CostCodePrice, which goes through double.Parse in
-        /// the current culture. A missing price gives 0.
+        /// the invariant culture. A missing price gives 0.
         /// </summary>
         private void ProcessFabricatorProperties(XElement fabricatorElement, Assembly memberAssembly)
         {
@@ -1486,7 +1496,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 memberAssembly.SetAttribute(CostCodeDescriptionAttributeKey, temporaryString);
 
                 temporaryElement = fabricatorElement.Element("CostCodePrice");
-                double temporaryDouble = temporaryElement != null ? double.Parse(temporaryElement.Value) : 0;
+                double temporaryDouble = temporaryElement != null ? double.Parse(temporaryElement.Value, CultureInfo.InvariantCulture) : 0;
                 memberAssembly.SetAttribute(CostCodePriceAttributeKey, temporaryDouble);
 
                 temporaryElement = fabricatorElement.Element("StationCode");
@@ -1656,7 +1666,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         Type t = null;
                         //Check if the values parse to one of the more strictly typed definitions
                         //Test for float or double
-                        if (float.TryParse(temporaryStringValue, out outputFloat))
+                        if (float.TryParse(temporaryStringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out outputFloat))
                         {
                             t = typeof(float);
                         }
@@ -1682,7 +1692,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     //Default output value to temporaryStringValue as default is always string type
                     object outputObj = temporaryStringValue;
 
-                    if (ad.DataType == typeof(float) && float.TryParse(temporaryStringValue, out outputFloat))
+                    if (ad.DataType == typeof(float) && float.TryParse(temporaryStringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out outputFloat))
                     {
                         outputObj = outputFloat;
                     }
@@ -1739,32 +1749,32 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         else if (properties.Item2 == typeof(Length))
                         {
                             // Imperial to metric: 25.4 mm per inch, so 2 becomes 50.8 mm.
-                            attributeValue = new Length(Convert.ToDouble(element.Value) * 25.4, UnitSystem.Metric);
+                            attributeValue = new Length(Convert.ToDouble(element.Value, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                         }
                         else if (properties.Item2 == typeof(Area))
                         {
                             // 645.16 mm² per square inch (25.4²), so 2 becomes 1290.32 mm².
-                            attributeValue = new Area(Convert.ToDouble(element.Value) * 645.16, UnitSystem.Metric);
+                            attributeValue = new Area(Convert.ToDouble(element.Value, CultureInfo.InvariantCulture) * 645.16, UnitSystem.Metric);
                         }
                         else if (properties.Item2 == typeof(Volume))
                         {
                             // 16387.064 mm³ per cubic inch (25.4³), so 2 becomes 32774.128 mm³.
-                            attributeValue = new Volume(Convert.ToDouble(element.Value) * 16387.064, UnitSystem.Metric);
+                            attributeValue = new Volume(Convert.ToDouble(element.Value, CultureInfo.InvariantCulture) * 16387.064, UnitSystem.Metric);
                         }
                         else if (properties.Item2 == typeof(Mass))
                         {
                             // 0.45359237 kg per pound, so 10 becomes 4.5359237 kg.
-                            attributeValue = new Mass(Convert.ToDouble(element.Value) * 0.45359237, UnitSystem.Metric);
+                            attributeValue = new Mass(Convert.ToDouble(element.Value, CultureInfo.InvariantCulture) * 0.45359237, UnitSystem.Metric);
                         }
                         else if (properties.Item2 == typeof(DateTime))
                         {
-                            // The Convert methods use the current culture and throw on text they
-                            // cannot parse.
+                            // Convert.ToDateTime uses the current culture; numbers are read in the
+                            // invariant culture. The Convert methods throw on text they cannot parse.
                             attributeValue = Convert.ToDateTime(element.Value);
                         }
                         else if (properties.Item2 == typeof(float))
                         {
-                            attributeValue = Convert.ToSingle(element.Value);
+                            attributeValue = Convert.ToSingle(element.Value, CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -1996,35 +2006,35 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     string length = lengthEle != null ? lengthEle.Value : string.Empty;
                     // "inf" is treated like a missing length, so both give 0 mm. Otherwise the
                     // value is in inches; for example, 36 becomes 914.4 mm.
-                    Length lengthVal = new Length(string.IsNullOrEmpty(length) || length == "inf" ? 0 : Convert.ToDouble(length) * 25.4, UnitSystem.Metric);
+                    Length lengthVal = new Length(string.IsNullOrEmpty(length) || length == "inf" ? 0 : Convert.ToDouble(length, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     // A main part with no usable length takes its assembly's detail length
                     // instead.
                     if (lengthVal.Millimeters == 0 && memberAssembly != null && isMain)
                     {
-                        memberAssembly.GetAttribute("DetailLength", out lengthVal);
+                        memberAssembly.GetAttribute(DetailLengthAttributeKey, out lengthVal);
                     }
                     entity.SetAttribute(LengthAttributeKey, lengthVal);
 
                     XElement widthEle = submaterial.Element(WidthAttributeKey);
                     string width = widthEle != null ? widthEle.Value : string.Empty;
-                    Length widthVal = new Length(string.IsNullOrEmpty(width) ? 0 : Convert.ToDouble(width) * 25.4, UnitSystem.Metric);
+                    Length widthVal = new Length(string.IsNullOrEmpty(width) ? 0 : Convert.ToDouble(width, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(WidthAttributeKey, widthVal);
 
                     XElement thicknessEle = submaterial.Element(ThicknessAttributeKey);
                     string thickness = thicknessEle != null ? thicknessEle.Value : string.Empty;
-                    Length thicknessVal = new Length(string.IsNullOrEmpty(thickness) ? 0 : Convert.ToDouble(thickness) * 25.4, UnitSystem.Metric);
+                    Length thicknessVal = new Length(string.IsNullOrEmpty(thickness) ? 0 : Convert.ToDouble(thickness, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(ThicknessAttributeKey, thicknessVal);
 
                     XElement surfaceAreaEle = submaterial.Element("SurfaceArea");
                     string surfaceArea = surfaceAreaEle != null ? surfaceAreaEle.Value : string.Empty;
                     // Surface area is in square inches; for example, 10 becomes 6451.6 mm².
-                    Area areaVal = new Area(string.IsNullOrEmpty(surfaceArea) ? 0 : Convert.ToDouble(surfaceArea) * 645.16, UnitSystem.Metric);
+                    Area areaVal = new Area(string.IsNullOrEmpty(surfaceArea) ? 0 : Convert.ToDouble(surfaceArea, CultureInfo.InvariantCulture) * 645.16, UnitSystem.Metric);
                     entity.SetAttribute(SurfaceAreaAttributeKey, areaVal);
 
                     XElement weightEle = submaterial.Element(WeightAttributeKey);
                     string weight = weightEle != null ? weightEle.Value : string.Empty;
                     // Weight is in pounds; for example, 100 becomes 45.359237 kg.
-                    Mass weightVal = new Mass(string.IsNullOrEmpty(weight) ? 0 : Convert.ToDouble(weight) * 0.45359237, UnitSystem.Metric);
+                    Mass weightVal = new Mass(string.IsNullOrEmpty(weight) ? 0 : Convert.ToDouble(weight, CultureInfo.InvariantCulture) * 0.45359237, UnitSystem.Metric);
                     entity.SetAttribute(WeightAttributeKey, weightVal);
 
                     XElement finishEle = submaterial.Element(FinishAttributeKey);
@@ -2107,17 +2117,17 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     string length = lengthEle != null ? lengthEle.Value : string.Empty;
                     // Length, diameter and grip are in inches. For example, a 0.75 diameter
                     // becomes 19.05 mm.
-                    Length lengthVal = new Length(string.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length) * 25.4, UnitSystem.Metric);
+                    Length lengthVal = new Length(string.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(LengthAttributeKey, lengthVal);
 
                     XElement diameterEle = bolt.Element(DiameterAttributeKey);
                     string diameter = diameterEle != null ? diameterEle.Value : string.Empty;
-                    Length diameterVal = new Length(string.IsNullOrEmpty(diameter) ? 0 : Convert.ToDouble(diameter) * 25.4, UnitSystem.Metric);
+                    Length diameterVal = new Length(string.IsNullOrEmpty(diameter) ? 0 : Convert.ToDouble(diameter, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(DiameterAttributeKey, diameterVal);
 
                     XElement gripLengthEle = bolt.Element(GripLengthAttributeKey);
                     string gripLength = gripLengthEle != null ? gripLengthEle.Value : string.Empty;
-                    Length gripLengthVal = new Length(string.IsNullOrEmpty(gripLength) ? 0 : Convert.ToDouble(gripLength) * 25.4, UnitSystem.Metric);
+                    Length gripLengthVal = new Length(string.IsNullOrEmpty(gripLength) ? 0 : Convert.ToDouble(gripLength, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(GripLengthAttributeKey, gripLengthVal);
 
                     XElement fieldBoltEle = bolt.Element("FieldBolt");
@@ -2153,12 +2163,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     XElement sizeEle = weld.Element("Size");
                     string size = sizeEle != null ? sizeEle.Value : string.Empty;
                     // Size and length are in inches. For example, 0.25 becomes 6.35 mm.
-                    Length sizeVal = new Length(string.IsNullOrEmpty(size) ? 0 : Convert.ToDouble(size) * 25.4D, UnitSystem.Metric);
+                    Length sizeVal = new Length(string.IsNullOrEmpty(size) ? 0 : Convert.ToDouble(size, CultureInfo.InvariantCulture) * 25.4D, UnitSystem.Metric);
                     entity.SetAttribute(SizeAttributeKey, sizeVal);
 
                     XElement lengthEle = weld.Element(LengthAttributeKey);
                     string length = lengthEle != null ? lengthEle.Value : string.Empty;
-                    Length lengthVal = new Length(String.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length) * 25.4, UnitSystem.Metric);
+                    Length lengthVal = new Length(String.IsNullOrEmpty(length) ? 0 : Convert.ToDouble(length, CultureInfo.InvariantCulture) * 25.4, UnitSystem.Metric);
                     entity.SetAttribute(LengthAttributeKey, lengthVal);
 
                     XElement isAllAroundEle = weld.Element("WeldAllAround");
@@ -2172,8 +2182,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     XElement grooveEle = weld.Element("GrooveAngle");
                     string groove = grooveEle != null ? grooveEle.Value : string.Empty;
                     // The groove angle is stored as a plain float with no unit conversion.
-                    // Convert.ToSingle uses the current culture.
-                    float grooveVal = string.IsNullOrEmpty(groove) ? 0 : Convert.ToSingle(groove);
+                    // Convert.ToSingle uses the invariant culture.
+                    float grooveVal = string.IsNullOrEmpty(groove) ? 0 : Convert.ToSingle(groove, CultureInfo.InvariantCulture);
                     entity.SetAttribute(GrooveAttributeKey, grooveVal);
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -158,6 +159,128 @@ namespace StruWalker.Tests
             member = ImportWithUserProperties(null);
             Assert.Null(member.Attributes.Keys.FirstOrDefault(x => x.Name == "Priority"));
             Assert.Equal("B1", Get<string>(member, "Piecemark"));
+        }
+
+        /// <summary>
+        /// Writes FILE into the temp folder StruWalkerBocadSds2Sets: the text of tests/data/SOURCE with each pair of
+        /// strings in replacements replaced, the first by the second.
+        /// </summary>
+        static string WriteVariant(string file, string source, params string[] replacements)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "StruWalkerBocadSds2Sets");
+            Directory.CreateDirectory(folder);
+            string text = File.ReadAllText(Data(source));
+            for (int i = 0; i < replacements.Length; i += 2)
+            {
+                text = text.Replace(replacements[i], replacements[i + 1]);
+            }
+            File.WriteAllText(Path.Combine(folder, file), text);
+            return Path.Combine(folder, file);
+        }
+
+        static ImportResult ReadBocad(string xmlFile)
+        {
+            BocadImport import = new BocadImport(false);
+            return Program.Run(import, () => import.AsynchronousReadFiles(xmlFile));
+        }
+
+        static ImportResult ReadSds2(string xmlFile)
+        {
+            SDS2Import import = new SDS2Import(false);
+            return Program.Run(import, () => import.AsynchronousReadFiles(xmlFile));
+        }
+
+        /// <summary>
+        /// An XML without Config (Bocad) or MetaData (SDS2) reads the IFC named after it beside it; an IFC that cannot
+        /// be read ends the import with the IFC read's own error.
+        /// </summary>
+        [Fact]
+        public void ImportWithoutConfigReadsTheIfcBesideTheXml_AndAnIfcThatFailsIsReported()
+        {
+            WriteVariant("noconfig.ifc", "bocad/job.ifc");
+            ImportResult result = ReadBocad(WriteVariant("noconfig.xml", "bocad/job.xml",
+                "<Units><Length>Inches</Length></Units><Drawings>Drawings</Drawings><Cam>CNC</Cam><IFC>job.ifc</IFC>", "", "<Config></Config>", ""));
+            Assert.Null(result.ErrorMessage);
+            Entity beam = result.Document.Models.Single().Entities.Single(x => x.GetAttribute("Mark", out string mark) && mark == "b1");
+            Assert.Equal(10.0, Get<Length>(beam, "Length").Millimeters, 6);
+
+            WriteVariant("nometa_SDS2IFC.ifc", "sds2/m.ifc");
+            result = ReadSds2(WriteVariant("nometa_SDS2DataTransfer.xml", "sds2/Job_SDS2DataTransfer.xml",
+                "<MetaData><Job>T1</Job><IFCFileName>m.ifc</IFCFileName></MetaData>", ""));
+            Assert.Null(result.ErrorMessage);
+            Assert.Equal("nometa_SDS2DataTransfer", result.Document.Models.Single().Name);
+            Assert.Equal("p1", Get<string>(result.Document.Models.Single().Entities.Single(), "Piecemark"));
+
+            result = ReadBocad(WriteVariant("noifc.xml", "bocad/job.xml", "job.ifc", "absent.ifc"));
+            Assert.Null(result.Document);
+            Assert.Contains("absent.ifc", result.ErrorMessage);
+
+            result = ReadSds2(WriteVariant("noifc_SDS2DataTransfer.xml", "sds2/Job_SDS2DataTransfer.xml", "m.ifc", "absent.ifc"));
+            Assert.Null(result.Document);
+            Assert.Contains("absent.ifc", result.ErrorMessage);
+        }
+
+        /// <summary>
+        /// Two part instances without a GUID element each join their own IFC beam.
+        /// </summary>
+        [Fact]
+        public void BocadPartInstancesWithoutGuidBothJoinTheirIfcParts()
+        {
+            WriteVariant("twobeams.ifc", "bocad/job.ifc", "ENDSEC;\nEND", "#31=IFCBEAM('3Ab0000000000000000000',#5,'BEAM2',$,$,#20,#27,$);\nENDSEC;\nEND");
+            ImportResult result = ReadBocad(WriteVariant("twobeams.xml", "bocad/job.xml",
+                "job.ifc", "twobeams.ifc", "<GUID>pi-1</GUID>", "", "<GUID>pi-2</GUID>", ""));
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = result.Document.Models.Single();
+            Assert.Equal(new[] { "b1", "b1" }, model.Entities.Where(x => x.GetAttribute("ElementType", out string type) && type == "IfcBeam")
+                .Select(x => Get<string>(x, "Mark")));
+        }
+
+        /// <summary>
+        /// A main submaterial whose length is "inf" takes its member's detail length.
+        /// </summary>
+        [Fact]
+        public void Sds2MainPartWithInfiniteLengthTakesTheMembersDetailLength()
+        {
+            WriteVariant("m.ifc", "sds2/m.ifc");
+            ImportResult result = ReadSds2(WriteVariant("inf.xml", "sds2/Job_SDS2DataTransfer.xml",
+                "<Length>240</Length>", "<Length>inf</Length>", "<DetailLength>240</DetailLength>", "<DetailLength>230</DetailLength>"));
+
+            Assert.Null(result.ErrorMessage);
+            Assert.Equal(5842.0, Get<Length>(result.Document.Models.Single().Entities.Single(), "Length").Millimeters, 6);
+        }
+
+        /// <summary>
+        /// Under a culture whose decimal separator is a comma, the XML's decimal points still read as decimal points. The
+        /// import's worker thread sees the culture set here: it flows with the worker's start (without the mend, 120.25
+        /// reads as 12025).
+        /// </summary>
+        [Fact]
+        public void Sds2ReadsDecimalPointsUnderADecimalCommaCulture()
+        {
+            WriteVariant("m.ifc", "sds2/m.ifc");
+            string xmlFile = WriteVariant("comma.xml", "sds2/Job_SDS2DataTransfer.xml",
+                "<ActualLength>240</ActualLength>", "<ActualLength>240.5</ActualLength>",
+                "<Length>240</Length>", "<Length>120.25</Length>",
+                "<RequestVerifyGrade>True</RequestVerifyGrade></Engineer>", "<RequestVerifyGrade>True</RequestVerifyGrade></Engineer><Fabricator><CostCodePrice>12.5</CostCodePrice></Fabricator>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            ImportResult result;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                result = ReadSds2(xmlFile);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Null(result.ErrorMessage);
+            StruWalkerModel model = result.Document.Models.Single();
+            Assert.Equal(3054.35, Get<Length>(model.Entities.Single(), "Length").Millimeters, 6);
+            Assembly member = model.Assemblies.Single(x => x.Entities.Count > 0);
+            Assert.Equal(6108.7, Get<Length>(member, "Length").Millimeters, 6);
+            Assert.Equal(12.5, Get<double>(member, "Cost Code Price"));
         }
 
         /// <summary>
