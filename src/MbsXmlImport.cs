@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -136,10 +137,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     try
                     {
-                        // The version is parsed with the current culture. A required Version
-                        // element that is missing or is not a number falls to the generic invalid
-                        // file message.
-                        float version = Convert.ToSingle(mbsProject.Element("Version").Value);
+                        // The version, like every decimal in the file, is read with a point for
+                        // the decimal separator whatever the culture. A required Version element
+                        // that is missing or is not a number falls to the generic invalid file
+                        // message.
+                        float version = Convert.ToSingle(mbsProject.Element("Version").Value, CultureInfo.InvariantCulture);
                         // Only newer files are rejected. For example, version 2.6 fails, while 2.5
                         // and all lower versions are read.
                         if(version > MaxSupportedFileVersion)
@@ -189,6 +191,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     }
                     catch(Exception )
                     {
+                        // The buildings read before the failure are dropped, so no part document is built.
+                        mBuildings.Clear();
                         ErrorHandler.Instance.ReportErrorMessageBoxNoLog(StruCadSystemStrings.InvalidMBSXMLFileCaption, null, ErrorHandler.ErrorLevel.Error);
                         return false;
                     }
@@ -212,7 +216,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                 try
                 {
-                    float version = Convert.ToSingle(mbsProject.Element("Version").Value);
+                    float version = Convert.ToSingle(mbsProject.Element("Version").Value, CultureInfo.InvariantCulture);
                     if (version > MaxSupportedFileVersion)
                     {
                         throw new VersionNotSupportedException(version);
@@ -250,6 +254,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 }
                 catch (Exception)
                 {
+                    mBuildings.Clear();
                     ErrorHandler.Instance.ReportErrorMessageBoxNoLog(StruCadSystemStrings.InvalidMBSXMLFileCaption, null, ErrorHandler.ErrorLevel.Error);
                     return false;
                 }
@@ -341,7 +346,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 var xGridEntity = new StruMIS.BIMReview.Interop.MBS.Grid();
                 xGridEntity.GridID = xGrid.Element("Id") == null ? (Int16)0 : Convert.ToInt16(xGrid.Element("Id").Value);
                 xGridEntity.Name = xGrid.Element("Name") == null ? string.Empty : xGrid.Element("Name").Value;
-                xGridEntity.Locate = xGrid.Element("Locate") == null ? 0.0 : Convert.ToDouble(xGrid.Element("Locate").Value);
+                xGridEntity.Locate = xGrid.Element("Locate") == null ? 0.0 : Convert.ToDouble(xGrid.Element("Locate").Value, CultureInfo.InvariantCulture);
                 mXGrids.Add(xGridEntity);
             }
 
@@ -350,7 +355,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 var yGridEntity = new StruMIS.BIMReview.Interop.MBS.Grid();
                 yGridEntity.GridID = yGrid.Element("Id") == null ? (Int16)0 : Convert.ToInt16(yGrid.Element("Id").Value);
                 yGridEntity.Name = yGrid.Element("Name") == null ? string.Empty : yGrid.Element("Name").Value;
-                yGridEntity.Locate = yGrid.Element("Locate") == null ? 0.0 : Convert.ToDouble(yGrid.Element("Locate").Value);
+                yGridEntity.Locate = yGrid.Element("Locate") == null ? 0.0 : Convert.ToDouble(yGrid.Element("Locate").Value, CultureInfo.InvariantCulture);
                 mYGrids.Add(yGridEntity);
             }
         }
@@ -393,9 +398,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 pointId = point.Element("Id") == null ? (Int16)0 : Convert.ToInt16(point.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point profilePoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    profilePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value);
-                    profilePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value);
-                    profilePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value);
+                    profilePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value, CultureInfo.InvariantCulture);
+                    profilePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value, CultureInfo.InvariantCulture);
+                    profilePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value, CultureInfo.InvariantCulture);
                     // Point Ids are dictionary keys, and a repeated Id, including two missing Ids
                     // that both default to 0, throws.
                     profileStruct.Points.Add(pointId, profilePoint);
@@ -405,9 +410,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 insertionPointId = insertionPoint.Element("Id") == null ? (Int16)0 : Convert.ToInt16(insertionPoint.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point profileInsertionPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    profileInsertionPoint.X = insertionPoint.Element("X") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("X").Value);
-                    profileInsertionPoint.Y = insertionPoint.Element("Y") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("Y").Value);
-                    profileInsertionPoint.Z = insertionPoint.Element("Z") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("Z").Value);
+                    profileInsertionPoint.X = insertionPoint.Element("X") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("X").Value, CultureInfo.InvariantCulture);
+                    profileInsertionPoint.Y = insertionPoint.Element("Y") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("Y").Value, CultureInfo.InvariantCulture);
+                    profileInsertionPoint.Z = insertionPoint.Element("Z") == null ? 0.0 : Convert.ToDouble(insertionPoint.Element("Z").Value, CultureInfo.InvariantCulture);
                     profileStruct.InsertionPoints.Add(insertionPointId, profileInsertionPoint);
                 }
                 // Profiles are keyed by name, so a duplicate name throws and fails the whole read.
@@ -424,7 +429,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     var weldEntity = new StruMIS.BIMReview.Interop.MBS.WeldTableEntry();
                     weldEntity.Name = weld.Element("Name") == null ? string.Empty : weld.Element("Name").Value;
                     weldEntity.WeldTableEntryID = weld.Element("Id") == null ? (Int16)0 : Convert.ToInt16(weld.Element("Id").Value);
-                    weldEntity.Size = weld.Element("Size") == null ? 0.0f : Convert.ToSingle(weld.Element("Size").Value);
+                    weldEntity.Size = weld.Element("Size") == null ? 0.0f : Convert.ToSingle(weld.Element("Size").Value, CultureInfo.InvariantCulture);
                     weldEntity.Type = weld.Element("Type") == null ? string.Empty : weld.Element("Type").Value;
                     // Weld table entries are keyed by Id, and a duplicate Id fails the read.
                     mWeldTable.Add(weldEntity.WeldTableEntryID, weldEntity);
@@ -485,13 +490,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 plateEntity.Mark = plate.Element("Mark") == null ? string.Empty : plate.Element("Mark").Value;
                 plateEntity.Kind = plate.Element("Kind") == null ? string.Empty : plate.Element("Kind").Value;
                 plateEntity.Profile = plate.Element("Profile") == null ? string.Empty : plate.Element("Profile").Value;
-                plateEntity.SteelYield = plate.Element("SteelYield") == null ? 0.0 : Convert.ToDouble(plate.Element("SteelYield").Value);
-                plateEntity.Width = plate.Element("Width") == null ? 0.0 : Convert.ToDouble(plate.Element("Width").Value);
+                plateEntity.SteelYield = plate.Element("SteelYield") == null ? 0.0 : Convert.ToDouble(plate.Element("SteelYield").Value, CultureInfo.InvariantCulture);
+                plateEntity.Width = plate.Element("Width") == null ? 0.0 : Convert.ToDouble(plate.Element("Width").Value, CultureInfo.InvariantCulture);
                 // Only Length tolerates an empty element and treats it as 0. The other numeric
                 // fields throw on empty text.
-                plateEntity.Length = plate.Element("Length") == null ? 0.0 : plate.Element("Length").Value != string.Empty ? Convert.ToDouble(plate.Element("Length").Value) : 0.0;
-                plateEntity.Length2 = plate.Element("Length2") == null ? 0.0 : Convert.ToDouble(plate.Element("Length2").Value);
-                plateEntity.Thickness = plate.Element("Thickness") == null ? 0.0 : Convert.ToDouble(plate.Element("Thickness").Value);
+                plateEntity.Length = plate.Element("Length") == null ? 0.0 : plate.Element("Length").Value != string.Empty ? Convert.ToDouble(plate.Element("Length").Value, CultureInfo.InvariantCulture) : 0.0;
+                plateEntity.Length2 = plate.Element("Length2") == null ? 0.0 : Convert.ToDouble(plate.Element("Length2").Value, CultureInfo.InvariantCulture);
+                plateEntity.Thickness = plate.Element("Thickness") == null ? 0.0 : Convert.ToDouble(plate.Element("Thickness").Value, CultureInfo.InvariantCulture);
                 plateEntity.StockClass = plate.Element("StockClass") == null ? string.Empty : plate.Element("StockClass").Value;
                 plateEntity.StartSlotID = plate.Element("StartSlotID") == null ? (Int16)0 : Convert.ToInt16(plate.Element("StartSlotID").Value);
                 plateEntity.EndSlotID = plate.Element("EndSlotID") == null ? (Int16)0 : Convert.ToInt16(plate.Element("EndSlotID").Value);
@@ -501,9 +506,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 foreach (XElement plateThicknessVector in plate.Descendants("ThicknessVector"))
                 {
                     StruMIS.BIMReview.Interop.MBS.Point thicknessStruct = new StruMIS.BIMReview.Interop.MBS.Point();
-                    thicknessStruct.X = plateThicknessVector.Element("X") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("X").Value);
-                    thicknessStruct.Y = plateThicknessVector.Element("Y") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("Y").Value);
-                    thicknessStruct.Z = plateThicknessVector.Element("Z") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("Z").Value);
+                    thicknessStruct.X = plateThicknessVector.Element("X") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("X").Value, CultureInfo.InvariantCulture);
+                    thicknessStruct.Y = plateThicknessVector.Element("Y") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("Y").Value, CultureInfo.InvariantCulture);
+                    thicknessStruct.Z = plateThicknessVector.Element("Z") == null ? 0.0 : Convert.ToDouble(plateThicknessVector.Element("Z").Value, CultureInfo.InvariantCulture);
                     plateEntity.ThicknessVector = thicknessStruct;
                 }
                 plateEntity.NumberOfPoints = plate.Element("NumberOfPoints") == null ? (Int16)0 : Convert.ToInt16(plate.Element("NumberOfPoints").Value);
@@ -514,9 +519,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 pointId = point.Element("Id") == null ? (Int16)0 : Convert.ToInt16(point.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point platePoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    platePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value);
-                    platePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value);
-                    platePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value);
+                    platePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value, CultureInfo.InvariantCulture);
+                    platePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value, CultureInfo.InvariantCulture);
+                    platePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value, CultureInfo.InvariantCulture);
                     plateEntity.Points.Add(pointId, platePoint);
                 }
                 if (plate.Element("FieldGeometry") != null)
@@ -535,9 +540,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         {
                             Int16 fieldId = point.Element("Id") == null ? (Int16)0 : Convert.ToInt16(point.Element("Id").Value);
                             StruMIS.BIMReview.Interop.MBS.Point fieldPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                            fieldPoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value);
-                            fieldPoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value);
-                            fieldPoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value);
+                            fieldPoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value, CultureInfo.InvariantCulture);
+                            fieldPoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value, CultureInfo.InvariantCulture);
+                            fieldPoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value, CultureInfo.InvariantCulture);
                             location.Points.Add(fieldId, fieldPoint);
                         }
                         // Field locations are keyed by Id, so two locations without an Id collide
@@ -578,16 +583,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         se.NumberOfPoints = segment.Element("NumberOfPoints") == null ? (Int16)0 : Convert.ToInt16(segment.Element("NumberOfPoints").Value);
                         // Blank segment offsets read as 0, which selects the full profile cross
                         // section.
-                        se.ProfileStart = segment.Element("ProfileStart") == null || (string.IsNullOrWhiteSpace(segment.Element("ProfileStart").Value)) ? (0.0) : Convert.ToDouble(segment.Element("ProfileStart").Value);
-                        se.ProfileEnd = segment.Element("ProfileEnd") == null || (string.IsNullOrWhiteSpace(segment.Element("ProfileEnd").Value)) ? (0.0) : Convert.ToDouble(segment.Element("ProfileEnd").Value);
+                        se.ProfileStart = segment.Element("ProfileStart") == null || (string.IsNullOrWhiteSpace(segment.Element("ProfileStart").Value)) ? (0.0) : Convert.ToDouble(segment.Element("ProfileStart").Value, CultureInfo.InvariantCulture);
+                        se.ProfileEnd = segment.Element("ProfileEnd") == null || (string.IsNullOrWhiteSpace(segment.Element("ProfileEnd").Value)) ? (0.0) : Convert.ToDouble(segment.Element("ProfileEnd").Value, CultureInfo.InvariantCulture);
                         se.Points = new Dictionary<Int16, StruMIS.BIMReview.Interop.MBS.Point>();
                         foreach (XElement point in segment.Descendants("Point"))
                         {
                             Int16 segmentId = point.Element("Id") == null ? (Int16)0 : Convert.ToInt16(point.Element("Id").Value);
                             StruMIS.BIMReview.Interop.MBS.Point sePoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                            sePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value);
-                            sePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value);
-                            sePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value);
+                            sePoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value, CultureInfo.InvariantCulture);
+                            sePoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value, CultureInfo.InvariantCulture);
+                            sePoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value, CultureInfo.InvariantCulture);
                             se.Points.Add(segmentId, sePoint);
                         }
                         plateEntity.Segments.Add(se);
@@ -645,9 +650,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 hId = pointOne.Element("Id") == null ? (Int16)0 : Convert.ToInt16(pointOne.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point holePoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    holePoint.X = pointOne.Element("X") == null ? 0.0 : Convert.ToDouble(pointOne.Element("X").Value);
-                    holePoint.Y = pointOne.Element("Y") == null ? 0.0 : Convert.ToDouble(pointOne.Element("Y").Value);
-                    holePoint.Z = pointOne.Element("Z") == null ? 0.0 : Convert.ToDouble(pointOne.Element("Z").Value);
+                    holePoint.X = pointOne.Element("X") == null ? 0.0 : Convert.ToDouble(pointOne.Element("X").Value, CultureInfo.InvariantCulture);
+                    holePoint.Y = pointOne.Element("Y") == null ? 0.0 : Convert.ToDouble(pointOne.Element("Y").Value, CultureInfo.InvariantCulture);
+                    holePoint.Z = pointOne.Element("Z") == null ? 0.0 : Convert.ToDouble(pointOne.Element("Z").Value, CultureInfo.InvariantCulture);
                     holeEntity.Point1 = new KeyValuePair<Int16, StruMIS.BIMReview.Interop.MBS.Point>(hId, holePoint);
                 }
 
@@ -655,20 +660,20 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 hId = pointTwo.Element("Id") == null ? (Int16)0 : Convert.ToInt16(pointTwo.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point holePoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    holePoint.X = pointTwo.Element("X") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("X").Value);
-                    holePoint.Y =pointTwo.Element("Y") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("Y").Value);
-                    holePoint.Z = pointTwo.Element("Z") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("Z").Value);
+                    holePoint.X = pointTwo.Element("X") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("X").Value, CultureInfo.InvariantCulture);
+                    holePoint.Y =pointTwo.Element("Y") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("Y").Value, CultureInfo.InvariantCulture);
+                    holePoint.Z = pointTwo.Element("Z") == null ? 0.0 : Convert.ToDouble(pointTwo.Element("Z").Value, CultureInfo.InvariantCulture);
                     holeEntity.Point2 = new KeyValuePair<Int16, StruMIS.BIMReview.Interop.MBS.Point>(hId, holePoint);
                 }
 
 
-                holeEntity.Diameter = hole.Element("Diameter") == null ? 0.0 : Convert.ToDouble(hole.Element("Diameter").Value);
+                holeEntity.Diameter = hole.Element("Diameter") == null ? 0.0 : Convert.ToDouble(hole.Element("Diameter").Value, CultureInfo.InvariantCulture);
                 foreach (XElement drillVector in hole.Descendants("DrillVector"))
                 {
                     StruMIS.BIMReview.Interop.MBS.Point drillPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    drillPoint.X = drillVector.Element("X") == null ? 0.0 : Convert.ToDouble(drillVector.Element("X").Value);
-                    drillPoint.Y = drillVector.Element("Y") == null ? 0.0 : Convert.ToDouble(drillVector.Element("Y").Value);
-                    drillPoint.Z = drillVector.Element("Z") == null ? 0.0 : Convert.ToDouble(drillVector.Element("Z").Value);
+                    drillPoint.X = drillVector.Element("X") == null ? 0.0 : Convert.ToDouble(drillVector.Element("X").Value, CultureInfo.InvariantCulture);
+                    drillPoint.Y = drillVector.Element("Y") == null ? 0.0 : Convert.ToDouble(drillVector.Element("Y").Value, CultureInfo.InvariantCulture);
+                    drillPoint.Z = drillVector.Element("Z") == null ? 0.0 : Convert.ToDouble(drillVector.Element("Z").Value, CultureInfo.InvariantCulture);
                     holeEntity.DrillVector = drillPoint;
                 }
 
@@ -685,8 +690,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
             StruMIS.BIMReview.Interop.MBS.Bolt bolt = new StruMIS.BIMReview.Interop.MBS.Bolt();
             bolt.Type = boltElement.Element("Type") == null ? string.Empty : boltElement.Element("Type").Value;
             bolt.PartName = boltElement.Element("Partname") == null ? string.Empty : boltElement.Element("Partname").Value;
-            bolt.Diameter = boltElement.Element("Diameter") == null ? 0.0 : Convert.ToDouble(boltElement.Element("Diameter").Value);
-            bolt.Length = boltElement.Element("Length") == null ? 0.0 : Convert.ToDouble(boltElement.Element("Length").Value);
+            bolt.Diameter = boltElement.Element("Diameter") == null ? 0.0 : Convert.ToDouble(boltElement.Element("Diameter").Value, CultureInfo.InvariantCulture);
+            bolt.Length = boltElement.Element("Length") == null ? 0.0 : Convert.ToDouble(boltElement.Element("Length").Value, CultureInfo.InvariantCulture);
 
             bolt.Holes = new List<int>();
             // A bolt must contain a Holes element. Each Hole value is an integer hole reference.
@@ -715,9 +720,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 pId = pOne.Element("Id") == null ? (Int16)0 : Convert.ToInt16(pOne.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point weldPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    weldPoint.X = pOne.Element("X") == null ? 0.0 : Convert.ToDouble(pOne.Element("X").Value);
-                    weldPoint.Y = pOne.Element("Y") == null ? 0.0 : Convert.ToDouble(pOne.Element("Y").Value);
-                    weldPoint.Z = pOne.Element("Z") == null ? 0.0 : Convert.ToDouble(pOne.Element("Z").Value);
+                    weldPoint.X = pOne.Element("X") == null ? 0.0 : Convert.ToDouble(pOne.Element("X").Value, CultureInfo.InvariantCulture);
+                    weldPoint.Y = pOne.Element("Y") == null ? 0.0 : Convert.ToDouble(pOne.Element("Y").Value, CultureInfo.InvariantCulture);
+                    weldPoint.Z = pOne.Element("Z") == null ? 0.0 : Convert.ToDouble(pOne.Element("Z").Value, CultureInfo.InvariantCulture);
                     weldEntity.Point1 = new KeyValuePair<Int16, StruMIS.BIMReview.Interop.MBS.Point>(pId, weldPoint);
                 }
 
@@ -726,9 +731,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 pId = pTwo.Element("Id") == null ? (Int16)0 : Convert.ToInt16(pTwo.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point weldPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    weldPoint.X = pTwo.Element("X") == null ? 0.0 : Convert.ToDouble(pTwo.Element("X").Value);
-                    weldPoint.Y = pTwo.Element("Y") == null ? 0.0 : Convert.ToDouble(pTwo.Element("Y").Value);
-                    weldPoint.Z = pTwo.Element("Z") == null ? 0.0 : Convert.ToDouble(pTwo.Element("Z").Value);
+                    weldPoint.X = pTwo.Element("X") == null ? 0.0 : Convert.ToDouble(pTwo.Element("X").Value, CultureInfo.InvariantCulture);
+                    weldPoint.Y = pTwo.Element("Y") == null ? 0.0 : Convert.ToDouble(pTwo.Element("Y").Value, CultureInfo.InvariantCulture);
+                    weldPoint.Z = pTwo.Element("Z") == null ? 0.0 : Convert.ToDouble(pTwo.Element("Z").Value, CultureInfo.InvariantCulture);
 
                     weldEntity.Point2 = new KeyValuePair<Int16, StruMIS.BIMReview.Interop.MBS.Point>(pId, weldPoint);
                 }
@@ -751,9 +756,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     Int16 pointId = point.Element("Id") == null ? (Int16)0 : Convert.ToInt16(point.Element("Id").Value);
                     StruMIS.BIMReview.Interop.MBS.Point cutPoint = new StruMIS.BIMReview.Interop.MBS.Point();
-                    cutPoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value);
-                    cutPoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value);
-                    cutPoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value);
+                    cutPoint.X = point.Element("X") == null ? 0.0 : Convert.ToDouble(point.Element("X").Value, CultureInfo.InvariantCulture);
+                    cutPoint.Y = point.Element("Y") == null ? 0.0 : Convert.ToDouble(point.Element("Y").Value, CultureInfo.InvariantCulture);
+                    cutPoint.Z = point.Element("Z") == null ? 0.0 : Convert.ToDouble(point.Element("Z").Value, CultureInfo.InvariantCulture);
                     cutEntity.Points.Add(pointId, cutPoint);
                 }
                 plateEntity.Cuts.Add(cutEntity);
@@ -1095,12 +1100,6 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     //Append the solid
                     brep.MoveLumps(sweepSolid);
-                    twist = plate.ThicknessVector.AsVector3();
-                    if (twist.Length() == 0.0)
-                    {
-                        Matrix4 posTransMatrix = Matrix4.TranslationMatrix(-0.5 * plate.Thickness * extrusion);
-                        brep.Transform(posTransMatrix);
-                    }
                     
                 }
                 else
@@ -1512,8 +1511,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                     cuts.Add(cutBrep);
                                 }
                             }
+                            sweepSolid = BREP_Boolean_Subtract.PerformBREPSubtraction(sweepSolid, cuts);
                         }
-                        catch (Exception ) {
+                        catch (Exception ex) {
+                            // The plate keeps its uncut solid, and the user is told its cuts are missing.
+                            ErrorHandler.Instance.ReportErrorMessageBoxNoLog("The cuts of plate " + plate.Mark + " could not be made.", ex, ErrorHandler.ErrorLevel.Error);
                         }
                     }
                 }
@@ -1541,7 +1543,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             //We need to make sure the points are in the correct order - counter clock wise
             Vector3 faceNormal = ((Shared.Geometry.SolidModel.Plane)face.Surface).Normal;
             Vector3 extrusionDirection = extrusionVector.GetNormalizedCopy();
-            if (Math.Acos(faceNormal % extrusionDirection) >= 0)
+            if (Math.Acos(faceNormal % extrusionDirection) > Math.PI / 2)
             {
                 face.Surface.Reverse();
             }
@@ -1609,6 +1611,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             foreach (StruMIS.BIMReview.Interop.MBS.FieldLocation field in plate.FieldGeometry.FieldLocations.Values)
             {
                 int numberOfPoints = field.NumberOfPoints;
+                int first = vertices.Count;
                 foreach (KeyValuePair<Int16, StruMIS.BIMReview.Interop.MBS.Point> pair in field.Points)
                 {
                     Vector3 pos = pair.Value.AsVector3();
@@ -1625,34 +1628,35 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                 List<int> come = new List<int>();
                 List<int> back = new List<int>();
-                // Each field is extruded into a prism. Vertices 0..n-1 are the field points and
-                // n..2n-1 are the same points moved by the thickness vector. Each pass adds one
-                // quad side joining point i to point i+1 on both copies.
+                // Each field is extruded into a prism. From the field's first vertex, vertices
+                // 0..n-1 are the field points and n..2n-1 are the same points moved by the
+                // thickness vector. Each pass adds one quad side joining point i to point i+1 on
+                // both copies.
                 for (int i = 0; i < numberOfPoints; i++)
                 {
                     List<int> indice = new List<int>();
 
                     if (i != numberOfPoints - 1)
                     {
-                        indice.Add(i);
-                        indice.Add(i + numberOfPoints);
-                        indice.Add(i + numberOfPoints + 1);
-                        indice.Add(i+1);
+                        indice.Add(first + i);
+                        indice.Add(first + i + numberOfPoints);
+                        indice.Add(first + i + numberOfPoints + 1);
+                        indice.Add(first + i + 1);
                     }
                     else
                     {
-                        indice.Add(i);
-                        indice.Add(i + numberOfPoints);
-                        indice.Add(i+1);
+                        indice.Add(first + i);
+                        indice.Add(first + i + numberOfPoints);
+                        indice.Add(first + i + 1);
                         // The last side wraps around: with 4 points, side 3 uses indices 3, 7, 4
                         // and 0, so it joins the last point and its offset copy back to the first
                         // point (0) and its offset copy (4).
-                        indice.Add(i-i);
+                        indice.Add(first);
                     }
                     indices.Add(indice);
 
-                    come.Add(i);
-                    back.Add(i + numberOfPoints);
+                    come.Add(first + i);
+                    back.Add(first + i + numberOfPoints);
                 }
                 // The two caps are the original ring and the offset ring, added after all the side
                 // quads.

@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using TALLENEX.Applications.StruWalker.Controls;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.Geometry.SolidModel;
@@ -119,6 +121,44 @@ namespace StruWalker.Tests
             Assert.Equal(254.0, ((Length)Attribute(model, plate, "Thickness")).Millimeters, 6);
             Assert.Equal("300\"X200\"PLATE", Attribute(model, plate, "Stock Size"));
             Assert.Equal(300.0, model.BoundingBox.MaxPoint.X);
+        }
+
+        [Fact]
+        public void PlateSolids_TakeTheirCutsFieldsAndThicknessOnce()
+        {
+            MbsXmlImport import = new MbsXmlImport(false);
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadMbsXmlFile(Path.Combine("data", "mbs_plates.xml")));
+            Func<int, Box> box = i => ((BrepSolid)result.Document.Models[0].Entities[i].Body.SourceSolid).GetBoundingBox(Matrix4.Identity);
+
+            // The profiled column loses both flange tips beyond X 30 to its cut along it.
+            Assert.True(new Vector3(-50, -100, 0) == box(0).MinPoint && new Vector3(30, 100, 3000) == box(0).MaxPoint);
+            // The second field of the fielded plate lies apart from the first, from X 200 to 300.
+            Assert.True(new Vector3(0, 0, 0) == box(1).MinPoint && new Vector3(300, 50, 10) == box(1).MaxPoint);
+            // The segmented plate without a thickness vector is centred on its outline.
+            Assert.True(new Vector3(0, 100, -5) == box(2).MinPoint && new Vector3(400, 200, 5) == box(2).MaxPoint);
+        }
+
+        [Fact]
+        public void DecimalCommaCulture_ReadsTheFilesDecimalPoints()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // The test thread's culture flows to the worker thread that reads the file.
+                string cultureSeen = null;
+                MbsXmlImport import = new MbsXmlImport(false);
+                import.BackgroundWorker.DoWork += (sender, e) => cultureSeen = CultureInfo.CurrentCulture.Name;
+                ImportResult result = Program.Run(import, () => import.AsynchronousReadMbsTextXml(File.ReadAllText(File1).Replace("<Thickness>10<", "<Thickness>12.5<")));
+
+                Assert.Equal("de-DE", cultureSeen);
+                StruWalkerModel model = Assert.Single(result.Document.Models);
+                Assert.Equal(12.5, ((Length)Attribute(model, model.Entities[1], "Thickness")).Millimeters, 6);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
