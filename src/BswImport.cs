@@ -156,6 +156,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
       // and are handled by the section loop.
       if (mFileVersion > 4)
       {
+        mReader.Close();
         throw new BswImportException("Bsw file version is invalid");
       }
 
@@ -218,6 +219,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
       }
       catch (System.IO.EndOfStreamException)
       { }
+      catch
+      {
+        // Any other failure ends the read too, so the file is closed before it is passed on.
+        mReader.Close();
+        throw;
+      }
 
       // This takes the highest Z of any grid line end as the default level. The lowest end of the
       // first line only seeds the value. Because 0.0 is used as the "unset" marker, a seed that is

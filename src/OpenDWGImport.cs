@@ -83,33 +83,38 @@ namespace TALLENEX.Applications.StruWalker.Controls
             Globals.odrxDynamicLinker().loadModule("ExFieldEvaluator");
 
             var transaction2 = memManager.StartTransaction();
-            // The file is opened with sharing set to deny nothing, so a drawing still open in
-            // another program can be read.
-            var db = app.readFile(mFilePath, true, false, FileShareMode.kOpenShareDenyNone, "");
-            if (db != null)
+            try
             {
-                TD_Db.oddbEvaluateFields(db, (int)OdDbField.EvalContext.kOpen);
-
-                var modelSpace = db.getModelSpaceId().safeOpenObject() as OdDbBlockTableRecord;
-                ProcessBlockTableRecord(modelSpace, Matrix4.Identity, true);
-
-                // If our collection is still empty, grab the paper space objects
-                if (mLinesSolid == null)
+                // The file is opened with sharing set to deny nothing, so a drawing still open in
+                // another program can be read.
+                var db = app.readFile(mFilePath, true, false, FileShareMode.kOpenShareDenyNone, "");
+                if (db != null)
                 {
-                    var paperSpace = db.getPaperSpaceId().safeOpenObject() as OdDbBlockTableRecord;
-                    ProcessBlockTableRecord(paperSpace, Matrix4.Identity, true);
+                    TD_Db.oddbEvaluateFields(db, (int)OdDbField.EvalContext.kOpen);
+
+                    var modelSpace = db.getModelSpaceId().safeOpenObject() as OdDbBlockTableRecord;
+                    ProcessBlockTableRecord(modelSpace, Matrix4.Identity, true);
+
+                    // If our collection is still empty, grab the paper space objects
+                    if (mLinesSolid == null)
+                    {
+                        var paperSpace = db.getPaperSpaceId().safeOpenObject() as OdDbBlockTableRecord;
+                        ProcessBlockTableRecord(paperSpace, Matrix4.Identity, true);
+                    }
                 }
             }
+            finally
+            {
+                // Transactions are stopped innermost first, also when reading throws, and all Teigha
+                // objects must be released before odUninitialize runs below. Moving geometry work past this point would touch
+                // freed native objects.
+                memManager.StopTransaction(transaction2);
+                memManager.StopTransaction(transaction1);
+                memManager.StopAll();
 
-            // Transactions are stopped innermost first, and all Teigha objects must be released
-            // before odUninitialize runs below. Moving geometry work past this point would touch
-            // freed native objects.
-            memManager.StopTransaction(transaction2);
-            memManager.StopTransaction(transaction1);
-            memManager.StopAll();
-
-            TD_Db.odUninitialize();
-            Helpers.odUninit();
+                TD_Db.odUninitialize();
+                Helpers.odUninit();
+            }
 
             // Finish by actually creating the entities in our model
             if (mLinesSolid != null)
@@ -293,6 +298,14 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     var vertices = new OdGePoint2dArray();
                     var bulges = new OdGeDoubleArray();
                     hatch.getLoopAt(i, vertices, bulges);
+                    for (int k = 0; k < vertices.Count; ++k)
+                    {
+                        hatchVertices.Add(new Vector3(vertices[k].x, vertices[k].y, 0));
+                        newLine.Add(lineIndex++);
+                    }
+
+                    // The boundary is closed, so the chain returns to its first vertex.
+                    newLine.AddRange(newLine.Take(1));
                     hatchLoops.Add(newLine);
                 }
                 else
@@ -486,7 +499,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 textMatrix = ConvertOdGeMatrix(transform);
             }
 
-            var textTransform = parentTransform * textMatrix;
+            // The text is drawn from the origin, so it is turned by its rotation and moved to its position.
+            var placement = Matrix4.Identity;
+            var p = text.position();
+            placement.Matrix3 = Matrix3.ZRotation(text.rotation());
+            placement.Translation = new Vector3(p.x, p.y, p.z);
+
+            var textTransform = parentTransform * textMatrix * placement;
             textShape.Transform(textTransform);
 
             if (mLinesSolid == null)
@@ -507,17 +526,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 return Matrix4.Identity;
             }
 
-            // Each axis is normalised, so any scale in the source matrix is discarded and only
-            // rotation and translation survive. A block inserted at scale 2 is therefore placed at
-            // its insertion point but not enlarged by this conversion.
+            // The axes keep their lengths, so a block inserted at scale 2 is placed at its insertion
+            // point and enlarged twice.
             var axis = matrix.getCsXAxis();
-            var xAxis = new Vector3(axis.x, axis.y, axis.z).GetNormalizedCopy();
+            var xAxis = new Vector3(axis.x, axis.y, axis.z);
 
             axis = matrix.getCsYAxis();
-            var yAxis = new Vector3(axis.x, axis.y, axis.z).GetNormalizedCopy();
+            var yAxis = new Vector3(axis.x, axis.y, axis.z);
 
             axis = matrix.getCsZAxis();
-            var zAxis = new Vector3(axis.x, axis.y, axis.z).GetNormalizedCopy();
+            var zAxis = new Vector3(axis.x, axis.y, axis.z);
 
             var origin = matrix.getCsOrigin();
             var translate = new Vector3(origin.x, origin.y, origin.z);
@@ -665,8 +683,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
         }
 
         /// <summary>
-        /// This handles the remaining curves, such as circles, arcs and ellipses, by sampling the
-        /// parameter from 0 to 2π in steps of π/12. That gives 24 samples per full turn.
+        /// This handles the remaining curves, such as circles, arcs, ellipses and 2D or 3D polylines,
+        /// by sampling the parameter from 0 in steps of π/12, up to 2π or to the end of an open
+        /// curve. That gives 24 samples per full turn.
         /// </summary>
         private void ProcessCurve(OdDbCurve curve, Matrix4 parentTransform)
         {
@@ -683,9 +702,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
             double startParam;
             if (curve.getStartParam(out startParam) == OdResult.eOk)
             {
-                // A curve whose parameter does not start at 0 gets its exact start point first,
-                // because the fixed sampling grid below starts at 0 and would miss it.
-                if (startParam != 0)
+                // An open curve, or one whose parameter does not start at 0, gets its exact start
+                // point first, because the fixed sampling grid below starts at 0 and keeps only
+                // samples strictly inside an open curve's range.
+                if (startParam != 0 || !curve.isClosed())
                 {
                     // Add line start
                     var pointStart = new OdGePoint3d();
@@ -695,27 +715,32 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 }
             }
 
-            // For an open ellipse the sampling window is narrowed to its own parameter range.
-            // Closed curves keep the full 0..2π.
-            if (!curve.isClosed() && curve is OdDbEllipse)
+            // For an open curve the sampling window is its own parameter range, which runs past 2π
+            // for an arc across 0 degrees or a polyline of eight vertices or more. Closed curves,
+            // and a ray, which has no end parameter, keep the window's end at 2π.
+            double openEndParam;
+            if (!curve.isClosed())
             {
                 startAngle = startParam;
-                curve.getEndParam(out endAngle);
+                if (curve.getEndParam(out openEndParam) == OdResult.eOk)
+                {
+                    endAngle = openEndParam;
+                }
             }
 
-            for (double i = 0; i < fullCircle; i += increment)
+            for (double i = 0; i < endAngle; i += increment)
             {
                 var point = new OdGePoint3d();
                 if (curve.getPointAtParam(i, point) == OdResult.eOk)
                 {
-                    // Open ellipses keep only samples strictly inside their parameter range.
-                    // Closed curves and arcs keep every sample that getPointAtParam accepts.
-                    if (!curve.isClosed() && curve is OdDbEllipse && i > startAngle && i < endAngle)
+                    // Open curves keep only samples strictly inside their parameter range.
+                    // Closed curves keep every sample that getPointAtParam accepts.
+                    if (!curve.isClosed() && i > startAngle && i < endAngle)
                     {
                         points2.Add(new Vector3(point.x, point.y, point.z));
                         linePoints.Add(lineIndex++);
                     }
-                    else if (curve.isClosed() || (!curve.isClosed() && curve is OdDbArc))
+                    else if (curve.isClosed())
                     {
                         points2.Add(new Vector3(point.x, point.y, point.z));
                         linePoints.Add(lineIndex++);

@@ -72,27 +72,38 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void AsynchronousRead_SamplesArcsAndOpenEllipsesWithinTheirParameterRange()
+        public void AsynchronousRead_SamplesOpenCurvesOverTheirWholeParameterRange()
         {
             string path = WriteDxf(new object[0][], new[]
             {
                 new object[] { "ARC", 10, 0, 20, 0, 30, 0, 40, 2, 50, 290, 51, 50 },
                 new object[] { "ELLIPSE", 10, 0, 20, 0, 30, 0, 11, 4, 21, 0, 31, 0, 40, 0.5, 41, 0, 42, 1.5 },
+                new object[] { "POLYLINE", 66, 1, 10, 0, 20, 0, 30, 0, 70, 8 },
+                new object[] { "VERTEX", 10, 0, 20, 0, 30, 0, 70, 32 },
+                new object[] { "VERTEX", 10, 10, 20, 0, 30, 0, 70, 32 },
+                new object[] { "VERTEX", 10, 10, 20, 10, 30, 5, 70, 32 },
+                new object[] { "SEQEND" },
             });
 
             List<Vector3[]> sections = Sections(Assert.Single(Assert.Single(Import(path).Document.Models).Entities));
 
-            // The arc: its start, the 15 degree grid from 0 to 360 where it lies within 290..410, then its end.
-            Assert.Equal(new[] { 290, 300, 315, 330, 345, 0, 50 }, sections[0].Select(p => (int)(Math.Round(Math.Atan2(p.Y, p.X) * 180 / Math.PI) + 360) % 360).ToArray());
+            // The arc: its start, the 15 degree grid on from 0 where it lies within 290..410, past 360, then its end.
+            Assert.Equal(new[] { 290, 300, 315, 330, 345, 0, 15, 30, 45, 50 }, sections[0].Select(p => (int)(Math.Round(Math.Atan2(p.Y, p.X) * 180 / Math.PI) + 360) % 360).ToArray());
             Assert.All(sections[0], p => Assert.Equal(2.0, p.Length(), 9));
-            // The ellipse: grid points strictly inside 0..1.5 (15 to 75 degrees), then its end.
-            Assert.Equal(6, sections[1].Length);
-            Assert.True(new Vector3(4 * Math.Cos(Math.PI / 12), 2 * Math.Sin(Math.PI / 12), 0) == sections[1][0]);
-            Assert.True(new Vector3(4 * Math.Cos(1.5), 2 * Math.Sin(1.5), 0) == sections[1][5]);
+            // The ellipse: its start, grid points strictly inside 0..1.5 (15 to 75 degrees), then its end.
+            Assert.Equal(7, sections[1].Length);
+            Assert.True(new Vector3(4, 0, 0) == sections[1][0]);
+            Assert.True(new Vector3(4 * Math.Cos(Math.PI / 12), 2 * Math.Sin(Math.PI / 12), 0) == sections[1][1]);
+            Assert.True(new Vector3(4 * Math.Cos(1.5), 2 * Math.Sin(1.5), 0) == sections[1][6]);
+            // The 3D polyline (its parameter the vertex index, 0..2): its start, the grid points on its two legs, its end.
+            Assert.Equal(9, sections[2].Length);
+            Assert.True(Vector3.Zero == sections[2][0] && new Vector3(10, 10, 5) == sections[2][8]);
+            Assert.True(new Vector3(10 * Math.PI / 12, 0, 0) == sections[2][1]);
+            Assert.All(sections[2], p => Assert.True(p.Y == 0 && p.Z == 0 || p.X == 10 && Math.Abs(2 * p.Z - p.Y) < 1e-9));
         }
 
         [Fact]
-        public void AsynchronousRead_PlacesNestedBlocksParentFirstWithoutTheirScale()
+        public void AsynchronousRead_PlacesNestedBlocksParentFirstWithTheirScale()
         {
             string path = WriteDxf(new[]
             {
@@ -106,10 +117,31 @@ namespace StruWalker.Tests
 
             Vector3[] line = Assert.Single(Sections(Assert.Single(Assert.Single(Import(path).Document.Models).Entities)));
 
-            // Inner: (0,0)-(1,0) turned and moved to (5,0)-(5,1), its scale 2 dropped; outer: less its base point (1,1),
-            // turned a quarter and moved 100 along x.
+            // Inner: (0,0)-(1,0) at scale 2, turned and moved to (5,0)-(5,2); outer: less its base point (1,1), turned a
+            // quarter and moved 100 along x.
             Assert.True(new Vector3(101, 4, 0) == line[0]);
-            Assert.True(new Vector3(100, 4, 0) == line[1]);
+            Assert.True(new Vector3(99, 4, 0) == line[1]);
+        }
+
+        [Fact]
+        public void AsynchronousRead_DrawsHatchPolylineBoundariesAndPlacedText()
+        {
+            string path = WriteDxf(new object[0][], new[]
+            {
+                new object[] { "HATCH", 10, 0, 20, 0, 30, 0, 2, "SOLID", 70, 1, 71, 0, 91, 1, 92, 2, 72, 0, 73, 1, 93, 3,
+                    10, 0, 20, 0, 10, 4, 20, 0, 10, 4, 20, 3, 97, 0, 75, 0, 76, 1, 98, 0 },
+                new object[] { "TEXT", 10, 10, 20, 20, 30, 0, 40, 2, 1, "A", 50, 90 },
+            });
+
+            List<Vector3[]> sections = Sections(Assert.Single(Assert.Single(Import(path).Document.Models).Entities));
+
+            // The hatch's polyline loop, closed back to its first corner.
+            Assert.Equal(new[] { Vector3.Zero, new Vector3(4, 0, 0), new Vector3(4, 3, 0), Vector3.Zero }, sections[0]);
+            // The text, 2 high, runs up from its position (10, 20), so its glyph stands to the left of x = 10.
+            Vector3[] text = sections.Skip(1).SelectMany(x => x).ToArray();
+            Assert.NotEmpty(text);
+            Assert.All(text, p => Assert.True(p.X > 7.5 && p.X < 10.1 && p.Y > 19.9 && p.Y < 22.5, p.ToString()));
+            Assert.True(text.Min(p => p.X) < 9);
         }
     }
 }

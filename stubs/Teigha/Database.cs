@@ -354,6 +354,20 @@ namespace Teigha.TD
     }
 
     /// <summary>
+    /// A 2D polyline (not lightweight); its parameter is the vertex index.
+    /// </summary>
+    public class OdDb2dPolyline : OdDbCurve
+    {
+    }
+
+    /// <summary>
+    /// A 3D polyline; its parameter is the vertex index.
+    /// </summary>
+    public class OdDb3dPolyline : OdDbCurve
+    {
+    }
+
+    /// <summary>
     /// A polyface mesh: its vertices, then its face records.
     /// </summary>
     public class OdDbPolyFaceMesh : OdDbEntity
@@ -504,13 +518,14 @@ namespace Teigha.TD
             return mHeight;
         }
 
-        /// <summary>
-        /// The text's placement: its insertion point and rotation.
-        /// </summary>
-        public override OdResult getCompoundObjectTransform(OdGeMatrix3d transform)
+        public OdGePoint3d position()
         {
-            transform.SetProduct(OdGeMatrix3d.Translation(mPosition[0], mPosition[1], mPosition[2]), OdGeMatrix3d.RotationZ(mRotation));
-            return OdResult.eOk;
+            return new OdGePoint3d(mPosition);
+        }
+
+        public double rotation()
+        {
+            return mRotation;
         }
     }
 

@@ -11,7 +11,7 @@ namespace Teigha.TD
     /// <summary>
     /// Reads the BLOCKS and ENTITIES sections of an ASCII DXF file; the other sections are skipped.
     /// Entities read: LINE, LWPOLYLINE, ARC, CIRCLE, ELLIPSE, SPLINE (by control points), INSERT,
-    /// polyface POLYLINE, TEXT, MTEXT, HATCH and DIMENSION; others are left out. Extrusion
+    /// POLYLINE (2D, 3D and polyface), TEXT, MTEXT, HATCH and DIMENSION; others are left out. Extrusion
     /// directions (210) are not read: every entity lies in the XY plane of its block.
     /// </summary>
     internal sealed class DxfReader
@@ -185,7 +185,7 @@ namespace Teigha.TD
                         mRotation = Radians(Number(g, 50, 0)),
                     };
                 case "POLYLINE":
-                    return PolyFaceMesh(((int)Number(g, 70, 0) & 64) != 0, ReadSequence());
+                    return PolyFaceMesh((int)Number(g, 70, 0), ReadSequence());
                 case "TEXT":
                     return new OdDbText { mText = Text(g, 1) ?? "", mHeight = Number(g, 40, 0), mRotation = Radians(Number(g, 50, 0)), mPosition = Point(g, 10) };
                 case "MTEXT":
@@ -211,14 +211,29 @@ namespace Teigha.TD
         }
 
         /// <summary>
-        /// A polyface mesh from its VERTEX records: flag 64 marks a vertex (10/20/30), the others
-        /// are face records (71-74). Other polylines are not read.
+        /// A polyface mesh (flag 64) from its VERTEX records: flag 64 marks a vertex (10/20/30), the
+        /// others are face records (71-74). Other polylines are 3D (flag 8) or 2D polylines through
+        /// their vertices, their parameter the vertex index, closed by flag 1; polygon meshes (flag
+        /// 16) are not read.
         /// </summary>
-        private static OdDbEntity PolyFaceMesh(bool polyFace, List<List<KeyValuePair<int, string>>> records)
+        private static OdDbEntity PolyFaceMesh(int flags, List<List<KeyValuePair<int, string>>> records)
         {
-            if (!polyFace)
+            if ((flags & 64) == 0)
             {
-                return null;
+                if ((flags & 16) != 0)
+                {
+                    return null;
+                }
+                OdDbCurve polyline = (flags & 8) != 0 ? new OdDb3dPolyline() : (OdDbCurve)new OdDb2dPolyline();
+                List<double[]> v = records.Select(x => Point(x, 10)).ToList();
+                polyline.mClosed = (flags & 1) != 0;
+                polyline.mEndParam = polyline.mClosed ? v.Count : v.Count - 1;
+                polyline.mEvaluate = t =>
+                {
+                    int i = Math.Min((int)t, (int)polyline.mEndParam - 1);
+                    return Lerp(v[i], v[(i + 1) % v.Count], t - i);
+                };
+                return polyline;
             }
             OdDbPolyFaceMesh mesh = new OdDbPolyFaceMesh();
             foreach (List<KeyValuePair<int, string>> record in records)
