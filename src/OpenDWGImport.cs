@@ -106,8 +106,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
             finally
             {
                 // Transactions are stopped innermost first, also when reading throws, and all Teigha
-                // objects must be released before odUninitialize runs below. Moving geometry work past this point would touch
-                // freed native objects.
+                // objects must be released before odUninitialize runs below. Moving geometry work
+                // past this point would touch freed native objects.
                 memManager.StopTransaction(transaction2);
                 memManager.StopTransaction(transaction1);
                 memManager.StopAll();
@@ -499,7 +499,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 textMatrix = ConvertOdGeMatrix(transform);
             }
 
-            // The text is drawn from the origin, so it is turned by its rotation and moved to its position.
+            // The text is drawn from the origin, so it is turned by its rotation and moved to its
+            // position.
             var placement = Matrix4.Identity;
             var p = text.position();
             placement.Matrix3 = Matrix3.ZRotation(text.rotation());
