@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
@@ -70,6 +71,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         activityIndicator.Show(mStruWalkerControl.ParentForm.ParentForm);
                         System.ComponentModel.BackgroundWorker exportWorker = new System.ComponentModel.BackgroundWorker();
                         exportWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(ExportWorker_DoWork);
+                        Exception exportError = null;
+                        bool exportCompleted = false;
+                        exportWorker.RunWorkerCompleted += (sender, e) => { exportError = e.Error; exportCompleted = true; };
 
                         List<object> arguments = new List<object>();
                         arguments.Add(saveForm.KMZFileLocation);
@@ -77,10 +81,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                         exportWorker.RunWorkerAsync(arguments);
 
-                        // The UI thread polls the worker instead of blocking on it, pumping
-                        // messages every 10 ms so the activity indicator keeps painting while the
-                        // parent form stays disabled.
-                        while (exportWorker.IsBusy)
+                        // The UI thread polls for the worker's completion instead of blocking on it,
+                        // pumping messages every 10 ms so the activity indicator keeps painting while
+                        // the parent form stays disabled.
+                        while (!exportCompleted)
                         {
                             System.Threading.Thread.Sleep(10);
                             Application.DoEvents();
@@ -89,6 +93,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
                         // export a second time.
                         mStruWalkerControl.ParentForm.Enabled = true;
                         mStruWalkerControl = null;
+                        // An error in the worker means no KMZ was written: it is reported, not shown as done.
+                        if (exportError != null)
+                        {
+                            ErrorHandler.Instance.ReportErrorMessageBoxNoLog(pluginInfo, exportError, ErrorHandler.ErrorLevel.Error);
+                            return false;
+                        }
                         return true;
                     }
                 }
@@ -112,7 +122,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
             // The DAE file lives inside a folder named after the chosen KMZ (same directory, no
             // extension), and spaces in its name become underscores. For "C:\out\My Job.kmz" the
             // folder is "C:\out\My Job" and the scene file "My_Job.dae".
-            if (ManualWriteColladaFile(Path.Combine(kmzTempOutputFolder, Path.GetFileNameWithoutExtension(kmzFileName).Replace(' ', '_') + GoogleEarthExport.ColladaExtension), document))
+            Exception writeError;
+            if (ManualWriteColladaFile(Path.Combine(kmzTempOutputFolder, Path.GetFileNameWithoutExtension(kmzFileName).Replace(' ', '_') + GoogleEarthExport.ColladaExtension), document, out writeError))
             {
                 string zipFileName = kmzTempOutputFolder + GoogleEarthExport.ZippedKMLExtension;
 
@@ -151,23 +162,25 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     if (File.Exists(googleEarthExeFileLocation))
                     {
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(googleEarthExeFileLocation, zipFileName));
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(googleEarthExeFileLocation, "\"" + zipFileName + "\""));
                     }
                 }
             }
             else
             {
                 // When writing the scene fails, the partial folder is still removed so no stray
-                // DAE is left next to the chosen file.
+                // DAE is left next to the chosen file, and the write's error ends the export.
                 Directory.Delete(kmzTempOutputFolder, true);
+                throw writeError;
             }
         }
 
         /// <summary>
         /// This method manually writes the dae format file.
         /// </summary>
-        private bool ManualWriteColladaFile(string fileName, StruWalkerDocument document)
+        private bool ManualWriteColladaFile(string fileName, StruWalkerDocument document, out Exception writeError)
         {
+            writeError = null;
             try
             {
                 string documentName = Path.GetFileNameWithoutExtension(fileName);
@@ -207,8 +220,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                writeError = ex;
                 return false;
             }
         }
@@ -349,7 +363,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
             diffuseColour[1] = (float)entityEffect.Color.G / 255.0f;
             diffuseColour[2] = (float)entityEffect.Color.B / 255.0f;
 
-            xmlWriter.WriteElementString("color", string.Format("{0} {1} {2} 1", Math.Round(diffuseColour[0], 6), Math.Round(diffuseColour[1], 6), Math.Round(diffuseColour[2], 6)));
+            xmlWriter.WriteElementString("color", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} 1", Math.Round(diffuseColour[0], 6), Math.Round(diffuseColour[1], 6), Math.Round(diffuseColour[2], 6)));
             xmlWriter.WriteEndElement();
 
 
@@ -365,8 +379,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
             xmlWriter.WriteStartElement("transparency");
             // The entity's Transparency is read as 0..255 and inverted: 0 gives 1 and 255 gives 0.
-            // The value is written with the current culture, as are all numbers in this file.
-            xmlWriter.WriteElementString("float", (1.0f - ((float)entityEffect.Transparency / 255.0f)).ToString());
+            // The value is written with the invariant culture, as are all numbers in this file.
+            xmlWriter.WriteElementString("float", (1.0f - ((float)entityEffect.Transparency / 255.0f)).ToString(CultureInfo.InvariantCulture));
             xmlWriter.WriteEndElement();
 
             xmlWriter.WriteEndElement();
@@ -475,11 +489,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
             foreach (Vector3 vectorElement in vectors)
             {
-                valueStringBuilder.Append(Math.Round(vectorElement.X, GoogleEarthExport.ColladaDigits));
+                valueStringBuilder.Append(Math.Round(vectorElement.X, GoogleEarthExport.ColladaDigits).ToString(CultureInfo.InvariantCulture));
                 valueStringBuilder.Append(' ');
-                valueStringBuilder.Append(Math.Round(vectorElement.Y, GoogleEarthExport.ColladaDigits));
+                valueStringBuilder.Append(Math.Round(vectorElement.Y, GoogleEarthExport.ColladaDigits).ToString(CultureInfo.InvariantCulture));
                 valueStringBuilder.Append(' ');
-                valueStringBuilder.Append(Math.Round(vectorElement.Z, GoogleEarthExport.ColladaDigits));
+                valueStringBuilder.Append(Math.Round(vectorElement.Z, GoogleEarthExport.ColladaDigits).ToString(CultureInfo.InvariantCulture));
                 valueStringBuilder.Append(' ');
             }
             xmlWriter.WriteValue(valueStringBuilder.ToString());
@@ -607,6 +621,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
         {
             // Entities are grouped by their parent model so each model becomes one node carrying
             // the model transform, with its entities as child nodes.
+            int entityNodeCount = 0;
             foreach (var uniqueModelToEntities in documentEntities.GroupBy(entity => entity.ParentModel).Select(entityGroup => new { Model = entityGroup.First().ParentModel, Entities = entityGroup }))
             {
                 // Node IDs come from model names, so two models with the same name give duplicate
@@ -630,33 +645,34 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     if (transformValueText == string.Empty)
                     {
-                        transformValueText = Math.Round(transformElement, ColladaDigits).ToString();
+                        transformValueText = Math.Round(transformElement, ColladaDigits).ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        transformValueText += " " + Math.Round(transformElement, ColladaDigits).ToString();
+                        transformValueText += " " + Math.Round(transformElement, ColladaDigits).ToString(CultureInfo.InvariantCulture);
                     }
                 }
 
                 xmlWriter.WriteElementString("matrix", transformValueText);
                 transformValueText = null;
 
-                WriteEntityNodes(xmlWriter, uniqueModelToEntities.Entities.ToList(), effectMaterialIDs, bodyGeometryIDs);
+                WriteEntityNodes(xmlWriter, uniqueModelToEntities.Entities.ToList(), effectMaterialIDs, bodyGeometryIDs, entityNodeCount);
+                entityNodeCount += uniqueModelToEntities.Entities.Count();
 
                 xmlWriter.WriteEndElement();
                 xmlWriter.Flush();
             }
         }
 
-        private void WriteEntityNodes(XmlTextWriter xmlWriter, List<Entity> modelEntities, Dictionary<EntityEffect, string> effectMaterialIDs, Dictionary<Body, string> bodyGeometryIDs)
+        private void WriteEntityNodes(XmlTextWriter xmlWriter, List<Entity> modelEntities, Dictionary<EntityEffect, string> effectMaterialIDs, Dictionary<Body, string> bodyGeometryIDs, int firstEntityNode)
         {
             int entityCount = modelEntities.Count;
 
             for (int i = 0; i < entityCount; i++)
             {
-                // Entity node IDs restart at 0 for each model, so they are unique only within one
-                // model node.
-                string entityNodeID = "Entity-" + i.ToString();
+                // Entity node IDs go on counting from the previous model's, so they are unique in
+                // the scene.
+                string entityNodeID = "Entity-" + (firstEntityNode + i).ToString();
 
                 xmlWriter.WriteStartElement("node");
                 xmlWriter.WriteAttributeString("id", entityNodeID);
@@ -674,11 +690,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     if (transformValueText == string.Empty)
                     {
-                        transformValueText = Math.Round(transformElement, ColladaDigits).ToString();
+                        transformValueText = Math.Round(transformElement, ColladaDigits).ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        transformValueText += " " + Math.Round(transformElement, ColladaDigits).ToString();
+                        transformValueText += " " + Math.Round(transformElement, ColladaDigits).ToString(CultureInfo.InvariantCulture);
                     }
                 }
 

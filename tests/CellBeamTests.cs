@@ -125,21 +125,29 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void LongCellProfileNotNumericUnreadableFileAndFailedTidyUp()
+        public void LongCellProfileNotNumericUnreadableFileAndFarEndWithoutNotch()
         {
             StruWalkerDocument document = new StruWalkerDocument();
             StruWalkerModel model = NewModel(document);
             Entity longCell = AddPart(model, "cellbeam_long.nc1", Body.BodyType.Member, 1, Matrix4.Identity);
             Entity universalBeam = AddPart(model, "ub_beam.nc1", Body.BodyType.Member, 2, Matrix4.Identity);
             Entity missing = AddPart(model, "missing.nc1", Body.BodyType.Member, 3, Matrix4.Identity);
-            AddPart(model, "cellbeam_open_end.nc1", Body.BodyType.Member, 4, Matrix4.Identity);
+            Entity openEnd = AddPart(model, "cellbeam_open_end.nc1", Body.BodyType.Member, 4, Matrix4.Identity);
+            Assembly assembly = new Assembly(model);
+            assembly.AddEntity(openEnd);
+            model.AddAssembly(assembly);
 
             string output = StartTests.Printed(() => Program.RunCellBeams(document));
 
-            // The far end's half cell crosses an outline without a notch: the tidy-up throws, and the start still
-            // prints what CellBeam set.
+            // The far end's half cell crosses an outline without a notch: that end is left as it is, the start's
+            // notch is closed straight and the NC1 written back.
             Assert.Contains("cell beam cellbeam_open_end.nc1: Dalrezo Height=600, ", output);
-            Assert.Contains("cell beam cellbeam_open_end.nc1: the tidy-up of the NC1 failed: ", output);
+            Assert.DoesNotContain("the tidy-up of the NC1 failed", output);
+            bool valid;
+            Assert.True(openEnd.GetAttribute("Dalrezo Beam Valid", out valid) && valid);
+            DstvContour outline = openEnd.GetCamFileName().GetDstvData().ExternalContours.Single();
+            Assert.Equal(7, outline.ContourPoints.Count);
+            Assert.All(outline.ContourPoints, p => Assert.Equal(0, p.Radius));
 
             // The long cell from 1500 to 2100 counts as two cells; it starts two pitches after the first cell.
             Assert.Equal(600, Value(longCell, "Dalrezo Cell Pitch"));

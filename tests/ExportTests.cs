@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -6,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using TALLENEX.Applications.StruWalker.Controls;
 using TALLENEX.Applications.StruWalker.Controls.Forms;
+using TALLENEX.Shared.Geometry;
 using Xunit;
 
 namespace StruWalker.Tests
@@ -35,9 +38,9 @@ namespace StruWalker.Tests
 
         /// <summary>
         /// Exports as the start does, over a hidden host form, accepting the dialog's suggested path (the document's
-        /// path with .kmz) as soon as it shows; gives the .dae read from the package.
+        /// path with .kmz) as soon as it shows; gives what the export returned.
         /// </summary>
-        static XDocument ExportKmz(StruWalkerDocument document, string kmzPath)
+        static bool Export(StruWalkerDocument document)
         {
             EventHandler accept = (sender, e) =>
             {
@@ -52,13 +55,21 @@ namespace StruWalker.Tests
             {
                 using (Form host = new Form())
                 {
-                    Assert.True(new GoogleEarthExport(new ContainerControl { Parent = host }, document).ExportDocument());
+                    return new GoogleEarthExport(new ContainerControl { Parent = host }, document).ExportDocument();
                 }
             }
             finally
             {
                 Application.Idle -= accept;
             }
+        }
+
+        /// <summary>
+        /// Exports as Export does; gives the .dae read from the package.
+        /// </summary>
+        static XDocument ExportKmz(StruWalkerDocument document, string kmzPath)
+        {
+            Assert.True(Export(document));
             using (ZipArchive zip = new ZipArchive(File.OpenRead(kmzPath)))
             {
                 string daeName = Path.GetFileNameWithoutExtension(kmzPath).Replace(' ', '_') + ".dae";
@@ -143,6 +154,49 @@ namespace StruWalker.Tests
             Assert.Single(dae.Descendants(Dae + "geometry"));
             Assert.Equal(new[] { "1 1 1 1" }, dae.Descendants(Dae + "diffuse").Select(x => x.Element(Dae + "color").Value));
             Assert.Single(dae.Descendants(Dae + "visual_scene").Single().Element(Dae + "node").Elements(Dae + "node"));
+        }
+    
+        [Fact]
+        public void GoogleEarthExport_WritesNumbersWithAPointUnderADecimalCommaCulture()
+        {
+            StruWalkerDocument document = Import();
+            string folder = NewFolder();
+            document.DocumentPath = Path.Combine(folder, "frame.bsw");
+            Entity plate = document.Models[0].Entities[1];
+            plate.DisplayColor = Color.FromArgb(128, 255, 255);
+            plate.Transparency = 51;
+            plate.EntityTransform = Matrix4.ScaleMatrix(new Vector3(0.5, 1, 1));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            XDocument dae;
+            try
+            {
+                // The export writes on a worker thread, which takes the culture of the thread that starts it.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                dae = ExportKmz(document, Path.Combine(folder, "frame.kmz"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(new[] { "1 0 0 1", "0.501961 1 1 1" }, dae.Descendants(Dae + "diffuse").Select(x => x.Element(Dae + "color").Value));
+            Assert.Equal(new[] { "1", "0.8" }, dae.Descendants(Dae + "transparency").Select(x => x.Element(Dae + "float").Value));
+            Assert.Equal("0.5 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1", dae.Descendants(Dae + "node").Last().Element(Dae + "matrix").Value);
+        }
+
+        [Fact]
+        public void GoogleEarthExport_ReportsAFailedWrite()
+        {
+            StruWalkerDocument document = Import();
+            string folder = NewFolder();
+            document.DocumentPath = Path.Combine(folder, "frame.bsw");
+            // A file where the export's folder named after the KMZ would go.
+            File.WriteAllText(Path.Combine(folder, "frame"), "");
+
+            string output = StartTests.Printed(() => Assert.False(Export(document)));
+
+            Assert.Contains("Error: Exporting from bim-review (", output);
+            Assert.False(File.Exists(Path.Combine(folder, "frame.kmz")));
         }
     }
 }

@@ -324,11 +324,10 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
             foreach (var longcell in longCellsStartPosition) 
             {
                 double timesPitch = (longcell - cellProperties.distanceToFirstCell) / cellProperties.pitch;
-                // Only catches values just above a whole number, e.g. 3.0004 passes but 2.9996
-                // does not. A negative offset gives a negative remainder, which also passes.
-                if (timesPitch %1 < 0.001)
+                // Values within 0.001 of a whole number on either side pass, e.g. 3.0004 and 2.9996.
+                if (Math.Abs(timesPitch - Math.Round(timesPitch)) < 0.001)
                 {
-                    ItoReturn.Add((int)timesPitch);
+                    ItoReturn.Add((int)Math.Round(timesPitch));
                 }
             }
 
@@ -425,8 +424,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
         }
 
         /// <summary>
-        /// Only acts when the circle crosses the end line at two points. Each crossing is matched
-        /// to the last contour point within 0.25 of it in X and Y.
+        /// Only acts when the circle crosses the end line at two points and the outline has a point
+        /// at each. Each crossing is matched to the last contour point within 0.25 of it in X and Y.
         /// </summary>
         private static void RemoveEndCut(Circle2 circ2, Line2 line2, DstvContour webContour)
         {
@@ -453,8 +452,11 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
                     }
                 }
 
-                // If either crossing has no matching point, tobeRemovedIndexes holds fewer than
-                // two entries and indexing [1] throws.
+                // An end whose outline has no point at a crossing has no cut-out to straighten.
+                if (tobeRemovedIndexes.Count < 2)
+                {
+                    return;
+                }
                 tobeRemovedIndexes.Sort();
                 int numberToRemove = tobeRemovedIndexes[1] - tobeRemovedIndexes[0] - 1;
                 // The arc radii on the kept points are cleared so the new segment is straight.

@@ -41,8 +41,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
         }
 
         /// <summary>
-        /// Needs at least two cells, or the indexing below throws. Returns false when spacing or
-        /// height differs from the first pair by more than TOLD1.
+        /// Needs at least two cells, or the indexing below throws. Returns false when the profile
+        /// name gives no beam sizes, or spacing or height differs from the first pair by more than TOLD1.
         /// </summary>
         public bool GetParameters(out CellProperties cellProps, out BeamProperties beamProps)
         {
@@ -50,7 +50,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
             var ikContour = dstvData.InternalContours.Where(x=>x.Face == Face.Web).ToList();
             cellProps.cellRadius = GetMaxRadius(ikContour);
 
-            GetBasicParameters(dstvData.Header.ProfileName, out beamProps);  
+            ItoReturn = GetBasicParameters(dstvData.Header.ProfileName, out beamProps);
             
             var cells = ExtractCells(ikContour, cellProps.cellRadius);
             cells = cells.OrderBy(x => x.Centre.X).ToList();
@@ -78,7 +78,8 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
 
         /// <summary>
         /// Pitch is the smallest centre gap, so cells missing where infills sit don't make the
-        /// pitch larger. It returns false only on offset mismatch.
+        /// pitch larger. It returns false on a profile name that gives no beam sizes or on offset
+        /// mismatch.
         /// </summary>
         public bool GetParametersNoInfills(out CellProperties cellProps, out BeamProperties beamProps)
         {
@@ -87,7 +88,7 @@ namespace TALLENEX.Applications.StruWalker.Controls.Cell_Beam
             
             cellProps.cellRadius = GetMaxRadius(ikContour);
             
-            GetBasicParameters(dstvData.Header.ProfileName, out beamProps);
+            ItoReturn = GetBasicParameters(dstvData.Header.ProfileName, out beamProps);
 
             var orderedCells = GetOrderedCells(cellProps.cellRadius, ikContour);
 
