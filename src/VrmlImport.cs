@@ -157,6 +157,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
         private List<DataTable> ExtractTablesFromHtml(string htmlPath)
         {
             HtmlDocument doc = new HtmlDocument();
+            // SelectNodes gives an empty set, not null, where nothing matches, e.g. a table with
+            // only its header row.
+            doc.OptionEmptyCollection = true;
             doc.Load(htmlPath);
             int tableCount = 0;
             List<DataTable> dTables = new List<DataTable>();
@@ -269,8 +272,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 tableCount++;
             }
 
-            // SelectNodes returns null instead of an empty set when no table exists, so this count
-            // check is only reached when tables were found.
+            // A report without any table is rejected here.
             if (dTables.Count == 0)
             {
                 throw new HtmlParseException(string.Format("Expecting to find at least one table in {0} but found {1} instead", htmlPath, dTables.Count));
@@ -440,13 +442,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 partDefinitions.Add(attDef);
             }
 
-            // The count of entities already matched to each part-list row is keyed by the row's
-            // first cell. A duplicate first-cell value makes Add throw.
-            Dictionary<string, int> currentIdIndex = new Dictionary<string, int>();
+            // The count of entities already matched to each part-list row, keyed by the row.
+            Dictionary<DataRow, int> currentIdIndex = new Dictionary<DataRow, int>();
 
             foreach (DataRow row in partList.Rows)
             {
-                currentIdIndex.Add(row[0].ToString(), 0);
+                currentIdIndex.Add(row, 0);
             }
 
             AttributeDefinition holeDefinition = mModel.AddAttributeDefinition(IsHoleColumnName, typeof(bool));
@@ -628,7 +629,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                 if (Convert.ToInt32(tableRow["Qty"].ToString()) <= components.Length &&
                                     components.Length > 1)
                                 {
-                                    int num2 = currentIdIndex[tableRow[0].ToString()];
+                                    int num2 = currentIdIndex[tableRow];
                                     if (num2 <= components.Length - 1)
                                     {
                                         entity.Attributes[partDefinitions[index2]] = components[num2];
@@ -654,10 +655,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     }
                     // The per-row counter stops at Qty, so further matches reuse the last ID
                     // index.
-                    if (currentIdIndex[tableRow[0].ToString()] < Convert.ToInt32(tableRow["Qty"].ToString()))
+                    if (currentIdIndex[tableRow] < Convert.ToInt32(tableRow["Qty"].ToString()))
                     {
-                        int num2 = currentIdIndex[tableRow[0].ToString()];
-                        currentIdIndex[tableRow[0].ToString()] = num2 + 1;
+                        int num2 = currentIdIndex[tableRow];
+                        currentIdIndex[tableRow] = num2 + 1;
                     }
                 }
 
@@ -681,15 +682,14 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 string partId = holeEntity.Attributes[parentPartIdDefiniton].ToString();
                 string locatedPartId = holeEntity.Attributes[parentLocPartIdDefiniton].ToString();
 
-                // The parent part is matched with Contains on the stored ID strings, so a part
-                // whose ID list merely contains the digits also matches. The first match in the
-                // hole's own assembly wins.
+                // The parent part is matched by whole IDs in the stored space-separated ID strings,
+                // as FindTableRow does. The first match in the hole's own assembly wins.
                 var partsEntities =
                     this.mModel.Entities.Where(entity => entity.Attributes.ContainsKey(partIdDefinition) && entity.Attributes.ContainsKey(locatedPartIdDefinition))
                     .Where(
                         part =>
-                        part.Attributes[partIdDefinition].ToString().Contains(partId) &&
-                        part.Attributes[locatedPartIdDefinition].ToString().Contains(locatedPartId));
+                        part.Attributes[partIdDefinition].ToString().Trim().Split(' ').Contains(partId) &&
+                        part.Attributes[locatedPartIdDefinition].ToString().Trim().Split(' ').Contains(locatedPartId));
 
                 var sameAssemblyPartEntities = partsEntities.Where(parent => parent.ParentAssembly == holeEntity.ParentAssembly);
                 holeEntity.ParentEntity = sameAssemblyPartEntities.FirstOrDefault();
@@ -1281,7 +1281,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
         /// <summary>
         /// Runs every assembly's drilling inside a single model update. An exception from any
         /// assembly stops the remaining assemblies and is swallowed, so the import still returns
-        /// the model.
+        /// the model; the model update is ended either way.
         /// </summary>
         private void DrillHolesInModel(StruWalkerModel model)
         {
@@ -1292,10 +1292,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     DrillHolesInAssembly(assembly);
                 }
-                model.EndModelUpdate();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                model.EndModelUpdate();
             }
         }
 
@@ -1606,15 +1609,16 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 {
                     attDef = mModel.AddAttributeDefinition(BoltDiameterColumnName, typeof (Length));
                 }
-                // Diameter and length are scaled by mScale, the same factor used on the geometry.
-                entity.Attributes[attDef] = (Length)(Convert.ToDouble(splitDescription[firstIndex].Remove(0, 2)) * mScale); //Diameter
+                // Diameter and length are scaled by mScale, the same factor used on the geometry;
+                // numbers in descriptions are read with the invariant culture, as the report's are.
+                entity.Attributes[attDef] = (Length)(Convert.ToDouble(splitDescription[firstIndex].Remove(0, 2), CultureInfo.InvariantCulture) * mScale); //Diameter
 
                 attDef = mModel.AttributeDefinitions.FirstOrDefault(x => x.Key == LengthColumnName);
                 if (attDef == null)
                 {
                     attDef = mModel.AddAttributeDefinition(LengthColumnName, typeof(Length));
                 }
-                entity.Attributes[attDef] = (Length)(Convert.ToDouble(splitDescription[firstIndex + 1].Remove(0, 2)) * mScale); //Length
+                entity.Attributes[attDef] = (Length)(Convert.ToDouble(splitDescription[firstIndex + 1].Remove(0, 2), CultureInfo.InvariantCulture) * mScale); //Length
 
                 attDef = mModel.AttributeDefinitions.FirstOrDefault(x => x.Key == OwnerShipColumnName);
                 if (attDef == null)
@@ -1680,26 +1684,26 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 if (lengthString.Contains('/'))
                 {
                     var lengthFactoring = lengthString.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                    double x = Convert.ToDouble(lengthFactoring[0]);
-                    double y = Convert.ToDouble(lengthFactoring[1]);
+                    double x = Convert.ToDouble(lengthFactoring[0], CultureInfo.InvariantCulture);
+                    double y = Convert.ToDouble(lengthFactoring[1], CultureInfo.InvariantCulture);
                     inches = 25.4 * (x / y);
                 }
                 else if (lengthString.Contains('-')) //Fraction
                 {
                     var splitLines = lengthString.Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
                     double xInt = 0;
-                    if (double.TryParse(splitLines[0], out xInt))
+                    if (double.TryParse(splitLines[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xInt))
                     {
                         inches += 304.8 * Convert.ToDouble(xInt);
                     }
-                    if (double.TryParse(splitLines[1], out tempDouble))
+                    if (splitLines.Length > 1 && double.TryParse(splitLines[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempDouble))
                     {
                         inches += 25.4 * Convert.ToDouble(tempDouble);
                     }
                 }
                 else
                 {
-                    inches = 25.4 * Convert.ToDouble(lengthString);
+                    inches = 25.4 * Convert.ToDouble(lengthString, CultureInfo.InvariantCulture);
                 }
 
                 tempDouble = 0;
@@ -1707,9 +1711,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 // as part of the length and one more token is consumed. currentIndex then points
                 // at the last weld-type word.
                 string minFraction = splitDescription[currentIndex - 2];
-                if (double.TryParse(minFraction, out tempDouble))
+                if (double.TryParse(minFraction, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempDouble))
                 {
-                    inches += 25.4 * Convert.ToDouble(minFraction);
+                    inches += 25.4 * Convert.ToDouble(minFraction, CultureInfo.InvariantCulture);
                     currentIndex -= 3;
                 }
                 else if (minFraction.Contains('-'))
@@ -1718,11 +1722,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     if (splitFoot.Length > 0)
                     {
                         double footTemp = 0;
-                        if (double.TryParse(splitFoot[0], out footTemp))
+                        if (double.TryParse(splitFoot[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out footTemp))
                         {
                             inches += 304.8 * Convert.ToDouble(footTemp);
                         }
-                        if (double.TryParse(splitFoot[1], out tempDouble))
+                        if (splitFoot.Length > 1 && double.TryParse(splitFoot[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempDouble))
                         {
                             inches += 25.4 * Convert.ToDouble(tempDouble);
                         }

@@ -69,6 +69,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
         {
             mNodes.Clear();
             mDefinedNodes.Clear();
+            mCurrentLineNumber = 0;
 
             mStream = File.OpenText(filename);
             try
@@ -644,9 +645,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
         string ParseFieldStringValue()
         {
-            // " sfStringChar and multiple sfStringChars
-            if (ExtractSubstring(1) != "\"")
+            // " sfStringChar and multiple sfStringChars; only the quote is removed, so leading
+            // spaces, commas or a sharp sign stay part of the string.
+            if (PeekSubstring(1) != "\"")
                 throw new VrmlParseException("Error parsing string");
+            mCurrentLine = mCurrentLine.Remove(0, 1);
 
             int i = 0;
             string s = String.Empty;
@@ -663,9 +666,8 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     mCurrentLine = mStream.ReadLine();
                     i = 0;
 
-                    // A line read at end of stream counts as an unterminated string, even when it
-                    // holds the closing quote.
-                    if (mStream.EndOfStream)
+                    // No line left to read means the string is unterminated.
+                    if (mCurrentLine == null)
                         throw new VrmlParseException("Error parsing string");
 
                     continue;

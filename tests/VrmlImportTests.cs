@@ -157,6 +157,59 @@ namespace StruWalker.Tests
         }
 
         [Fact]
+        public void HoleMarkers_AreDrilledIntoThePartWithTheirWholeIds()
+        {
+            string plate2 = Plate.Replace("point [ 0 0 0, 6 0 0, 6 0.5 0, 0 0.5 0, 0 0 6, 6 0 6, 6 0.5 6, 0 0.5 6 ]",
+                "point [ 10 0 0, 16 0 0, 16 0.5 0, 10 0.5 0, 10 0 6, 16 0 6, 16 0.5 6, 10 0.5 6 ]").Replace("P#12", "P#2");
+            double[] circle = Enumerable.Range(0, 12).SelectMany(k => new[] { 13 + 0.25 * Math.Cos(k * Math.PI / 6), 3 + 0.25 * Math.Sin(k * Math.PI / 6) }).ToArray();
+            StruWalkerModel model = Import(Plate.Replace("LP#7", "LP#17") + plate2 + (Marker(1, 0, circle) + Marker(2, 0.5, circle)).Replace("P#12", "P#2"),
+                PlateReport.Replace("<tr><td>12</td><td>7</td><td>1</td><td>PL1/2x6</td></tr>",
+                    "<tr><td>12</td><td>17</td><td>1</td><td>PL1/2x6</td></tr>\n<tr><td>2</td><td>7</td><td>1</td><td>PL1/2x6</td></tr>"));
+
+            // Part 2 LP 7 takes both markers, not part 12 LP 17 whose IDs hold the digits 2 and 7.
+            Assert.Equal(2, model.Entities.Count);
+            Entity drilled = model.Entities.Single(x => "2".Equals(Attribute(model, x, "Part ID")));
+            Entity plate = model.Entities.Single(x => x != drilled);
+            Assert.Equal(2, ((BrepSolid)drilled.Body.SourceSolid).FaceList.Count(x => x.LoopList.Count == 2));
+            Assert.DoesNotContain(((BrepSolid)plate.Body.SourceSolid).FaceList, x => x.LoopList.Count == 2);
+        }
+
+        [Fact]
+        public void AReportTableWithOnlyItsHeader_IsReadAsEmpty()
+        {
+            StruWalkerModel model = Import(Plate, PlateReport.Replace("</body>", "<table><tr><td><b>Bolt ID</b></td><td><b>Qty</b></td></tr></table></body>"));
+
+            Entity plate = Assert.Single(model.Entities);
+            Assert.Equal("PL1/2x6", Attribute(model, plate, "Size"));
+        }
+
+        [Fact]
+        public void BoltAndWeldDescriptions_AreReadWithADecimalPointUnderADecimalCommaCulture()
+        {
+            const string Box = " children [ Shape { geometry IndexedFaceSet { coord Coordinate { point [ 0 0 0, 1 0 0, 1 1 0, 0 1 0, 0 0 1, 1 0 1, 1 1 1, 0 1 1 ] }\n"
+                + "coordIndex [ 0 3 2 1 -1, 4 5 6 7 -1, 0 1 5 4 -1, 1 2 6 5 -1, 2 3 7 6 -1, 3 0 4 7 -1 ] } } ] }\n";
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            StruWalkerModel model;
+            try
+            {
+                // The import's background worker runs under the culture of the thread that starts it.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                model = Import("Anchor { description \"LJS#5 JSM#6 FM#9 D=0.75 L=2.5 shop A325\"" + Box
+                    + "Anchor { description \"W 5/16 Fillet 2.5 long shop LJS#5 JSW#1 WM#2\"" + Box, PlateReport);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Entity bolt = model.Entities.Single(x => Body.BodyType.Fitting.Equals(Attribute(model, x, "BodyType")));
+            Entity weld = model.Entities.Single(x => Body.BodyType.Weld.Equals(Attribute(model, x, "BodyType")));
+            Assert.Equal(0.75, ((Length)Attribute(model, bolt, "Diameter")).Millimeters, 9);
+            Assert.Equal(2.5, ((Length)Attribute(model, bolt, "Length")).Millimeters, 9);
+            Assert.Equal(2.5 * 25.4, ((Length)Attribute(model, weld, "Length")).Millimeters, 9);
+        }
+
+        [Fact]
         public void AnOpenMesh_IsKeptAsItIs_AndWithoutAReportTheDescriptionGoes()
         {
             StruWalkerModel model = Import(Plate.Replace(", 3 0 4 7 -1", ""), null);

@@ -33,6 +33,19 @@ namespace StruWalker.Tests
         }
 
         [Fact]
+        public void ReadVrmlFile_ReadsTheStatementsOnTheLastLine()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "#VRML V2.0 utf8\nGroup { }\nWorldInfo { info [ \"first\nlast\" ] } Group { }");
+            VrmlParser parser = new VrmlParser();
+            parser.ReadVrmlFile(path);
+            File.Delete(path);
+
+            Assert.Equal(new[] { "Group", "WorldInfo", "Group" }, parser.Nodes.Select(x => x.NodeType));
+            Assert.Equal(new[] { "firstlast" }, parser.Nodes[1].GetElement("info").FieldValue.StringListValue);
+        }
+
+        [Fact]
         public void ReadVrmlFile_RejectsAFileWithoutTheHeader()
         {
             string path = Path.GetTempFileName();
