@@ -46,55 +46,61 @@ namespace TALLENEX.Applications.StruWalker.Controls
 			IModel iModel = IModel.Open(mFileName);
 			if (iModel != null)
 			{
-				mModel = new StruWalkerModel(StruWalkerModel.ModelSource.IModel);
-				mModel.Name = System.IO.Path.GetFileNameWithoutExtension(mFileName);
-				if (String.IsNullOrEmpty(mModel.Identifier))
-					mModel.Identifier = Guid.NewGuid().ToString();
-
-				mClassPropertyMap.Clear();
-				foreach(Bentley.IModel.Core.MetaData.Class iModelClass in iModel.Classes)
+				try
 				{
-					if(!ClassIsIModelMetaData(iModelClass.Name))
+					mModel = new StruWalkerModel(StruWalkerModel.ModelSource.IModel);
+					mModel.Name = System.IO.Path.GetFileNameWithoutExtension(mFileName);
+					if (String.IsNullOrEmpty(mModel.Identifier))
+						mModel.Identifier = Guid.NewGuid().ToString();
+
+					mClassPropertyMap.Clear();
+					foreach(Bentley.IModel.Core.MetaData.Class iModelClass in iModel.Classes)
 					{
-						// Add throws if two classes share a name.
-						mClassPropertyMap.Add(iModelClass.Name, new List<PropertyMemberBinder>());
-						foreach(Bentley.IModel.Core.MetaData.Property iModelProperty in iModelClass.Properties)
+						if(!ClassIsIModelMetaData(iModelClass.Name))
 						{
-							string propertyName = iModelPropertyNameToStruWalkerPropertyName(iModelProperty.Name);
-							// Attribute definitions are shared by property name across classes.
-							// The first class to declare a name fixes that definition's data type.
-							AttributeDefinition definition = mModel.GetAttributeDefinition(propertyName);
-							if (definition == null)
-								definition = mModel.AddAttributeDefinition(propertyName, iModelProperty.CLRType);
-							mClassPropertyMap[iModelClass.Name].Add(new PropertyMemberBinder(propertyName, definition));
+							// Add throws if two classes share a name.
+							mClassPropertyMap.Add(iModelClass.Name, new List<PropertyMemberBinder>());
+							foreach(Bentley.IModel.Core.MetaData.Property iModelProperty in iModelClass.Properties)
+							{
+								string propertyName = iModelPropertyNameToStruWalkerPropertyName(iModelProperty.Name);
+								// Attribute definitions are shared by property name across classes.
+								// The first class to declare a name fixes that definition's data type.
+								AttributeDefinition definition = mModel.GetAttributeDefinition(propertyName);
+								if (definition == null)
+									definition = mModel.AddAttributeDefinition(propertyName, iModelProperty.CLRType);
+								mClassPropertyMap[iModelClass.Name].Add(new PropertyMemberBinder(propertyName, definition));
+							}
 						}
 					}
+
+
+					// Count() walks the whole sequence once before the main loop walks it again. When
+					// there are no elements the loop body never runs, so the division never sees a
+					// zero total.
+					mTotalElements = iModel.Elements.Count();
+					double elementCount = 0;
+					foreach(IModelElement iModelElement in iModel.Elements)
+					{
+						ProcessElement(iModelElement);
+						// Each element's geometry is flushed into at most one brep entity and one
+						// faceted entity. Both flushes must run before the next element, because they
+						// read the current element's attributes and colour.
+						EndBuildBrepEntity();
+						EndBuildFacetedEntity();
+
+						// Update Progress
+						mBackgroundWorker.ReportProgress((int)(elementCount / mTotalElements * 100), Comm.ReadingIModelFileCaption);
+						elementCount++;
+					}
+
+					mElementAttributes.Clear();
+					mCurrentElement = null;
 				}
-
-
-				// Count() walks the whole sequence once before the main loop walks it again. When
-				// there are no elements the loop body never runs, so the division never sees a
-				// zero total.
-				mTotalElements = iModel.Elements.Count();
-				double elementCount = 0;
-				foreach(IModelElement iModelElement in iModel.Elements)
+				finally
 				{
-					ProcessElement(iModelElement);
-					// Each element's geometry is flushed into at most one brep entity and one
-					// faceted entity. Both flushes must run before the next element, because they
-					// read the current element's attributes and colour.
-					EndBuildBrepEntity();
-					EndBuildFacetedEntity();
-
-					// Update Progress
-					mBackgroundWorker.ReportProgress((int)(elementCount / mTotalElements * 100), Comm.ReadingIModelFileCaption);
-					elementCount++;
+					// The model is closed whether or not reading its classes and elements threw.
+					iModel.Close();
 				}
-
-				mElementAttributes.Clear();
-				mCurrentElement = null;
-
-				iModel.Close();
 			}
 
 			foreach(KeyValuePair<Type, int> kvp in mModelElementStats)
@@ -639,7 +645,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 			}
 
 			// Make face and pass it back
-			SolidModel.Face face = new SolidModel.Face(new SolidModel.Plane(TALLENEX.Shared.Geometry.Vector3.Zero, TALLENEX.Shared.Geometry.Vector3.ZAxis), loops.ToArray());
+			SolidModel.Face face = new SolidModel.Face(new SolidModel.Plane(verts.FirstOrDefault(), Functions.CalculateNormal(verts)), loops.ToArray());
 
 			AddToBrepSolid(face);
 		}
@@ -1113,8 +1119,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
 			Vector3 direction = startMtx * Vector3.ZAxis - startMtx.Translation;
 
 			// Cross-section points are made relative to the first base vertex, rotated, then moved
-			// back.
+			// back and along the rail by its offset from the rail's start.
 			Vector3 startTranslate = baseGeometryVerts[0];
+			Vector3 railStart = iModelCurveEvaluatePosition(railCurve, 0);
 			List<TALLENEX.Shared.Geometry.Vector3> localCrossVerts = new List<TALLENEX.Shared.Geometry.Vector3>();
 
 			for (int i = 0; i < baseGeometryVerts.Count; i++)
@@ -1129,28 +1136,30 @@ namespace TALLENEX.Applications.StruWalker.Controls
 			for (double u = 0; u <= 1; u += delta)
 			{
 				TALLENEX.Shared.Geometry.Vector3 tangent = iModelCurveEvaluateTangent(railCurve, u);
+				TALLENEX.Shared.Geometry.Vector3 railPosition = iModelCurveEvaluatePosition(railCurve, u);
 
 				double angle = 0;
 				// The angle is taken in the plane perpendicular to the dominant component of the
-				// direction.
+				// direction: the right-handed turn about it that takes Z (for X or Y) or Y (for Z)
+				// onto the tangent.
 				if (Math.Abs(direction.Y) > Math.Abs(direction.X) && Math.Abs(direction.Y) > Math.Abs(direction.Z))
 				{
 					angle = Math.Atan2(tangent.X, tangent.Z);
 				}
 				else if (Math.Abs(direction.X) > Math.Abs(direction.Y) && Math.Abs(direction.X) > Math.Abs(direction.Z))
 				{
-					angle = Math.Atan2(tangent.Y, tangent.Z);
+					angle = Math.Atan2(-tangent.Y, tangent.Z);
 				}
 				else
 				{
-					angle = Math.Atan2(tangent.X, tangent.Y);
+					angle = Math.Atan2(-tangent.X, tangent.Y);
 				}
 
 				Matrix4 aboutDirectionRotationMatrix = Matrix4.ComposeMatrix(Matrix3.AxisAngleRotation(direction, angle), Vector3.One, Vector3.Zero);
 
 				for (int i = 0; i < baseGeometryVerts.Count; i++)
 				{
-					Vector3 vert = (aboutDirectionRotationMatrix * localCrossVerts[i]) + startTranslate;
+					Vector3 vert = (aboutDirectionRotationMatrix * localCrossVerts[i]) + startTranslate + (railPosition - railStart);
 					verts.Add(vert);
 				}
 			}
@@ -1257,11 +1266,11 @@ namespace TALLENEX.Applications.StruWalker.Controls
 				double numCurves = curveChain.Curves().Count();
 				// The chain parameter is split evenly across its sub-curves, ignoring their
 				// lengths. With 3 curves, t = 0.5 gives curve 1 at local 0.5; t = 1 is clamped to
-				// the last curve.
+				// the last curve at local 1.
 				int i = (int)(numCurves * t);
 				if (i == (int)numCurves)
 					i = (int)(numCurves - 1);
-				double newT = (numCurves * t) % 1.0;
+				double newT = numCurves * t - i;
 
 				ICurve curve = curveChain.Curves().ElementAt(i);
 				return iModelCurveEvaluatePosition(curve, newT);
@@ -1393,20 +1402,23 @@ namespace TALLENEX.Applications.StruWalker.Controls
 				{
 					Vector3 pos2 = iModelPointToVector(iModelLineString.Points().ElementAt(i));
 					double segLength = pos2.DistanceToPoint(pos1);
-					positions.Add(segLength);
+					positions.Add(length + segLength);
 					length += segLength;
+					pos1 = pos2;
 				}
 
 				double adjustedT = length * t;
 				for (int i = 0; i < positions.Count - 1; i++)
 				{
-					if (t <= positions[i + 1])
+					// The last segment also takes a parameter past the end.
+					if (adjustedT <= positions[i + 1] || i == positions.Count - 2)
 					{
 						Vector3 start = iModelPointToVector(iModelLineString.Points().ElementAt(i));
-						Vector3 direction = (iModelPointToVector(iModelLineString.Points().ElementAt(i + 1)) - start).GetNormalizedCopy();
+						Vector3 direction = iModelPointToVector(iModelLineString.Points().ElementAt(i + 1)) - start;
 						double distToEnd = (positions[i + 1] - positions[i]);
 						double evenT = (adjustedT - positions[i]) / distToEnd;
 						position = start + direction * evenT;
+						break;
 					}
 				}
 			}
@@ -1433,7 +1445,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 			iModelLineSegment.GetLineSegment(out pt0, out pt1);
 
 			Vector3 vertex = iModelPointToVector(pt0);
-			Vector3 direction = (iModelPointToVector(pt1) - vertex).GetNormalizedCopy();
+			Vector3 direction = iModelPointToVector(pt1) - vertex;
 
 			return vertex + direction * t;
 		}
@@ -1601,7 +1613,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
 				totalBasis = totalBasis + currentBasis;
 			}
 
-			outPoint = outPoint / (totalBasis * totalBasis);
+			outPoint = outPoint / totalBasis;
 
 			return true;
 		}
@@ -1666,12 +1678,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
 		private double CoxDeBoor(double u, int i, int order, List<double> Knots)
 		{
 			// Recursive basis function of the given order. Order 1 is a step that is 1 on the
-			// closed interval [Knots[i], Knots[i+1]], so a u that sits exactly on an interior knot
-			// scores 1 in two neighbouring spans. The recursion reads Knots[i + order], so the
-			// knot list needs at least controlPointCount + order entries.
+			// half-open interval [Knots[i], Knots[i+1]), closed only where it ends at the last
+			// knot, so a u that sits exactly on an interior knot scores 1 in one span. The
+			// recursion reads Knots[i + order], so the knot list needs at least
+			// controlPointCount + order entries.
 			if (order == 1)
 			{
-				if (Knots[i] <= u && u <= Knots[i + 1])
+				if (Knots[i] <= u && (u < Knots[i + 1] || (u == Knots[i + 1] && u == Knots[Knots.Count - 1])))
 					return 1.0;
 				return 0.0;
 			}

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using TALLENEX.Applications.StruWalker.Controls;
@@ -10,12 +11,12 @@ namespace StruWalker.Tests
     public class IModelImportTests
     {
         /// <summary>
-        /// Reads data/plant.imodel.xml as the start does.
+        /// Reads the file (data/plant.imodel.xml unless named) as the start does.
         /// </summary>
-        static StruWalkerModel Import()
+        static StruWalkerModel Import(string file = "data/plant.imodel.xml")
         {
             IModelImport import = new IModelImport(false);
-            ImportResult result = Program.Run(import, () => import.AsynchronousReadIModel("data/plant.imodel.xml"));
+            ImportResult result = Program.Run(import, () => import.AsynchronousReadIModel(file));
             Assert.Null(result.ErrorMessage);
             return Assert.Single(result.Document.Models);
         }
@@ -62,7 +63,7 @@ namespace StruWalker.Tests
             Assert.Equal("F1", Attribute<string>(cone, "Mark"));
             Assert.False(cone.GetAttribute("Length", out double length));
 
-            Assert.True(new Vector3(-1250, -1100, -40) == model.BoundingBox.MinPoint);
+            Assert.True(new Vector3(-1250, -1000, -40) == model.BoundingBox.MinPoint);
             Assert.True(new Vector3(2630, 2200, 3500) == model.BoundingBox.MaxPoint);
         }
 
@@ -88,6 +89,62 @@ namespace StruWalker.Tests
             FacetedSolid sweep = (FacetedSolid)swept.Body.SourceSolid;
             Assert.Equal(3 * 24, sweep.Vertices.Count);
             Assert.Equal(2 * 23, sweep.Faces.Count);
+        }
+
+        static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).Length() < 1e-6, expected + " != " + actual);
+        }
+
+        [Fact]
+        public void AsynchronousReadIModel_KeepsARationalBsplineCurveOnItsCircle()
+        {
+            StruWalkerModel model = Import("data/imodel_curves.imodel.xml");
+
+            // A rational quadratic B-spline with the middle weight cos 45 degrees is a quarter circle:
+            // every sampled point lies at its radius.
+            FacetedSolid arc = (FacetedSolid)model.Entities[0].Body.SourceSolid;
+            Assert.Equal(24, arc.Vertices.Count);
+            foreach (Vector3 p in arc.Vertices)
+                Assert.Equal(1000, p.Length(), 6);
+        }
+
+        [Fact]
+        public void AsynchronousReadIModel_SweepsTheBaseAlongALineStringRail()
+        {
+            StruWalkerModel model = Import("data/imodel_curves.imodel.xml");
+
+            // The two-point base is swept along an L-shaped line string of length 2000: section k
+            // starts on the rail 2000 k / 23 along it and keeps the base square to the rail, on its
+            // right: +X along the first leg (+Y), -Y along the second (+X).
+            FacetedSolid sweep = (FacetedSolid)model.Entities[1].Body.SourceSolid;
+            Assert.Equal(2 * 24, sweep.Vertices.Count);
+            for (int k = 0; k < 24; k++)
+            {
+                double along = 2000.0 * k / 23;
+                Vector3 rail = along <= 1000 ? new Vector3(0, along, 0) : new Vector3(along - 1000, 1000, 0);
+                AssertNear(rail, sweep.Vertices[2 * k]);
+                AssertNear(rail + (along <= 1000 ? new Vector3(100, 0, 0) : new Vector3(0, -100, 0)), sweep.Vertices[2 * k + 1]);
+            }
+        }
+
+        [Fact]
+        public void AsynchronousReadIModel_BuildsAnUprightSurfacePatchOnItsOwnPlane()
+        {
+            StruWalkerModel model = Import("data/imodel_curves.imodel.xml");
+
+            // A patch standing upright in the XZ plane lies on its own plane and tessellates to its
+            // full area.
+            BrepSolid wall = (BrepSolid)model.Entities[2].Body.SourceSolid;
+            Plane plane = (Plane)wall.FaceList.Single().Surface;
+            foreach (Vector3 p in new[] { new Vector3(0, 0, 0), new Vector3(1000, 0, 0), new Vector3(1000, 0, 300), new Vector3(0, 0, 300) })
+                Assert.Equal(0, plane.Normal % p + plane.Distance, 6);
+            List<Vector3> corners = new List<Vector3>(), normals = new List<Vector3>();
+            wall.Tessellate(corners, normals);
+            double area = 0;
+            for (int i = 0; i < corners.Count; i += 3)
+                area += ((corners[i + 1] - corners[i]) * (corners[i + 2] - corners[i])).Length() / 2;
+            Assert.Equal(300000, area, 6);
         }
     }
 }
