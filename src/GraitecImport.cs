@@ -322,13 +322,20 @@ namespace TALLENEX.Applications.StruWalker.Controls
                     this.ProcessGraitecSpecialPart(model, o as GraitecModelExchange.IGREXSpecialPart);
                     objcount++;
                 }
+                else if (o is GraitecModelExchange.IGREXBolt && mExcludeBolts == false)
+                {
+                    // Bolt templates are read here already, so a pattern finds the bolt of its
+                    // set wherever that bolt stands in the list. It is counted in the second pass.
+                    this.ProcessGraitecBolt(model, o as GraitecModelExchange.IGREXBolt, mFileName);
+                }
 
                 // Progress is the share of all objects counted so far across both passes, scaled
                 // to a percentage.
                 BackgroundWorker.ReportProgress((int)((100.0f / (float)(objects.Length)) * objcount));
             }
 
-            // Bolts and welds are handled in a second pass. Their assemblies are looked up in
+            // Bolt patterns and welds are handled in a second pass, where a bolt whose set already
+            // has its template returns at once. Their assemblies are looked up in
             // mGraitecIdAssemblyMap, which is only filled while parts are processed in the first
             // pass.
             foreach (object o in objects)
@@ -482,12 +489,12 @@ namespace TALLENEX.Applications.StruWalker.Controls
             model.AddAttributeDefinition(BoltSetAttributeKey, typeof(string));
             model.AddAttributeDefinition(AssemblyLocationAttributeKey, typeof(string));
             model.AddAttributeDefinition(SteelGradeAttributeKey, typeof(string));
-            model.AddAttributeDefinition(SteelLimitAttributeKey, typeof(Length));
+            model.AddAttributeDefinition(SteelLimitAttributeKey, typeof(double));
             model.AddAttributeDefinition(CategoryNameAttributeKey, typeof(string));
             model.AddAttributeDefinition(RebarDiameterAttributeKey, typeof(string));
-            model.AddAttributeDefinition(RebarHook1AttributeKey, typeof(Length));
-            model.AddAttributeDefinition(RebarHook2AttributeKey, typeof(Length));
-            model.AddAttributeDefinition(WeldTypeAttributeKey, typeof(Length));
+            model.AddAttributeDefinition(RebarHook1AttributeKey, typeof(double));
+            model.AddAttributeDefinition(RebarHook2AttributeKey, typeof(double));
+            model.AddAttributeDefinition(WeldTypeAttributeKey, typeof(string));
             model.AddAttributeDefinition(WeldShapeAttributeKey, typeof(string));
             model.AddAttributeDefinition(RadiusAttributeKey, typeof(Length));
 
@@ -578,11 +585,13 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                         solid = new BrepSolid();
                                     }
 
-                                    var memberSolid = memberImporter.SolidModel;
+                                    var memberSolid = memberImporter.SolidModel.Clone();
 
                                     // All .sat files from all referenced folders merge into one
                                     // solid, so a part made of several files becomes one entity.
-                                    // The colour comes from the last file loaded.
+                                    // The lumps come from a copy, so the cached model keeps its
+                                    // own for the next element. The colour comes from the last
+                                    // file loaded.
                                     solid.MoveLumps(memberSolid);
                                     colour = memberImporter.ModelColour;
                                 }
@@ -681,7 +690,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                             solid = new BrepSolid();
                                         }
 
-                                        var memberSolid = memberImporter.SolidModel;
+                                        var memberSolid = memberImporter.SolidModel.Clone();
 
                                         solid.MoveLumps(memberSolid);
                                         colour = memberImporter.ModelColour;
@@ -782,15 +791,17 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                                 assembly.SetAttribute<string>(MarkAttributeKey, assemblymark);
                                                 assembly.SetAttribute<string>(ApprovalCommentAttributeKey, grexMainPart.ApprovalComment);
                                                 assembly.SetAttribute<string>(ApprovalStatusAttributeKey,
-                                                                              ApprovalStatusStrings[grexMainPart.ApprovalStatus]);
+                                                                              ApprovalStatusStrings.ContainsKey(grexMainPart.ApprovalStatus)
+                                                                              ? ApprovalStatusStrings[grexMainPart.ApprovalStatus]
+                                                                              : grexMainPart.ApprovalStatus.ToString());
                                                 assembly.SetAttribute<string>(ApprovalStatusCodeAttributeKey, grexMainPart.ApprovalStatusCode);
                                                 assembly.SetAttribute<string>(CarrierAttributeKey, grexMainPart.Carrier);
                                                 // Dates are parsed with the current culture. Blank
-                                                // dates leave the attribute unset.
-                                                if (!String.IsNullOrWhiteSpace(grexMainPart.DeliveryDate))
+                                                // or unparsable dates leave the attribute unset.
+                                                DateTime date;
+                                                if (DateTime.TryParse(grexMainPart.DeliveryDate, out date))
                                                 {
-                                                    assembly.SetAttribute<DateTime>(DeliveryDateAttributeKey,
-                                                                                    DateTime.Parse(grexMainPart.DeliveryDate));
+                                                    assembly.SetAttribute<DateTime>(DeliveryDateAttributeKey, date);
                                                 }
                                                 assembly.SetAttribute<string>(GalvanizingConfidenceAttributeKey, grexMainPart.GalvanizingConfidence);
                                                 assembly.SetAttribute<string>(GalvanizingConstructionClassAttributeKey,
@@ -799,10 +810,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                                                               grexMainPart.GalvanizingDetailClass);
                                                 assembly.SetAttribute<int>(IdentifierAttributeKey, grexMainPart.ID);
                                                 assembly.SetAttribute<string>(LoadNumberAttributeKey, grexMainPart.LoadNumber);
-                                                if (!String.IsNullOrWhiteSpace(grexMainPart.ShippedDate))
+                                                if (DateTime.TryParse(grexMainPart.ShippedDate, out date))
                                                 {
-                                                    assembly.SetAttribute<DateTime>(ShippedDateAttributeKey,
-                                                                                    DateTime.Parse(grexMainPart.ShippedDate));
+                                                    assembly.SetAttribute<DateTime>(ShippedDateAttributeKey, date);
                                                 }
 
                                                 GraitecModelExchange.IGREXMember2 member2 =
@@ -869,11 +879,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
         private ACISModelImporter FindOrLoadModel(string filename)
         {
             filename = filename.Replace("\\", "/");
-            var filenames = filename.Split(new char[] { '/' });
-            //check within list
-            if (LoadedModels.ContainsKey(filenames[filenames.Length - 1]))
+            //check within list, by the whole path, as folders may hold files of the same name
+            if (LoadedModels.ContainsKey(filename))
             {
-                return LoadedModels[filenames[filenames.Length - 1]];
+                return LoadedModels[filename];
 
             }
             else
@@ -882,7 +891,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 newimporter.LoadFile(filename);
                 if (newimporter.IsValidModel)
                 {
-                    LoadedModels.Add(filenames[filenames.Length - 1], newimporter);
+                    LoadedModels.Add(filename, newimporter);
                     return newimporter;
                 }
                 else
@@ -941,7 +950,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                             solid = new BrepSolid();
                                         }
 
-                                        var memberSolid = memberImporter.SolidModel;
+                                        var memberSolid = memberImporter.SolidModel.Clone();
 
                                         solid.MoveLumps(memberSolid);
                                         colour = memberImporter.ModelColour;
@@ -1030,13 +1039,15 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                                 assembly.SetAttribute<string>(MarkAttributeKey, assemblymark);
                                                 assembly.SetAttribute<string>(ApprovalCommentAttributeKey, grexMainPart.ApprovalComment);
                                                 assembly.SetAttribute<string>(ApprovalStatusAttributeKey,
-                                                                              ApprovalStatusStrings[grexMainPart.ApprovalStatus]);
+                                                                              ApprovalStatusStrings.ContainsKey(grexMainPart.ApprovalStatus)
+                                                                              ? ApprovalStatusStrings[grexMainPart.ApprovalStatus]
+                                                                              : grexMainPart.ApprovalStatus.ToString());
                                                 assembly.SetAttribute<string>(ApprovalStatusCodeAttributeKey, grexMainPart.ApprovalStatusCode);
                                                 assembly.SetAttribute<string>(CarrierAttributeKey, grexMainPart.Carrier);
-                                                if (!String.IsNullOrWhiteSpace(grexMainPart.DeliveryDate))
+                                                DateTime date;
+                                                if (DateTime.TryParse(grexMainPart.DeliveryDate, out date))
                                                 {
-                                                    assembly.SetAttribute<DateTime>(DeliveryDateAttributeKey,
-                                                                                    DateTime.Parse(grexMainPart.DeliveryDate));
+                                                    assembly.SetAttribute<DateTime>(DeliveryDateAttributeKey, date);
                                                 }
                                                 assembly.SetAttribute<string>(GalvanizingConfidenceAttributeKey, grexMainPart.GalvanizingConfidence);
                                                 assembly.SetAttribute<string>(GalvanizingConstructionClassAttributeKey,
@@ -1045,10 +1056,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                                                               grexMainPart.GalvanizingDetailClass);
                                                 assembly.SetAttribute<int>(IdentifierAttributeKey, grexMainPart.ID);
                                                 assembly.SetAttribute<string>(LoadNumberAttributeKey, grexMainPart.LoadNumber);
-                                                if (!String.IsNullOrWhiteSpace(grexMainPart.ShippedDate))
+                                                if (DateTime.TryParse(grexMainPart.ShippedDate, out date))
                                                 {
-                                                    assembly.SetAttribute<DateTime>(ShippedDateAttributeKey,
-                                                                                    DateTime.Parse(grexMainPart.ShippedDate));
+                                                    assembly.SetAttribute<DateTime>(ShippedDateAttributeKey, date);
                                                 }
 
                                                 GraitecModelExchange.IGREXMember2 member2 =
@@ -1131,7 +1141,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                             solid = new BrepSolid();
                                         }
 
-                                        var memberSolid = memberImporter.SolidModel;
+                                        var memberSolid = memberImporter.SolidModel.Clone();
 
                                         solid.MoveLumps(memberSolid);
                                         colour = memberImporter.ModelColour;
@@ -1308,7 +1318,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                                             solid = new BrepSolid();
                                         }
 
-                                        var memberSolid = memberImporter.SolidModel;
+                                        var memberSolid = memberImporter.SolidModel.Clone();
 
                                         solid.MoveLumps(memberSolid);
                                         if (solid != null)
@@ -1351,9 +1361,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 Matrix4 startpositionoffset = Matrix4.TranslationMatrix(new Vector3(startx, starty, 0) * 1000);
 
 
-                // A pattern is built only when a bolt solid for its BoltSet is already in
-                // boltslist. Bolts and patterns are handled in the same pass over the objects. A
-                // pattern that comes before any bolt of its set is therefore skipped.
+                // A pattern is built only when a bolt solid for its BoltSet is in boltslist. Bolts
+                // are read in the first pass over the objects, so only a set without any bolt
+                // geometry is skipped.
                 if (boltslist.ContainsKey(graitecbolt.BoltSet))
                 {
                     for (int i = 0; i < graitecbolt.NumberOnX; i++)
@@ -1397,10 +1407,10 @@ namespace TALLENEX.Applications.StruWalker.Controls
 
                     // The pattern joins the assembly of the first connected object that has one,
                     // and no other. If no connected object has an assembly, it is added to the
-                    // model only.
+                    // model only. Null connected objects are skipped.
                     for (int i = 0; i < graitecbolt.NbOfConnectedObjects; i++)
                     {
-                        if (mGraitecIdAssemblyMap.ContainsKey(graitecbolt.get_ConnectedObject(i).ID))
+                        if (graitecbolt.get_ConnectedObject(i) != null && mGraitecIdAssemblyMap.ContainsKey(graitecbolt.get_ConnectedObject(i).ID))
                         {
                             mGraitecIdAssemblyMap[graitecbolt.get_ConnectedObject(i).ID].AddEntity(entity);
                             break;
@@ -1436,7 +1446,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 entity.SetAttribute<int>(IdentifierAttributeKey, graitecweld.ID);
                 entity.SetAttribute<Length>(ThicknessAttributeKey, (Length)(graitecweld.Thickness * 1000));
                 entity.SetAttribute<string>(AssemblyLocationAttributeKey, graitecweld.PlaceOfAssembly.ToString());
-                entity.SetAttribute<Length>(WeldTypeAttributeKey, (Length)((double)graitecweld.WeldType));
+                entity.SetAttribute<string>(WeldTypeAttributeKey, graitecweld.WeldType.ToString());
                 entity.SetAttribute<string>(WeldShapeAttributeKey, graitecweld.FaceType.ToString());
                 entity.SetAttribute<string>(NameAttributeKey, "Weld Point");
 
@@ -1590,9 +1600,9 @@ namespace TALLENEX.Applications.StruWalker.Controls
                             Body b1 = new Body(model, satsolid);
                             Entity e1 = new Entity(model, b1, localization);
                             e1.SetAttribute<int>(IdentifierAttributeKey, graitecPrep.ID);
-                            e1.SetAttribute<Length>(WidthAttributeKey, (Length)graitecPrep.Width);
-                            e1.SetAttribute<Length>(HeightAttributeKey, (Length)graitecPrep.Height);
-                            e1.SetAttribute<Length>(RadiusAttributeKey, (Length)graitecPrep.Radius);
+                            e1.SetAttribute<Length>(WidthAttributeKey, (Length)(graitecPrep.Width * 1000));
+                            e1.SetAttribute<Length>(HeightAttributeKey, (Length)(graitecPrep.Height * 1000));
+                            e1.SetAttribute<Length>(RadiusAttributeKey, (Length)(graitecPrep.Radius * 1000));
                             e1.SetAttribute<string>(WeldTypeAttributeKey, graitecPrep.Type.ToString());
                             model.AddEntity(e1);
 

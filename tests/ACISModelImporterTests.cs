@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Drawing;
 using System.Linq;
 using TALLENEX.Applications.StruWalker.Controls.Importers;
@@ -29,6 +30,32 @@ namespace StruWalker.Tests
             }
             Assert.Equal(1, volume, 9);
             Assert.Equal(Color.Red, importer.ModelColour);
+        }
+
+        [Fact]
+        public void LoadFile_ASecondTime_ReadsTheNewFileAlone()
+        {
+            ACISModelImporter importer = new ACISModelImporter();
+            importer.LoadFile("data/cube.sat");
+
+            Assert.True(importer.LoadFile("data/cube.sat"));
+
+            Assert.True(importer.IsValidModel);
+            Assert.Equal(6, importer.SolidModel.FaceList.Count());
+        }
+
+        [Fact]
+        public void LoadFile_WithAFaceOnASphere_GivesAnInvalidModel()
+        {
+            string sphere = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".sat");
+            File.WriteAllText(sphere, File.ReadAllText("data/cube.sat").Replace(
+                "-20 plane-surface $-1 0 1 0 -1 0 0 0 1 0 forward_v I I I I #",
+                "-20 sphere-surface $-1 0 0 0 1 1 0 0 0 0 1 forward_v I I I I #"));
+            ACISModelImporter importer = new ACISModelImporter();
+
+            Assert.True(importer.LoadFile(sphere));
+
+            Assert.False(importer.IsValidModel);
         }
     }
 }

@@ -105,18 +105,64 @@ namespace StruWalker.Tests
         }
 
         [Fact]
-        public void BoltPattern_NeedsABoltOfItsSetBeforeIt()
+        public void BoltPattern_BeforeItsBolt_OrWithAMissingConnectedObject_IsBuiltIntoAnAssembly()
         {
-            ImportResult result = Import(model =>
+            ImportResult patternFirst = Import(model =>
             {
                 XElement pattern = model.Element("BoltPattern");
                 pattern.Remove();
                 model.Element("Bolt").AddBeforeSelf(pattern);
             });
+            ImportResult missing = Import(model => model.Element("BoltPattern").Element("ConnectedObject").SetAttributeValue("ID", "77"));
+
+            foreach (ImportResult result in new[] { patternFirst, missing })
+            {
+                Assert.Null(result.ErrorMessage);
+                StruWalkerModel graitec = result.Document.Models[0];
+                Entity pattern = Assert.Single(graitec.Entities, x => x.GetAttribute("Bolt Set", out string set));
+                Assert.Equal(4, ((BrepSolid)pattern.Body.SourceSolid).LumpList.Count);
+                Assert.Contains(pattern, Assert.Single(graitec.Assemblies).Entities);
+            }
+        }
+
+        [Fact]
+        public void SatFiles_OfTheSameNameOrFolder_GiveEachPartItsOwnGeometry()
+        {
+            string plateFolder = "3f2a6c10-0002-4c1e-9a10-00000000b011";
+            ImportResult sameName = Import(editFiles: content => File.Move(Path.Combine(content, plateFolder, "b011.sat"), Path.Combine(content, plateFolder, "b010.sat")));
+            Entity plate = sameName.Document.Models[0].Entities[1];
+            Box bounds = ((BrepSolid)plate.Body.SourceSolid).GetBoundingBox(Matrix4.Identity);
+            Assert.Equal(Color.Blue, plate.DisplayColor);
+            Assert.Equal(10, bounds.MaxPoint.X - bounds.MinPoint.X, 9);
+
+            ImportResult twoBeams = Import(model =>
+            {
+                XElement beam = new XElement(model.Element("Beam"));
+                beam.SetAttributeValue("ID", "12");
+                beam.Element("MainPartEx").SetAttributeValue("ID", "12");
+                model.Element("Beam").AddAfterSelf(beam);
+            });
+            Entity[] beams = twoBeams.Document.Models[0].Entities.Take(2).ToArray();
+            Assert.Equal(new[] { 10, 12 }, beams.Select(x => Attribute<int>(x, "ID")));
+            Assert.All(beams, x => Assert.Equal(6, ((BrepSolid)x.Body.SourceSolid).FaceList.Count()));
+        }
+
+        [Fact]
+        public void Assembly_WithAnUnparsableDateOrUnknownApprovalStatus_KeepsItsMembers()
+        {
+            ImportResult result = Import(model =>
+            {
+                model.Element("Beam").Element("MainPartEx").SetAttributeValue("DeliveryDate", "soon");
+                XElement plateMain = model.Element("Plate").Element("MainPartEx");
+                plateMain.SetAttributeValue("ID", "11");
+                plateMain.SetAttributeValue("ApprovalStatus", "9");
+            });
 
             StruWalkerModel graitec = result.Document.Models[0];
-            Assert.Equal(4, graitec.Entities.Count);
-            Assert.DoesNotContain(graitec.Entities, x => x.GetAttribute("Bolt Set", out string set));
+            Assembly beamAssembly = Assert.Single(graitec.Assemblies, x => x.Entities.Contains(graitec.Entities[0]));
+            Assert.False(beamAssembly.GetAttribute("Delivery Date", out DateTime delivery));
+            Assembly plateAssembly = Assert.Single(graitec.Assemblies, x => x.Entities.Contains(graitec.Entities[1]));
+            Assert.True(plateAssembly.GetAttribute("Approval Status", out string status) && status == "9");
         }
 
         [Fact]

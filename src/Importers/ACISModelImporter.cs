@@ -85,10 +85,9 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
             {
                 return false;
             }
-            // The reader and stream are closed only on the normal path; an exception while parsing
-            // leaves them open.
-            StreamReader sr = new StreamReader(fs);
+            // The reader closes itself and the stream after the loop, also when parsing throws.
             int linecount = 0;
+            using (StreamReader sr = new StreamReader(fs))
             while (!sr.EndOfStream)
             {
                 string[] strs = sr.ReadLine().Split(' ');
@@ -277,9 +276,6 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
 
                 }
             }
-            sr.Close();
-            fs.Close();
-            sr = null;
             fs = null;
 
             // Model building runs after every record is indexed, because records refer to each
@@ -505,17 +501,20 @@ namespace TALLENEX.Applications.StruWalker.Controls.Importers
             while (true)
             {
                 TALLENEX.Applications.StruWalker.Controls.Importers.ACIS.ACISSurface s = FindSurface(currentface.SurfaceID);
-                // A surface id that is not a plane is assumed to be a cone; if it is neither,
-                // coneSurface is null and the constructor call throws.
+                // A surface id that is not a plane is assumed to be a cone; if it is neither, the
+                // face is left out, so the shell is open and the model is not valid.
                 if (s == null)
                 {
                     var coneSurface = FindConeSurface(currentface.SurfaceID);
-                    TALLENEX.Shared.Geometry.SolidModel.Cone cone = new Cone(
-                        coneSurface.Center,
-                        coneSurface.Axis,
-                        coneSurface.MajorAxis.Length(),
-                        Math.Asin(coneSurface.SINAngle) * 180 / Math.PI);
-                    t_faces.Add(new Face(cone, CreateLoops(currentface, ref tedges)));
+                    if (coneSurface != null)
+                    {
+                        TALLENEX.Shared.Geometry.SolidModel.Cone cone = new Cone(
+                            coneSurface.Center,
+                            coneSurface.Axis,
+                            coneSurface.MajorAxis.Length(),
+                            Math.Asin(coneSurface.SINAngle) * 180 / Math.PI);
+                        t_faces.Add(new Face(cone, CreateLoops(currentface, ref tedges)));
+                    }
                 }
                 else
                 {
