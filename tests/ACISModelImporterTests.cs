@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using TALLENEX.Applications.StruWalker.Controls.Importers;
 using TALLENEX.Shared.Geometry;
