@@ -163,7 +163,7 @@ namespace TALLENEX.Applications.StruWalker.Controls
                 using (Form host = new Form())
                 {
                     ContainerControl control = new ContainerControl { Parent = host };
-                    Console.WriteLine(new GoogleEarthExport(control, result.Document).ExportDocument() ? "kmz export done" : "kmz export cancelled");
+                    Console.WriteLine(new GoogleEarthExport(control, result.Document).ExportDocument() ? "kmz export done" : "kmz export not written");
                 }
             }
             if (exportStrumx)
